@@ -1,0 +1,10 @@
+namespace Iveonik.Hubble
+{
+    interface INamed
+    {
+        string Name
+        {
+            get;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Ralrilor.Common;
+
+namespace Ralrilor.Classifier
+{
+    public interface IVirtualCategory : ICategory
+    {
+        ICollection<ICategory> References { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralrilor.Classifier
+{
+    public interface IStreamSerializable
+    {
+        void Save(System.IO.Stream stream);
+    }
+}

@@ -1,0 +1,128 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using Ralrilor.Classifier;
+
+namespace Ralrilor.Classifier
+{
+    /// <summary>
+    /// Category with documents
+    /// </summary>
+    public class TextBaseCategoryRoot : TextBaseCategory, IList<ITextSource>
+    {
+        #region ITextCategory Members
+
+        public TextBaseCategoryRoot()
+        {
+        }
+
+        public TextBaseCategoryRoot(CultureInfo language, string caption)
+            : base(language, caption)
+        {
+        }
+
+        public TextBaseCategoryRoot(ICategory category)
+            : base(category)
+        {
+        }
+
+        public TextBaseCategoryRoot(CultureInfo language, string caption, string name)
+            : base(language, caption, name)
+        {
+        }
+
+        public TextBaseCategoryRoot(ICategory category, ICollection<ITextSource> textSources): base(category)
+        {
+            AddRange(textSources);
+        }
+
+        /// <summary>
+        /// copty child category to root category
+        /// </summary>
+        /// <param name="child"></param>
+        protected override void AddChildAsCopy(ICategory child)
+        {
+            ((ICollection<ICategory>)this).Add(new TextBaseCategoryChild(child));
+        }
+
+
+        #endregion
+      
+
+        #region IList<ITextSource> Members
+
+        void IList<ITextSource>.Insert(int index, ITextSource item)
+        {
+            if (item == null)
+            {
+                throw new System.ArgumentNullException("item");
+            }
+            if (!_documents.Contains(item))
+            {
+                _documents.Insert(index, item);
+            }
+            AddToHierarchy(this, item);
+        }
+
+        void IList<ITextSource>.RemoveAt(int index)
+        {
+            ((ICollection<ITextSource>)this).Remove(((IList<ITextSource>)_documents)[index]);
+        }
+
+        ITextSource IList<ITextSource>.this[int index]
+        {
+            get
+            {
+                return ((IList<ITextSource>)_documents)[index];
+            }
+            set
+            {
+                ((IList<ITextSource>)_documents)[index] = value;
+            }
+        }
+        
+
+        #endregion
+
+        #region ICollection<ITextSource> Members
+
+        void ICollection<ITextSource>.Add(ITextSource item)
+        {
+            if (item == null)
+            {
+                throw new System.ArgumentNullException("item");
+            }
+            if (!_documents.Contains(item))
+            {
+                _documents.Add(item);
+            }
+            AddToHierarchy(this, item);
+        }
+
+        void ICollection<ITextSource>.Clear()
+        {
+            _documents.Clear();
+            foreach (TextBaseCategory documentCategory in CategoryGeneral.Hierarchy(this))
+            {
+                documentCategory.TextSources.Clear();
+            }
+        }
+
+        bool ICollection<ITextSource>.Remove(ITextSource item)
+        {
+            if (item == null)
+            {
+                return false;
+            }
+            bool r = false;
+            foreach (TextBaseCategory category in CategoryGeneral.Hierarchy(this))
+            {
+                r = category.TextSources.Remove(item) || r;
+            }
+
+            return _documents.Remove(item) || r;
+        }
+
+        #endregion
+    }
+}

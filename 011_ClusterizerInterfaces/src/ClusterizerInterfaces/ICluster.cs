@@ -1,0 +1,7 @@
+namespace Iveonik.Clustering
+{
+    public interface ICluster 
+    {
+        string Name { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralrilor.Common
+{
+    public class LocalizableDictionary
+    {
+        string _section;
+    }
+}

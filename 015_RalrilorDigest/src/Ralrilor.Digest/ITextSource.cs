@@ -1,0 +1,7 @@
+namespace Ralrilor.Digest {
+  public interface ITextSource {
+    string Text {
+      get;
+    }
+  }
+}

@@ -1,0 +1,3 @@
+namespace Ralrilor.Digest {
+  public delegate void ProcessingProgressHandler(object sender,DigestProgressArgs args);
+}

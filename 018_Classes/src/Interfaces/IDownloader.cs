@@ -1,0 +1,11 @@
+using System;
+using Ralrilor.Common;
+
+namespace Ralrilor.Network
+{
+	public interface IDownloader 
+	{
+		ProcessResult Download(string uriFrom, string pathTo);
+		event ProgressEventHandler Progress;
+	}
+}

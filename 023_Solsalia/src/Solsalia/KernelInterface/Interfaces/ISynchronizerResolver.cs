@@ -1,0 +1,11 @@
+namespace Iveonik.Hubble
+{
+    public enum StorageTaskAction
+    {
+        Add,
+        Update,
+        Remove,
+        Skip
+
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DalneTo
+{
+    public class App : Application
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Diagnostics;
+using IoCommon;
+
+namespace Ralrilor.Common
+{
+    public class EmptyLogger : LoggerBase
+    {
+        protected override void WriteMessageToLog(EventLogEntryType eventType, string message)
+        {
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+
+namespace Ralrilor.Digest
+{
+	internal class PostProcessing
+	{
+		static private void RemoveSameErrors(List<LogMessage> errors)
+		{
+			if (errors.Count == 0)
+				return;
+
+			var postProcessedErrors = new List<LogMessage> {errors[0]};
+
+			for (int i = 1; i < errors.Count; i++)
+			{
+				if (!FindMessage(errors[i], postProcessedErrors))
+					postProcessedErrors.Add(errors[i]);
+			}
+			errors.Clear();
+			errors.AddRange(postProcessedErrors);
+		}
+
+		static private bool FindMessage(LogMessage message, List<LogMessage> messages)
+		{
+			foreach (LogMessage m in messages)
+			{
+				if (m.ToString() == message.ToString())
+					return true;
+			}
+			return false;
+		}
+
+		static private bool HaveDocsErrors(TextProcessingResult result)
+		{
+			foreach (Document d in result.Documents)
+			{
+				if (d.HaveErrors())
+					return true;
+			}
+			return false;
+		}
+
+		static private bool HaveDocsWarnings(TextProcessingResult result)
+		{
+			foreach (Document d in result.Documents)
+			{
+				if (d.HaveWarnings())
+					return true;
+			}
+			return false;
+		}
+
+		static public TextProcessingResult FormPostProcessResult(TextProcessingResult result)
+		{
+			RemoveSameErrors(result.Errors);
+			if (HaveDocsErrors(result))
+			{
+				var docErrorDescr = new LogMessage(LogMessage.Severity.Error, "Some documents have errors.");
+				result.Warnings.Add(docErrorDescr);
+			}
+			if (HaveDocsWarnings(result))
+			{
+				var docWarningDescr = new LogMessage(LogMessage.Severity.Debug, "Some documents have warnings.");
+				result.Warnings.Add(docWarningDescr);
+			}
+			return result;
+		}
+	}
+}
