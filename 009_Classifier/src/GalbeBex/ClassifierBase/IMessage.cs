@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Ralrilor.Classifier
+namespace Ralrilor.Common
 {
     /// <summary>Сообщение с возможностью локализации</summary>
     public interface ILocalizableMessage

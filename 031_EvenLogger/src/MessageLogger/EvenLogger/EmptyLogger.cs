@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using IoCommon;
 
 namespace Ralrilor.Common
 {

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Text;
 using System.IO;
-using IoCommon;
 using System.IO.Compression;
 using Ralrilor.Digest;
 
