@@ -5,10 +5,14 @@ namespace Iveonik.Hubble
 {
 	public enum IndexerState
 	{
-		Working,
+		Running,
 		Paused,
 		Stopped,
-		Circling
+		Circling,
+		Indexing,
+		AlreadyIndexed,
+		PauseRequested,
+		ResumeRequested
 	}
 
 	public enum IndexingPriority

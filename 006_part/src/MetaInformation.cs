@@ -4,8 +4,8 @@ namespace Iveonik.Hubble
 {
     public enum ObjectShellType
     {
-        File,
-        Folder
+        FILE_OBJECT,
+        FOLDER_OBJECT
     }
 
     public class MetaInformation

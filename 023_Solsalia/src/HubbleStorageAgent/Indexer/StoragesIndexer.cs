@@ -97,6 +97,7 @@ namespace Iveonik.Hubble
 		double _sizeProceeded = 0;
 		string _currFile = searchingLabel;
 		Thread _coollectorThread;
+		Thread _statusThread;
 		private object _localLock = new object();
 
 		
@@ -195,6 +196,17 @@ namespace Iveonik.Hubble
 		}
 		void SendActiveExctratorTask(object sender, RawDocumentEventArgs args, StorageTaskAction action)
 		{
+			MetaInformation meta = args.RawDocument.MetaInformation;
+			BaseStorageTask st;
+			if (action != StorageTaskAction.Remove && Settings.ProcessedExt.ContainsKey(meta.Extension) && Convert.ToInt64(meta.Size) < 83886080)
+				st = new TextStorageTask(args.RawDocument, action, Settings.ProcessedExt, null);
+			else
+				st = new NonTextStorageTask(args.RawDocument, action);
+			st.TaskIndexExists += new EventHandler(st_TaskIndexExists);
+			st.TaskIndexed += new EventHandler<TaskFinishedEventArgs>(st_TaskIndexed);
+			LoggerBase.Instance.AddRecord(string.Format("{0} sended for {1}", meta.DisplayUri, action));
+			while (!StorageTaskManager.Instance.TryAddTask(st) && !_need_exit)
+				Thread.Sleep(5);
 		}
 		#endregion
 
@@ -304,6 +316,7 @@ namespace Iveonik.Hubble
 			SubmitActiveExtractors();
 			_coollectorThread = StartThread(_coollectorThread, StartIndexing, ThreadPriority.BelowNormal);
 			LoggerBase.Instance.AddRecord("Starting status information thread");
+			_statusThread = StartThread(_statusThread, ShowStatus, ThreadPriority.Lowest);
 			#endregion
 		}
 		public AgentSettings IndexerSettings
@@ -506,12 +519,14 @@ namespace Iveonik.Hubble
 			Settings.SaveAgentSettings();
 		}
 
-		private void SubmitActiveExtractors()
+		protected override void SubmitActiveExtractors()
 		{
 			foreach (KeyValuePair<string, AbstractHubbleConnector> v in Connectors)
 			{
 				if (v.Value.ActiveExtractor != null)
 				{
+					v.Value.ActiveExtractor.RawDocumentChanged -= ActiveExtractor_RawDocumentChanged;
+					v.Value.ActiveExtractor.RawDocumentDeleted -= ActiveExtractor_RawDocumentDeleted;
 					v.Value.ActiveExtractor.RawDocumentChanged += ActiveExtractor_RawDocumentChanged;
 					v.Value.ActiveExtractor.RawDocumentDeleted += ActiveExtractor_RawDocumentDeleted;
 				}

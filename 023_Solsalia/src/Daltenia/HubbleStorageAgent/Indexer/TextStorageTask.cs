@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ralrilor.Digest;
 using Ralrilor.Common;
-using Ralrilor.AggregatorDocuments;
 
 namespace Iveonik.Hubble
 {
@@ -39,7 +38,7 @@ namespace Iveonik.Hubble
 				}
 				try
 				{
-					string name = _rawDocument.MetaInformation.DisplayUri.Substring(_rawDocument.MetaInformation.DisplayUri.LastIndexOf('\\') + 1);
+					string name = System.IO.Path.GetFileName(_rawDocument.MetaInformation.DisplayUri);
 					listTextEntities = _converter.GetTextEntities(name, data);
 				}
 				catch (Exception ex)

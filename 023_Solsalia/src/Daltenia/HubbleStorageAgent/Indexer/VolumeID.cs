@@ -108,15 +108,19 @@ namespace Iveonik.Hubble
 			uint VolFlags = 0;
 			StringBuilder FSName = new StringBuilder(256); // File System Name
 
+			try
+			{
 			GetVolumeInformation(DriveLetter, VolLabel,
 									(uint)VolLabel.Capacity, ref serNum,
 									ref maxCompLen, ref VolFlags, FSName,
 									(uint)FSName.Capacity);
+			}
+			catch (DllNotFoundException) { } // no kernel32 on this machine: no volume serial
 			return serNum;
 		}
 		public static string GetStorageUri(string fileName)
 		{
-			string key = fileName.Substring(0, 3);
+			string key = fileName.Substring(0, Math.Min(3, fileName.Length));
 			string str = GetVolumeSerial(key).ToString();
 			if (str.Equals("0")) return fileName;
 			if (!string.IsNullOrEmpty(str))

@@ -110,12 +110,14 @@ namespace Iveonik.Hubble
             _searching = true;
             _outlookThread = new Thread(WatchForOutlook);
             _outlookThread.Priority = ThreadPriority.BelowNormal;
+            _outlookThread.IsBackground = true;
+            VolumeID.Instance.DriveWatcher.DeviceArrived += new DriveDetectorEventHandler(DriveWatcher_DeviceArrived);
             _outlookThread.Start();
      
         }
         private StorageArgs GetRemovableDrivesArgs(string driveLetter)
         {
-            return new StorageArgs(VolumeID.GetVolumeSerial(driveLetter).ToString(), "$Local", driveLetter + ":\\");
+            return new StorageArgs(VolumeID.GetStorageUri(driveLetter), "$Local", driveLetter, true);
         }
         private void DriveWatcher_DeviceArrived(object sender, DriveDetectorEventArgs e)
         {

@@ -54,13 +54,13 @@ namespace Iveonik.Hubble
 
         private string ToXmlString()
         {
-            return XmlUtility.Obj2XmlStr(this);
+            return ObjectSerializer.SerializeToString(this);
         }
 
         private AgentSettings(string xmlString)
             : base()
         {
-            AgentSettings restored = XmlUtility.XmlStr2Obj<AgentSettings>(xmlString);
+            AgentSettings restored = (AgentSettings)ObjectSerializer.DeserilizeFromString(xmlString, typeof(AgentSettings));
 
             BlackList = restored.BlackList;
             ProcessedExt = restored.ProcessedExt;
@@ -146,18 +146,18 @@ namespace Iveonik.Hubble
             }
 
             LoggerBase.Instance.AddRecord("Forming black folders List");
-            settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_WINDOWS)), "");
-            settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_PROGRAM_FILES)), "");
+            try { settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_WINDOWS)), ""); } catch { }
+            try { settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_PROGRAM_FILES)), ""); } catch { }
 
             try { settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_PROGRAM_FILESX86).Replace("(x86)", String.Empty)), ""); }
             catch { }
 
-            settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_COOKIES)), "");
-            settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_TEMPLATES)), "");
-            settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_HISTORY)), "");
-            settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_INTERNET_CACHE)), "");
-            settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_CDBURN_AREA)), "");
-            settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_COMMON_APPDATA)), "");
+            try { settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_COOKIES)), ""); } catch { }
+            try { settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_TEMPLATES)), ""); } catch { }
+            try { settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_HISTORY)), ""); } catch { }
+            try { settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_INTERNET_CACHE)), ""); } catch { }
+            try { settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_CDBURN_AREA)), ""); } catch { }
+            try { settings.BlackList.Add(FormBlackUri(_localId, GetSpecialFolder(ShellApi.CSIDL.CSIDL_COMMON_APPDATA)), ""); } catch { }
 
             settings.BlackList.Add(FormBlackUri(_localId, Path.GetDirectoryName(Path.GetTempPath())), "");
             LoggerBase.Instance.AddRecord("Forming supported extensions");
@@ -174,8 +174,7 @@ namespace Iveonik.Hubble
 
         private static string FormBlackUri(String subSchema, string localPath)
         {
-            string storageUri = VolumeID.GetStorageUri(localPath.Substring(0, 3));
-            return UriesComposer.FormDbIndexUri(storageUri, VolumeID.GetStorageUri(localPath));
+            return UriesComposer.FormDbIndexUri(subSchema, VolumeID.GetStorageUri(localPath));
         }
 
         private static string GetSpecialFolder(ShellApi.CSIDL folderCSIDL)
