@@ -1,29 +1,118 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using Microsoft.Win32;
 using Ralrilor.Common;
 using Xunit;
 
 namespace Caltetec.Tests
 {
+    public class SettingsSample
+    {
+        public string Name;
+        public int Priority;
+    }
+
     public class CommonTests
     {
-        private static string TempFile(string name)
+        internal static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "caltetec-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            return Path.Combine(dir, name);
+            return dir;
         }
 
         [Fact]
         public void FileLoggerWritesCaptionAndRecords()
         {
-            string log = TempFile("a.log");
+            string log = Path.Combine(TempDir(), "a.log");
             FileLogger logger = new FileLogger(log, LoggerBase.LevelDebug.Full, typeof(CommonTests).Assembly);
             logger.AddRecord("hello {0}", (object)"world");
+            logger.AddRecord(new InvalidOperationException("boom"));
             string text = File.ReadAllText(log);
             Assert.Contains("Log created. For assembly", text);
             Assert.Contains("hello world", text);
+            Assert.Contains("boom", text);
+        }
+
+        [Fact]
+        public void FileLoggerKeepsLogUnderMaxSize()
+        {
+            string dir = TempDir();
+            string cropped = Path.Combine(dir, "crop.log");
+            FileLogger crop = new FileLogger(cropped, 2000, LoggerBase.LevelDebug.Full, typeof(CommonTests).Assembly);
+            string archived = Path.Combine(dir, "arch.log");
+            FileLogger arch = new FileLogger(archived, 2000, LoggerBase.LevelDebug.Full, typeof(CommonTests).Assembly,
+                FileLogger.MethodsOverLog.ArchivingLog);
+            for (int i = 0; i < 100; i++)
+            {
+                crop.AddRecord("record number " + i);
+                arch.AddRecord("record number " + i);
+            }
+            Assert.True(new FileInfo(cropped).Length <= 2000);
+            Assert.Contains("record number 99", File.ReadAllText(cropped));
+            Assert.True(new FileInfo(archived).Length <= 2000);
+            Assert.NotEmpty(Directory.GetFiles(dir, "arch*.log.gz"));
+        }
+
+        [Fact]
+        public void LoggerFiltersByDebugLevel()
+        {
+            string log = Path.Combine(TempDir(), "short.log");
+            FileLogger logger = new FileLogger(log, LoggerBase.LevelDebug.Short, typeof(CommonTests).Assembly);
+            logger.AddRecord("plain information");
+            logger.AddRecord(EventLogEntryType.Error, "an error");
+            string text = File.ReadAllText(log);
+            Assert.DoesNotContain("plain information", text);
+            Assert.Contains("an error", text);
+        }
+
+        [Fact]
+        public void EventLogLoggersWriteToLocalEventLog()
+        {
+            string store = TempDir();
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + store);
+            try
+            {
+                new SystemEventLogger(typeof(CommonTests).Assembly, LoggerBase.LevelDebug.Full).AddRecord("system event record");
+                new EventViewerLogger(LoggerBase.LevelDebug.Full, typeof(CommonTests).Assembly).AddRecord("viewer event record");
+                string all = string.Join("\n", Directory.GetFiles(store, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
+                Assert.Contains("system event record", all);
+                Assert.Contains("viewer event record", all);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+            }
+        }
+
+        [Fact]
+        public void ProductsManagerFindsRegisteredProduct()
+        {
+            const string key = @"SOFTWARE\RalriLor Technologies GmbH\" + ProductsID.CaltetecBrowser;
+            using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(key))
+            {
+                rk.SetValue("MainExeFilePath", "/opt/caltetec/browser.exe");
+                rk.SetValue("Version", "1.2.0.0");
+            }
+            Product product = ProductsManager.Instance.WhoAmI(ProductsID.CaltetecBrowser);
+            Assert.Equal("/opt/caltetec/browser.exe", product.ExeName);
+            Assert.Equal("1.2.0.0", product.Version);
+            Assert.Null(ProductsManager.Instance.WhoAmI("NoSuchProduct"));
+        }
+
+        [Fact]
+        public void ObjectSerializerRoundTripsThroughFileAndString()
+        {
+            string file = Path.Combine(TempDir(), "sub", "settings.xml");
+            ObjectSerializer.Serialize(file, new SettingsSample { Name = "storage", Priority = 3 });
+            SettingsSample back = (SettingsSample)ObjectSerializer.Deserilize(file, typeof(SettingsSample));
+            Assert.Equal("storage", back.Name);
+            Assert.Equal(3, back.Priority);
+            string xml = ObjectSerializer.SerializeToString(back);
+            Assert.True(ObjectSerializer.CanDeserializeString(xml, typeof(SettingsSample)));
+            Assert.False(ObjectSerializer.CanDeserializeString("<Other/>", typeof(SettingsSample)));
         }
     }
 }

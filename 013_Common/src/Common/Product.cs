@@ -60,7 +60,7 @@ namespace Ralrilor.Common
         {
             foreach (var product in products)
             {
-                if (product.ProductName.Equals(productId)) return product;
+                if (product.ProductName.Equals(productId, StringComparison.OrdinalIgnoreCase)) return product;
             }
             return null;
         }
