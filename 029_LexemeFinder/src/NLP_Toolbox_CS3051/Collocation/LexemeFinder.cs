@@ -181,15 +181,15 @@ namespace Iveonik.Parsing
 			bool shouldFilterByLength = true;
 			bool shouldFilterByLetters = true;
 
-			if (((short)FinderOptions.FilterByLength & (short)_options) == 0)
+			if (((short)FinderOptions.ExcludeNumbers & (short)_options) == 0)
 				shouldFilterByLength = false;
-			if (((short)FinderOptions.FilterUrlAndEmail & (short)_options) == 0)
+			if (((short)FinderOptions.ExcludeHyperlinks & (short)_options) == 0)
 				shouldFilterByLetters = false;
 
 			// Минимальная длина коллокации
 			int shortest = this._collocationLength;
 
-			if ((FinderOptions.DisableCollocations & _options) == 0)
+			if ((FinderOptions.UseCollocations & _options) == 0)
 				shortest = 1;
 
 			TextDivider TD = new TextDivider();

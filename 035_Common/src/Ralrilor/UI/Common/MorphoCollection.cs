@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Windows.Forms;
 using System.Globalization;
 using Ralrilor.Digest;
 using Ralrilor.NaturalTextParsing;
