@@ -8,7 +8,7 @@ namespace NirCmdWrapper
 {
     internal class NirCmdWrapper
     {
-        private const string _regex = @"^(""[^\""]+""|(\S)+)(?<arguments>.+)";
+        private const string _regex = @"^(""[^\""]+""|(\S)+)(?<arguments>.*)";
         
         static int Main(string[] args)
         {

@@ -134,7 +134,7 @@ namespace QuaraRel
             try
             {
                 string localAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                string gadgetDir = Path.Combine(Path.Combine(localAppDataFolder, @"Microsoft\Windows Sidebar\Gadgets"), _shortGadget);
+                string gadgetDir = Path.Combine(localAppDataFolder, "Microsoft", "Windows Sidebar", "Gadgets", _shortGadget);
                 Directory.Delete(gadgetDir, true);
             }
             catch(Exception ex)
@@ -159,7 +159,7 @@ namespace QuaraRel
                     WriteLog(ex.Message);
                 }
             }
-            if (!deleted)
+            if (!deleted && Directory.Exists(dirPath))
             {
                 string[] subDirs = Directory.GetDirectories(dirPath);
                 foreach(string subDir in subDirs)
@@ -177,7 +177,7 @@ namespace QuaraRel
             try
             {
                 string localAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                string sidebarSettingsPath = Path.Combine(Path.Combine(localAppDataFolder, @"Microsoft\Windows Sidebar"), _sidebarSettings);
+                string sidebarSettingsPath = Path.Combine(localAppDataFolder, "Microsoft", "Windows Sidebar", _sidebarSettings);
                 string settingsText = File.ReadAllText(sidebarSettingsPath);
                 StringBuilder sb = new StringBuilder();
                 foreach (Match gadgetMatch in regex.Matches(settingsText))
