@@ -27,8 +27,6 @@ namespace Iveonik.Hubble
 			}
 		}
 
-        private CultureInfo _culture = CultureInfo.InvariantCulture;
-
 		private IEnumerable<string> GetEntetiesFromFileName(MetaInformation info)
 		{
 			List<string> result = new List<string>();

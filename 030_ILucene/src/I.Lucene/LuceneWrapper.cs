@@ -8,10 +8,12 @@ using Lucene.Net.Analysis.Snowball;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
-using SF.Snowball;
+using Lucene.Net.Tartarus.Snowball;
+using Lucene.Net.Util;
+using Lucene.Net.Analysis.Miscellaneous;
 
 namespace Iveonik.Search
 {
@@ -33,7 +35,7 @@ namespace Iveonik.Search
 
         private LuceneWrapper()
         {
-            directory = FSDirectory.GetDirectory(PathToIndex, false);
+            directory = FSDirectory.Open(PathToIndex);
         }
 
         public static LuceneWrapper Instance
@@ -61,17 +63,17 @@ namespace Iveonik.Search
 
         #endregion Injection Pattern
 
-        private IndexModifier iModifier
+        private IndexWriter iModifier
         {
             get
             {
                 try
                 {
-                    return new IndexModifier(directory, GetAnalyzer(), false);
+                    return new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new LimitTokenCountAnalyzer(GetAnalyzer(), 1000000)) { OpenMode = OpenMode.APPEND });
                 }
                 catch
                 {
-                    return new IndexModifier(directory, GetAnalyzer(), true);
+                    return new IndexWriter(directory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new LimitTokenCountAnalyzer(GetAnalyzer(), 1000000)) { OpenMode = OpenMode.CREATE });
                 }
             }
         }
@@ -79,17 +81,17 @@ namespace Iveonik.Search
         public void OptimizeIndex()
         {
             var modifier = iModifier;
-            modifier.Optimize();
-            modifier.Close();
+            modifier.ForceMerge(1);
+            modifier.Dispose();
         }
 
         protected Analyzer GetAnalyzer()
         {
-            Analyzer LAnalyzer = new StandardAnalyzer();
+            Analyzer LAnalyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
             if (language == null) return LAnalyzer;
 
             if (new List<string>(StemmerLanguages).Contains(language))
-                return new SnowballAnalyzer(language);
+                return new SnowballAnalyzer(LuceneVersion.LUCENE_48, language);
 
             return LAnalyzer;
         }
@@ -97,12 +99,11 @@ namespace Iveonik.Search
         public void AddDocumentToIndex(string URI, string DisplayUri, string content)
         {
             Document doc = new Document();
-            Field nameField = new Field(cNameField, URI, Field.Store.YES, Field.Index.UN_TOKENIZED);  // unique
+            Field nameField = new StringField(cNameField, URI, Field.Store.YES);  // unique
             string additionalPath = AdditionalPath(DisplayUri);
-            Field nameContentField = new Field(cNameContentField, DisplayUri + Environment.NewLine + additionalPath, Field.Store.YES, Field.Index.TOKENIZED);  // file name
-            Field contentField = new Field(cContentField, content + Environment.NewLine + DisplayUri + Environment.NewLine + additionalPath, Field.Store.NO, Field.Index.TOKENIZED);
-            IndexModifier modifier = iModifier;
-            modifier.SetMaxFieldLength(1000000);
+            Field nameContentField = new TextField(cNameContentField, DisplayUri + Environment.NewLine + additionalPath, Field.Store.YES);  // file name
+            Field contentField = new TextField(cContentField, content + Environment.NewLine + DisplayUri + Environment.NewLine + additionalPath, Field.Store.NO);
+            IndexWriter modifier = iModifier;
             try
             {
                 modifier.DeleteDocuments(new Term(cNameField, URI));
@@ -113,7 +114,7 @@ namespace Iveonik.Search
             }
             finally
             {
-                modifier.Close();
+                modifier.Dispose();
             }
         }
 
@@ -132,7 +133,7 @@ namespace Iveonik.Search
             if (string.IsNullOrEmpty(query))
                 return results;
 
-            IndexReader reader = IndexReader.Open(directory);
+            IndexReader reader = DirectoryReader.Open(directory);
             IndexSearcher searcher = new IndexSearcher(reader);
             SearchInField(query, results, searcher, cContentField);
             SearchInField(query, results, searcher, cNameContentField);
@@ -147,7 +148,7 @@ namespace Iveonik.Search
             if (string.IsNullOrEmpty(query))
                 return results;
 
-            IndexReader reader = IndexReader.Open(directory);
+            IndexReader reader = DirectoryReader.Open(directory);
             IndexSearcher searcher = new IndexSearcher(reader);
             SearchInField(query, results, searcher, cContentField, n);
             SearchInField(query, results, searcher, cNameContentField, n);
@@ -157,18 +158,18 @@ namespace Iveonik.Search
 
         private void SearchInField(string query, Dictionary<string, float> results, IndexSearcher searcher, string field)
         {
-            QueryParser parser = new QueryParser(field, GetAnalyzer());
-            parser.SetDefaultOperator(QueryParser.AND_OPERATOR);
+            QueryParser parser = new QueryParser(LuceneVersion.LUCENE_48, field, GetAnalyzer());
+            parser.DefaultOperator = QueryParser.AND_OPERATOR;
             Query q = parser.Parse(query);
 
-            Hits hits = searcher.Search(q);
+            ScoreDoc[] hits = searcher.Search(q, searcher.IndexReader.MaxDoc + 1).ScoreDocs;
 
-            for (int i = 0; i < hits.Length(); i++)
+            for (int i = 0; i < hits.Length; i++)
             {
-                Document doc = hits.Doc(i);
+                Document doc = searcher.Doc(hits[i].Doc);
                 string URI = doc.Get(cNameField);
                 if (!results.ContainsKey(URI))
-                    results.Add(URI, hits.Score(i));
+                    results.Add(URI, hits[i].Score);
             }
         }
 
@@ -176,36 +177,39 @@ namespace Iveonik.Search
         {
             // Search in field, top N
 
-            QueryParser parser = new QueryParser(field, GetAnalyzer());
-            parser.SetDefaultOperator(QueryParser.AND_OPERATOR);
+            QueryParser parser = new QueryParser(LuceneVersion.LUCENE_48, field, GetAnalyzer());
+            parser.DefaultOperator = QueryParser.AND_OPERATOR;
             Query q = parser.Parse(query);
 
             TopDocs docs = searcher.Search(q, null, n);
 
-            foreach (ScoreDoc hit in docs.scoreDocs)
+            foreach (ScoreDoc hit in docs.ScoreDocs)
             {
-                Document doc = searcher.Doc(hit.doc);
+                Document doc = searcher.Doc(hit.Doc);
                 string URI = doc.Get(cNameField);
                 if (!results.ContainsKey(URI))
-                    results.Add(URI, hit.score);
+                    results.Add(URI, hit.Score);
             }
         }
 
         public void Delete(string URI)
         {
-            IndexModifier modifier = iModifier;
+            IndexWriter modifier = iModifier;
             modifier.DeleteDocuments(new Term(cNameField, URI));
-            modifier.Close();
+            modifier.Dispose();
         }
 
         public Hashtable ExtractTerms(string searchRequest)
         {
-            QueryParser parser = new QueryParser(string.Empty, GetAnalyzer());
+            QueryParser parser = new QueryParser(LuceneVersion.LUCENE_48, string.Empty, GetAnalyzer());
             Hashtable language = new Hashtable();
             try
             {
                 Query query = parser.Parse(searchRequest);
-                query.ExtractTerms(language);
+                ISet<Term> terms = new HashSet<Term>();
+                query.ExtractTerms(terms);
+                foreach (Term term in terms)
+                    language[term] = term;
             }
             catch { }
 
@@ -214,13 +218,13 @@ namespace Iveonik.Search
 
         public static string TestStemmer(string language, string text)
         {
-            Type t = Type.GetType("SF.Snowball.Ext." + language + "Stemmer,Snowball.Net", true);
+            Type t = Type.GetType("Lucene.Net.Tartarus.Snowball.Ext." + language + "Stemmer,Lucene.Net.Analysis.Common", true);
             SnowballProgram stemmer = (SnowballProgram)Activator.CreateInstance(t);
             MethodInfo stemMethod = t.GetMethod("Stem");
             stemmer.SetCurrent(text);
             stemMethod.Invoke(stemmer, null);
 
-            return stemmer.GetCurrent();
+            return stemmer.Current;
         }
 
         #region IDisposable Members

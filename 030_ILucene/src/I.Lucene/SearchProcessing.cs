@@ -172,7 +172,7 @@ namespace Iveonik.Search
             catch (Exception ex)
             {
                 if (SearchErrorEvent != null)
-                    SearchErrorEvent(sender, new SearchErrorEventArgs(searchRequest, searchCulture, ex, ex is Lucene.Net.QueryParsers.ParseException));
+                    SearchErrorEvent(sender, new SearchErrorEventArgs(searchRequest, searchCulture, ex, ex is Lucene.Net.QueryParsers.Classic.ParseException));
             }
         }
 

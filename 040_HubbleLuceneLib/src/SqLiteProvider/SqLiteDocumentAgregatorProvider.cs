@@ -4,12 +4,8 @@ using System.Collections.Generic;
 using System.Threading;
 //locals
 using Ralrilor.Common;
-using TextAgregatorProvider.Digestor.Queue.Structures;
-using Iveonik.Stemmers;
 using System.Data.SQLite;
-using Ralrilor.Queue.Queries;
 using Iveonik.Search;
-using ReadDocumentAgregator;
 
 
 namespace Iveonik.Hubble

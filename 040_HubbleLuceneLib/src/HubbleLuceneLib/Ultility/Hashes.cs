@@ -66,10 +66,10 @@ namespace Iveonik.Hubble
             {
                 fixed (char* src = str)
                 {
-                    char* chPtr = src - 2;
+                    char* chPtr = src - 1;
     
                     for (int i = 0; i < len; i++)
-                        hash = (((*(ushort*)(chPtr += 2)) + (hash << 6) + (hash << 16)) - hash);
+                        hash = (((*(ushort*)(chPtr += 1)) + (hash << 6) + (hash << 16)) - hash);
                 }
             }
             return hash;

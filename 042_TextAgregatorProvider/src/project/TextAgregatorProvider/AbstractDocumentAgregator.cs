@@ -17,6 +17,8 @@ namespace Iveonik.Hubble
 
         protected float _score;
 
+        protected CultureInfo _culture = CultureInfo.InvariantCulture;
+
         /// <summary>
         /// Categories of document.
         /// </summary>

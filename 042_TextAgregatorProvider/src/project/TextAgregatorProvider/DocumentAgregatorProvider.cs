@@ -21,7 +21,7 @@ namespace Iveonik.Hubble
                 lock (locker)
                 {
                     if (_documentProvider == null)
-                        _documentProvider = new DocumentAgregatorProvider();
+                        _documentProvider = new EmptyDocumentAgregatorProvider();
                     return _documentProvider;
                 }
             }

@@ -8,15 +8,31 @@ namespace Iveonik.Hubble
         /// <summary>
         /// This sending not proceeded by other provider. Request recived earliest
         /// </summary>
-        Started,
+        NotStarted,
+        /// <summary>
+        /// A new request starts: the first sending of the provider
+        /// </summary>
+        Start = NotStarted,
         /// <summary>
         /// This sending proceeds by other provider. Request recived repeatly
         /// </summary>
-        Proceeds,
+        InProceed,
         /// <summary>
         /// This sending finished by other provider. Request recived repeatly
         /// </summary>
-        Finished
+        IsLast,
+        /// <summary>
+        /// The documents the customer waits for: the last sending of the provider
+        /// </summary>
+        WaitingForDocuments = IsLast,
+        /// <summary>
+        /// The request was cancelled by its sender
+        /// </summary>
+        Cancel,
+        /// <summary>
+        /// The views are cleaned by the sender
+        /// </summary>
+        Clean
     }
 
 

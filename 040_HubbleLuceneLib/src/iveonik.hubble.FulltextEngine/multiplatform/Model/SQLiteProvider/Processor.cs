@@ -4,14 +4,11 @@ using System.Linq;
 using System.Text;
 using System.Data.SQLite;
 using System.Data;
-using xDesktop.Database.SQLiteProvider;
-using BaseClasses;
 using System.Globalization;
 using System.Threading;
 using Ralrilor;
 using Ralrilor.Common;
 using Ralrilor.Digest;
-using Ralrilor.FileProcessor;
 
 namespace Iveonik.Hubble
 {
