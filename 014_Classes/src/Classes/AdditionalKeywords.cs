@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SK.Framework.Utils;
-using SK.Framework;
 
 namespace Ralrilor.Digest
 {

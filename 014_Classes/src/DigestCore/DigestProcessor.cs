@@ -488,7 +488,7 @@ namespace Ralrilor.Digest{
 			}
 
 			uint FilledKeywordsNumber;
-			if (((uint)textProcessParams.Requisitions & (uint)ProcessRequisitions.FillKeywords) == 0){
+			if (((uint)textProcessParams.Requisitions & (uint)Requisitions.Keywords) == 0){
 				FilledKeywordsNumber = 0;
 			}else if (textProcessParams.KeywordsNumber > 0){
 				FilledKeywordsNumber = (uint)textProcessParams.KeywordsNumber;
@@ -582,7 +582,7 @@ namespace Ralrilor.Digest{
 		// Fill target sentence set. List of keywords and Document's digest set
 		private void FillDigestSentences(List<KeywordCandidate> keywords){
 			Random rnd = new Random(1974);
-			if (((uint)textProcessParams.Requisitions & (uint)ProcessRequisitions.FillDigest) != 0){
+			if (((uint)textProcessParams.Requisitions & (uint)Requisitions.Digest) != 0){
 				int digestSentences = textProcessParams.DigestSize < 0 ? 
 						(int)(-doc.Sentences.Count / 10000F * textProcessParams.DigestSize) : 
 						textProcessParams.DigestSize;
@@ -778,7 +778,7 @@ namespace Ralrilor.Digest{
 			foreach (Word word in doc.Words){
 				string wordText = word.Text;
 				if (DecimalNumbersChecker.IsMatch(wordText)){
-					RequestEntity(EntityType.Count, wordText).Entries.Add(word);
+					RequestEntity(EntityType.Number, wordText).Entries.Add(word);
 				}
 				if (OnProcessingProgress(requestID, NecnerStageValue, NecnerStageText)){
 					break;
@@ -793,7 +793,7 @@ namespace Ralrilor.Digest{
 			internal abstract void AddEntities(DigestProcessor processor);
 		}
 
-		static List<SearcherBase> NecnerSearchers = new List<SearcherBase>();
+		static List<SearcherBase> NecnerSearchers = new List<SearcherBase>{ new IP4Searcher(), new PhoneSearcher(), new DateTimeSearcher() };
 
 		void CreateParagraphs(bool addLinks){
 			doc.Paragraphs.Clear();
@@ -837,7 +837,7 @@ namespace Ralrilor.Digest{
 						doc.Words.Add(newWord);
 						if (addLinks && wrd.IsURL){
 							string text = wrd.Text;
-							RequestEntity(EntityType.Link, text.ToLowerInvariant()).Entries.Add(newWord);
+							RequestEntity(EntityType.Uri, text.ToLowerInvariant()).Entries.Add(newWord);
 						}
 					}
 					sent_num++;
@@ -888,7 +888,7 @@ namespace Ralrilor.Digest{
 				string txt = processor.doc.Text;
 				foreach(Match m in regex.Matches(txt)){
 					string text = m.Value;
-					processor.RequestEntity(EntityType.Link, text).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
+					processor.RequestEntity(EntityType.Uri, text).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
 					if (processor.OnProcessingProgress(processor.requestID, NecnerStageValue, NecnerStageText)){
 						break;
 					}
@@ -942,7 +942,7 @@ namespace Ralrilor.Digest{
 						}
 					}
 					if (isPhone){
-						processor.RequestEntity(EntityType.Phone, Normalize(text)).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
+						processor.RequestEntity(EntityType.PhoneNumber, Normalize(text)).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
 					}
 					if (processor.OnProcessingProgress(processor.requestID, NecnerStageValue, NecnerStageText)){
 						break;
@@ -1002,7 +1002,7 @@ namespace Ralrilor.Digest{
 					foreach (Match m in regex.Matches(txt)){
 						if (IsValidDate(m)){
 							string text = m.Value;
-							processor.RequestEntity(EntityType.Date, text).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
+							processor.RequestEntity(EntityType.DateTime, text).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
 							if (processor.OnProcessingProgress(processor.requestID, NecnerStageValue, NecnerStageText)){
 								return;
 							}
@@ -1012,7 +1012,7 @@ namespace Ralrilor.Digest{
 				foreach (Regex regex in new Regex[]{regexTime}){
 					foreach (Match m in regex.Matches(txt)){
 						string text = m.Value;
-						processor.RequestEntity(EntityType.Date, text).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
+						processor.RequestEntity(EntityType.DateTime, text).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
 						if (processor.OnProcessingProgress(processor.requestID, NecnerStageValue, NecnerStageText)){
 							return;
 						}
@@ -1367,7 +1367,7 @@ namespace Ralrilor.Digest{
 						return FillUserCancel(doc);
 					}
 					CreateParagraphs(
-						((uint)textProcessParams.Requisitions & (uint)ProcessRequisitions.ShowEntities) != 0
+						((uint)textProcessParams.Requisitions & (uint)Requisitions.NamedEntities) != 0
 					);
 					if (OnProcessingProgress(requestID, .3F, "Linguistic analysis.")){
 						return FillUserCancel(doc);
@@ -1378,7 +1378,7 @@ namespace Ralrilor.Digest{
 					}
 
 					List<KeywordCandidate> keywordsCandidates;
-					if (((uint)textProcessParams.Requisitions & (uint)ProcessRequisitions.FillKeywords) != 0){
+					if (((uint)textProcessParams.Requisitions & (uint)Requisitions.Keywords) != 0){
 						keywordsCandidates = WeightWords(processedWords);
 					}else{
 						keywordsCandidates = new List<KeywordCandidate>();
@@ -1400,7 +1400,7 @@ namespace Ralrilor.Digest{
 					
 					FillDigestSentences(keywords);
 
-					if (((uint)textProcessParams.Requisitions & (uint)ProcessRequisitions.ShowEntities) != 0){
+					if (((uint)textProcessParams.Requisitions & (uint)Requisitions.NamedEntities) != 0){
 						FindDecimalNumbers();
 						foreach (SearcherBase searcher in NecnerSearchers){
 							searcher.AddEntities(this);

@@ -16,6 +16,7 @@ namespace Ralrilor.Digest {
     Digest=4,
     NamedEntities=8,
     Structure=16,
+    KeywordsOnly=Keywords,
   }
   
   /// <summary>

@@ -81,7 +81,7 @@ namespace Ralrilor.Digest {
 
     private static bool NeedToSaveSourceStructure(Document document) {
       foreach (LogMessage msg in document.Warnings) {
-        if (msg.Code==WarningCodes.LargeSizeWarning) {
+        if (msg.Code==(int)WarningCodes.LargeSizeWarning) {
           return false;
         }
       }

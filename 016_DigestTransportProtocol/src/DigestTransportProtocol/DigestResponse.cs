@@ -79,6 +79,9 @@ namespace Ralrilor.Digest
             if (st.ToUpper() == DigestResponseType.SessionTerminate.ToString().ToUpper())
                 return DigestResponseType.SessionTerminate;
 
+            if (st.ToUpper() == DigestResponseType.CommonError.ToString().ToUpper())
+                return DigestResponseType.CommonError;
+
             return DigestResponseType.Unknown;
         }
                 

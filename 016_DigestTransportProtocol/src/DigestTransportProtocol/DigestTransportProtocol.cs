@@ -214,6 +214,11 @@ namespace Ralrilor.Digest
             UInt64 readBorder = aDS + (UInt64)Marshal.SizeOf(aDS) + (UInt64)Marshal.SizeOf(fl);
 
             UInt16 type = reader.ReadUInt16();
+            if (type == (UInt16)SegmentType.Autentification)
+            {
+                DigestTransportSegment.CreateSegment((SegmentType)type, reader);
+                type = reader.ReadUInt16();
+            }
             if (type != (UInt16)SegmentType.Query)
                 throw new Exception("First segment must be query segment.");
 

@@ -44,6 +44,7 @@ namespace Ralrilor.Digest
                         return segment;
                     }
                 case(SegmentType.Response):
+                case(SegmentType.Autentification):
                 {
                     QuerySegment segment = new QuerySegment(type);
                     segment.Read(br);

@@ -432,6 +432,12 @@ namespace Ralrilor.Digest
 					var langAttr = root.OwnerDocument.CreateAttribute(NameAttributeLanguage);
 					langAttr.Value = LanguagesUtilites.LanguageToXmlString(sentence.Language);
 					sentenceElem.Attributes.Append(langAttr);
+					foreach (var word in sentence.Words)
+					{
+						var wordElem = root.OwnerDocument.CreateElement(NameElementWord);
+						FillElementAttributesForFragment(wordElem, word);
+						sentenceElem.AppendChild(wordElem);
+					}
 					paragraphElem.AppendChild(sentenceElem);
 				}
 				paragraphsElem.AppendChild(paragraphElem);
