@@ -44,7 +44,7 @@ namespace Ralrilor.Digest
         {
             foreach (DigestTransportSegment segment in segments)
             {
-                if (segment is QuerySegment)
+                if (segment is QuerySegment && segment.Type == (ushort)SegmentType.Query)
                     return (QuerySegment)segment;
             }
             return null;
