@@ -44,7 +44,7 @@ namespace Ralrilor.Digest
         {
             foreach (DigestTransportSegment segment in segments)
             {
-                if (segment is QuerySegment)
+                if (segment is QuerySegment && segment.Type == (ushort)SegmentType.Query)
                     return (QuerySegment)segment;
             }
             return null;
@@ -214,6 +214,11 @@ namespace Ralrilor.Digest
             UInt64 readBorder = aDS + (UInt64)Marshal.SizeOf(aDS) + (UInt64)Marshal.SizeOf(fl);
 
             UInt16 type = reader.ReadUInt16();
+            if (type == (UInt16)SegmentType.Autentification)
+            {
+                DigestTransportSegment.CreateSegment((SegmentType)type, reader);
+                type = reader.ReadUInt16();
+            }
             if (type != (UInt16)SegmentType.Query)
                 throw new Exception("First segment must be query segment.");
 
