@@ -866,7 +866,7 @@ namespace Ralrilor.Classifier
 	/// <summary>
 	/// Class for text database with hierarchy of categories.
 	/// </summary>
-	public class TextBaseCategory : NamedNode, ITextsBase
+	public class TextBaseCategory : NamedNode, ITextsBase, IList<ITextSource>
 	{
 		/// <summary>
 		/// List of documents included in the node and the children.

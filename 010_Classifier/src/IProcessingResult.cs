@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Ralrilor.Common;
 
 namespace Ralrilor.Classifier
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Ralrilor.Common;
-using LocalizableMessageException = Ralrilor.Common.LocalizableMessageException;
+using LocalizableMessageException = Ralrilor.Classifier.LocalizableMessageException;
 
 namespace Ralrilor.Classifier
 {

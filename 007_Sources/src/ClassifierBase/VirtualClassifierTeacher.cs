@@ -37,7 +37,7 @@ namespace Ralrilor.Classifier
         #endregion
 
         #region Parse And Learn
-        protected override bool ParseAndLearn(Common.ProcessingResult processingResult, ITextSource textSource)
+        protected override bool ParseAndLearn(ProcessingResult processingResult, ITextSource textSource)
         {
             return base.ParseAndLearn(processingResult, Virtualize(textSource));
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.ComponentModel;
+using Ralrilor.Common;
 
 
 namespace Ralrilor.Classifier
@@ -52,7 +53,11 @@ namespace Ralrilor.Classifier
         ConflictedSet,
         UnsupportedLanguage,
         TextTooShort,
-        OtherError
+        OtherError,
+        Undefined,
+        EmptyText,
+        NotInitialized,
+        UncategorisedText
     }
 
     public delegate void ProgressEventHandler(object sender, ProgressEventArgs e);

@@ -37,7 +37,7 @@ namespace Ralrilor.Classifier
     }
 
     /// <summary>Пара категория-вес</summary>
-    public interface IWeightedCategory
+    public interface IWeightedCategory : ICategory
     {
         ICategory Category { get; }
         Single Weight { get; }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Ralrilor.Classifier;
+using Ralrilor.Common;
 
 namespace Ralrilor.Classifier
 {

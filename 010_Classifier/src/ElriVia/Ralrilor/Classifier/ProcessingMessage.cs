@@ -38,6 +38,19 @@ namespace Ralrilor.Classifier
             DocumentWithoutCategories,
             TextTooShort,
             OtherError,
+            NoCategory,
+            NoTextSource,
+            ParsingTextSourcesRequested,
+            ParsingTextSourceRequested,
+            UncategorisedText,
+            ParsingFailed,
+            EmptyText,
+            RequestDimensionsReduction,
+            Cancelation,
+            MSG_STOPPED,
+            LearningStageCategory,
+            ZeroLengthCategoryVector,
+            EmptyRoot,
         }
 
         /// <summary>
@@ -64,7 +77,20 @@ namespace Ralrilor.Classifier
                 "Empty category with caption '{0}'.",
                 "Document '{0}' does not belong to any category and can not be used for classifier training.",
                 "Text too short: '{0}'",
-                "Exception info: {0}"
+                "Exception info: {0}",
+                "Text base does not contain a category tree.",
+                "Text base does not contain text sources.",
+                "Parsing text sources.",
+                "Parsing text source '{0}'.",
+                "Text '{0}' does not belong to any category and is skipped.",
+                "Text '{0}' parsing failed: {1}.",
+                "Empty text '{0}'.",
+                "Reducing dimensions.",
+                "Learning canceled.",
+                "Learning stopped.",
+                "Learning category '{0}'.",
+                "Zero length vector of category '{0}'.",
+                "Root category is empty."
             };
         /// <summary>
         /// message by message id

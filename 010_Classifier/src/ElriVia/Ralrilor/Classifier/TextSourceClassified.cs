@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Ralrilor.Classifier;
-using Ralrilor.ClassifierVection;
 
 namespace Ralrilor.Classifier
 {
