@@ -405,8 +405,9 @@ namespace Ralrilor.Classifier
 					{
 						return false;
 					}
-					owner.Subcategories.Add(new NamedNode(category, false));
-					hierarchy1.Add(category);
+					NamedNode copy = new NamedNode(category, false);
+					owner.Subcategories.Add(copy);
+					hierarchy1.Add(copy);
 				}
 				return true;
 			}

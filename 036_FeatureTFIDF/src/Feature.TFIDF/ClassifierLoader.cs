@@ -69,7 +69,7 @@ namespace Ralrilor.Classifier
         static ClassifierLoader()
         {
             // path to executable files, e.g. bin/debug 
-            string path = new Uri(Assembly.GetEntryAssembly().CodeBase).LocalPath;
+            string path = new Uri((Assembly.GetEntryAssembly() ?? typeof(ClassifierLoader).Assembly).CodeBase).LocalPath;
             string dir = Path.GetDirectoryName(path);
             SetRoot(dir);
         }

@@ -394,6 +394,8 @@ namespace Ralrilor.Classifier
 
         protected virtual void Clear()
         {
+            // the classifier given out keeps the dictionary it was taught with
+            _languageStatistics = new ParseCollection(_languageStatistics.MorphoCollection.Language);
         }
     }
 }

@@ -20,12 +20,12 @@ namespace Ralrilor.Classifier
         {
             if (weightedList == null)
             {
-                new ArgumentNullException("weightedList");
+                throw new ArgumentNullException("weightedList");
             }
 
             if (cat == null)
             {
-                new ArgumentNullException("cat");
+                throw new ArgumentNullException("cat");
             }
 
             if (IsVirtual(cat))
