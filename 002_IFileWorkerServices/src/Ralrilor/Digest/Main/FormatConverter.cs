@@ -28,13 +28,13 @@ namespace Ralrilor.Digest
 			Isv738.ASCnvLib.Converter.SourceInfo source = null;
 			Isv738.ASCnvLib.Converter.ErrorInfo error = null;
 			Isv738.ASCnvLib.Converter.ConvertFilesInMemoryContainer(filename, data, "ProcessOpenXmlAsDocuments = 1"
-				, OnBeforeExtract, OnExtracted, OnConverted, ref source, ref error, filename);
+				, OnBeforeExtract, OnExtracted, OnConverted, out source, out error, filename);
 			if (error != null && error.Code > 0)
 			{
 				TextEntity textEntity = new TextEntity(source.FormatId ,filename ,ConverterName ,OCR);
 				textEntity.Errors.Add(new LogMessage((int)error.Code, ErrorAsText(filename ,error)));
 				textEntities.Add(textEntity) ;
-				LogStream.AddString(MessageCategory.ERROR, ErrorAsText(filename ,error));
+				LogStream.AddString(MessageCategory.Error, ErrorAsText(filename ,error));
 			}
             return textEntities ;
         }
@@ -64,14 +64,14 @@ namespace Ralrilor.Digest
 			TextEntity textEntity = new TextEntity(formatID, itemName ,ConverterName, OCR) ;
 			textEntity.Errors.Add(new LogMessage(5 , exception )) ;
 			textEntities.Add(textEntity);
-			LogStream.AddString(MessageCategory.ERROR, converterErrorComment + itemName + " " + exception);
+			LogStream.AddString(MessageCategory.Error, converterErrorComment + itemName + " " + exception);
 		}
 		private void AddErrorInTextEntity(string formatID, string itemName, Isv738.ASCnvLib.Converter.ErrorInfo errorInfo)
 		{
 			TextEntity textEntity = new TextEntity(formatID, itemName ,ConverterName, OCR) ;
 			textEntity.Errors.Add(new LogMessage((int)errorInfo.Code , errorInfo.Message)) ;
 			textEntities.Add(textEntity);
-			LogStream.AddString(MessageCategory.INFO, ErrorAsText(itemName, errorInfo));
+			LogStream.AddString(MessageCategory.Warning, ErrorAsText(itemName, errorInfo));
 		}
 		public Isv738.ASCnvLib.ASCnvLibDll.ProcessActions OnExtracted(string itemName,
 				Isv738.ASCnvLib.Converter.ItemInfo itemInfo, Isv738.ASCnvLib.ASCnvLibDll.DataKinds dataKind,

@@ -70,7 +70,7 @@ namespace Ralrilor.Digest
 			}
 			catch(Exception ex)
 			{
-				var mes = new LogMessage(LogMessage.Severity.Fatal, ex.ToString());
+				var mes = new LogMessage((int)ErrorCodes.InternalException, ex.ToString());
 				commonErrors.Add(mes);
 				try
 				{
@@ -142,16 +142,16 @@ namespace Ralrilor.Digest
 		{
 			switch(segment.TextSettings.TypeOfText)
 			{
-				case TextType.Plane:
+				case TextType.PLAIN:
 				{
 					var planeSegment = (PlaneTextSegment)segment;
 					var planeEntity = new TextEntity(plainFormatID, planeSegment.TextSettings.Name, planeSegment.Text, "Plane", false, -1, planeSegment.TextAsBinary.Length);
 					documents.Add(AddProcessedText(planeEntity, TextProcessParams));
 					break;
 				}
-				case TextType.File:
+				case TextType.URL:
 					break;
-				case TextType.Archive:
+				case TextType.BINARY:
 				{
 					var entities = new List<TextEntity>();
 					descriptionDone = descriptionConverting;
@@ -242,7 +242,7 @@ namespace Ralrilor.Digest
 			{
                 if (document.Text != null && document.Text.Length > maxCountSymbolsInReturnSource && (Requisitions & Requisitions.Source) != 0)
 				{
-					document.Warnings.Add(new LogMessage(LogMessage.Severity.Warning, warningBigSource));
+					document.Warnings.Add(new LogMessage((int)WarningCodes.LargeSizeWarning, warningBigSource));
 					document.Text = null;
 				}
 			}

@@ -1,5 +1,5 @@
 using System;
-using Evmenex.ASCnvLib;
+using Isv738.ASCnvLib;
 
 namespace Ralrilor.Digest
 {

@@ -2,8 +2,6 @@ using System;
 using System.Text;
 using System.IO;
 using System.Collections.Generic;
-using Evmenex.ActiveX.POI.Data;
-using Evmenex.ActiveX.POI.Data.Parsers;
 
 namespace Ralrilor.Digest
 {

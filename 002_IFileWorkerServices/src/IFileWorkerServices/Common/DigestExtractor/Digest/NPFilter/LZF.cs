@@ -30,7 +30,7 @@ namespace Ralrilor.Digest
             long outOffset = 0;
             uint flags = 0;
             long flagCount = 0;
-            string initS = @"{\rtf1\ansi\mac\deff0\deftab720{\fonttbl;}{\f0\fnil \froman \fswiss \fmodern \fscript \fdecor MS Sans SerifSymbolArialTimes New RomanCourier{\colortbl\red0\green0\blue0" + '\n' + '\r' + @"\par \pard\plain\f0\fs20\b\i\u\tab\tx";
+            string initS = @"{\rtf1\ansi\mac\deff0\deftab720{\fonttbl;}{\f0\fnil \froman \fswiss \fmodern \fscript \fdecor MS Sans SerifSymbolArialTimes New RomanCourier{\colortbl\red0\green0\blue0" + '\r' + '\n' + @"\par \pard\plain\f0\fs20\b\i\u\tab\tx";
             Array.Copy(Encoding.ASCII.GetBytes(initS), output, 207);
             outOffset = 207;
 

@@ -85,7 +85,7 @@ namespace Ralrilor.Digest
                 else
                 {
                     result = new TextEntity(resultInfo.SourceInfo, "");
-                    result.Errors.Add(new LogMessage(LogMessage.Level.Critical, ErrorAsText(filename, resultInfo.Text)));
+                    result.Errors.Add(new LogMessage((int)ErrorCodes.ConverterError, ErrorAsText(filename, resultInfo.Text)));
                     LogStream.AddString(MessageCategory.Error, ErrorAsText(filename, resultInfo.Text));
                 }
             }
@@ -93,7 +93,7 @@ namespace Ralrilor.Digest
             {
                 result = new TextEntity(FormatID, filename, ConverterName, OCR);
                 LogStream.AddString(MessageCategory.Error, e.ToString());
-                result.Errors.Add(new LogMessage(LogMessage.Level.Critical, e.ToString()));
+                result.Errors.Add(new LogMessage((int)ErrorCodes.ConverterError, e.ToString()));
             }
             return result;
         }

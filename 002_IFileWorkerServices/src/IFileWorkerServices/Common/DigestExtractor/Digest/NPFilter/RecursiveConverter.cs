@@ -75,12 +75,12 @@ namespace Ralrilor.Digest
                     }
                     else
                     {
-                        TextEntity error = new TextEntity("", entity.Name, null, PDFConverter.FormatID, entity.Data.Length);
-                        error.Errors.Add(new LogMessage(LogMessage.Level.Fatal, messageOCRNotEnable));
+                        TextEntity error = new TextEntity(PDFConverter.FormatID, entity.Name, null, "", entity.Data.Length);
+                        error.Errors.Add(new LogMessage((int)ErrorCodes.OcrUsedError, messageOCRNotEnable));
                         textEntities.Add(error);
                     }
                 }
-                else if (Converters.PDFEnable && Converters.OCREnable && Formats.IsTiff(entity.Name, entity.Data) && converterSelection != TextProcessParams.OcrConverterSelectionParams.VECTOR)
+                else if (Converters.PDFEnable && Converters.OCREnable && Formats.IsTiff(entity.Name, entity.Data) && converterSelection != TextProcessParams.OcrConverterSelectionParams.VectorOnly)
                 {
                     PDFConverter converter = new OCRPDFConverter(Converters.OCRInput, Converters.OCROutput, Converters.OCRError, Converters.WaitingForStartTime, Converters.AutoDeletingTime);
                     TextEntity result = converter.Convert(entity.Name, entity.Data);
@@ -102,7 +102,7 @@ namespace Ralrilor.Digest
 
         public PDFConverter CreatePDFConverter()
         {
-            if (converterSelection == TextProcessParams.OcrConverterSelectionParams.OCR)
+            if (converterSelection == TextProcessParams.OcrConverterSelectionParams.OCROnly)
             {
                 if (Converters.OCREnable)
                 {
@@ -113,7 +113,7 @@ namespace Ralrilor.Digest
                     return null;
                 }
             }
-            else if (converterSelection == TextProcessParams.OcrConverterSelectionParams.USE_OCR_WHEN_VECTOR_CANT_EXTRACT_DATA)
+            else if (converterSelection == TextProcessParams.OcrConverterSelectionParams.PreferOCR)
             {
                 if (Converters.OCREnable)
                 {
@@ -132,7 +132,7 @@ namespace Ralrilor.Digest
 
         private bool MustOCR()
         {
-            return (Converters.OCREnable & (converterSelection == TextProcessParams.OcrConverterSelectionParams.OCR | converterSelection == TextProcessParams.OcrConverterSelectionParams.USE_OCR_WHEN_VECTOR_CANT_EXTRACT_DATA));
+            return (Converters.OCREnable & (converterSelection == TextProcessParams.OcrConverterSelectionParams.OCROnly | converterSelection == TextProcessParams.OcrConverterSelectionParams.PreferOCR));
         }
 
         public override void Stop()

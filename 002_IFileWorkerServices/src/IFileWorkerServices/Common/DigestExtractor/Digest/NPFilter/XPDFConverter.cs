@@ -37,6 +37,8 @@ namespace Ralrilor.Digest
             if (_exeDir == null)
                 _exeDir = Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetEntryAssembly().CodeBase).LocalPath);
             _xpdfExeFile = Path.Combine(Path.Combine(_exeDir, "XPDF"), "pdftotext.exe");
+            if (!File.Exists(_xpdfExeFile))
+                _xpdfExeFile = "pdftotext";     // the same program from the PATH (poppler-utils)
 
             CreateFolders();
         }

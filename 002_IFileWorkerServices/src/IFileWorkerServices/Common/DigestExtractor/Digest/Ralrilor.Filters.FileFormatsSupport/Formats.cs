@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Evmenex.ASCnvLib;
+using Isv738.ASCnvLib;
 
 namespace Ralrilor.Digest
 {

@@ -55,12 +55,12 @@ namespace Ralrilor.Digest
 			RemoveSameErrors(result.Errors);
 			if (HaveDocsErrors(result))
 			{
-				var docErrorDescr = new LogMessage(LogMessage.Severity.Error, "Some documents have errors.");
+				var docErrorDescr = new LogMessage((int)WarningCodes.CommonError, "Some documents have errors.");
 				result.Warnings.Add(docErrorDescr);
 			}
 			if (HaveDocsWarnings(result))
 			{
-				var docWarningDescr = new LogMessage(LogMessage.Severity.Debug, "Some documents have warnings.");
+				var docWarningDescr = new LogMessage((int)WarningCodes.CommonWarning, "Some documents have warnings.");
 				result.Warnings.Add(docWarningDescr);
 			}
 			return result;

@@ -132,6 +132,8 @@ namespace Ralrilor.Digest
 
 		    if (controlHolder != null)
 				controlHolder.Invoke(method, new []{args});
+			else
+				method.DynamicInvoke(args);
 		}
 
 		private void OnProcessingProgressAsync(DigestProgressArgs args)
