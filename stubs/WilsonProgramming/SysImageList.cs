@@ -11,7 +11,7 @@ namespace WilsonProgramming
 {
     public class SysImageList
     {
-        private static readonly List<Icon> _icons = new List<Icon>();
+        private static readonly List<System.Drawing.Icon> _icons = new List<System.Drawing.Icon>();
         private static readonly Dictionary<string, int> _indexes = new Dictionary<string, int>();
 
         private int _size;
@@ -47,12 +47,12 @@ namespace WilsonProgramming
                 int index;
                 if (forceLoadFromDisk || !_indexes.TryGetValue(key, out index))
                 {
-                    Icon icon = SystemIcons.Application;
+                    System.Drawing.Icon icon = SystemIcons.Application;
                     if (File.Exists(fileName))
                     {
                         try
                         {
-                            icon = Icon.ExtractAssociatedIcon(fileName) ?? icon;
+                            icon = System.Drawing.Icon.ExtractAssociatedIcon(fileName) ?? icon;
                         }
                         catch (ArgumentException)
                         {
@@ -66,11 +66,11 @@ namespace WilsonProgramming
             }
         }
 
-        public Icon Icon(int index)
+        public System.Drawing.Icon Icon(int index)
         {
             lock (_icons)
             {
-                return new Icon(_icons[index], _size, _size);
+                return new System.Drawing.Icon(_icons[index], _size, _size);
             }
         }
     }

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using Ralrilor.Common;
 
 namespace Iveonik.Hubble
 {
@@ -55,7 +57,15 @@ namespace Iveonik.Hubble
         public override void InitializeExtractors()
         {
             PassiveExtractor = new FileSystemPassiveExtractor(DataProvider, _connection);
-            ActiveExtractor = new FileSystemActiveExtractor(DataProvider, new DirectoryWatch(_connection, true, true));
+            try
+            {
+                ActiveExtractor = new FileSystemActiveExtractor(DataProvider, new DirectoryWatch(_connection, true, true));
+            }
+            catch (Exception ex)
+            {
+                // the folder tree can't be watched here (unreadable folders, no more watches): no active extractor
+                LoggerBase.Instance.AddRecord(ex);
+            }
         }
 
         public override void DisableExtractors(bool all)

@@ -23,7 +23,7 @@ namespace Iveonik.Hubble
 		}
 		void InitializeConvertor()
 		{
-			_converter = new RecursiveConverter(TextProcessParams.OcrConverterSelectionParams.UseBest, true);
+			_converter = new RecursiveConverter(TextProcessParams.OcrConverterSelectionParams.PreferVector, true);
 			XPDFConverter.SetApplicationExeDirectory(IOSync.ExeDirectory);
 		}
 		private IList<TextEntity> GetTextFromStrorage(byte[] data)
@@ -33,7 +33,7 @@ namespace Iveonik.Hubble
 			{
 				if (_converter == null)
 				{
-					_converter = new RecursiveConverter(TextProcessParams.OcrConverterSelectionParams.UseBest, true);
+					_converter = new RecursiveConverter(TextProcessParams.OcrConverterSelectionParams.PreferVector, true);
 					XPDFConverter.SetApplicationExeDirectory(IOSync.ExeDirectory);
 				}
 				try

@@ -115,7 +115,7 @@ namespace Iveonik.Hubble
 									ref maxCompLen, ref VolFlags, FSName,
 									(uint)FSName.Capacity);
 			}
-			catch (DllNotFoundException) { } // no kernel32 on this machine: no volume serial
+			catch (TypeLoadException) { } // no kernel32 GetVolumeInformation on this machine: no volume serial
 			return serNum;
 		}
 		public static string GetStorageUri(string fileName)
