@@ -37,6 +37,7 @@ namespace Iveonik.Hubble
         private SQLiteProcessor()
         {
             ConnectAndOpenDatabase();
+            CreateTables();
             SetSynchronizationMode(System.Data.SQLite.SynchronizationModes.Off);
             SetJournalMode(SQLiteJournalModeEnum.Persist);
         }
@@ -141,6 +142,17 @@ namespace Iveonik.Hubble
         {
             sql_con = new SQLiteConnection("Data Source=" + IOSync.DataBasePath + ";Pooling=true");
             sql_con.Open();
+        }
+
+        /// <summary>
+        /// Create the tables of the statements when the database is new
+        /// </summary>
+        private void CreateTables()
+        {
+            ExecuteSqlNonQuery("CREATE TABLE IF NOT EXISTS Doc (ID INTEGER PRIMARY KEY, hash INTEGER, uri TEXT, creationTime DATETIME, lastWriteTime DATETIME, size TEXT, culture TEXT, digest BLOB, DisplayUri TEXT, Source TEXT)");
+            ExecuteSqlNonQuery("CREATE INDEX IF NOT EXISTS Doc_hash ON Doc (hash)");
+            ExecuteSqlNonQuery("CREATE TABLE IF NOT EXISTS Cat (ID INTEGER PRIMARY KEY, Cat TEXT UNIQUE)");
+            ExecuteSqlNonQuery("CREATE TABLE IF NOT EXISTS Doc_Cat (Doc INTEGER, Cat INTEGER)");
         }
 
         private void ReconnectDatabase()
