@@ -113,7 +113,7 @@ namespace Ralrilor.Digest
             CultureInfo language = ame.Options.CultureInfo;
 
             foreach (LanguageInfo li in _Infos)
-                if (li.Language == language)
+                if (li.Language.Equals(language))
                 {
                     li.MorphoEngines.Add(ame);
                     return;
@@ -162,6 +162,12 @@ namespace Ralrilor.Digest
         /// <param name="path">Path to folder with plugins</param>
         public void AppendFrom(string path)
         {
+            // plugin's own dependencies lie beside it
+            AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs args)
+            {
+                string file = Path.Combine(path, new AssemblyName(args.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFile(file) : null;
+            };
             List<object> plugins = PluginFinder.GetPlugins(path);
             foreach (string plugin in plugins)
             {

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using Ralrilor.Digest;
+using Ralrilor.NaturalTextParsing;
+
+namespace Caltetec.MorphData
+{
+    /// <summary>
+    /// Example of the NLP libraries: writes the language data of the Morph folder from plain texts.
+    /// Sources/xx/ holds one language (xx is its two-letter code): alphabet.txt (its letters),
+    /// stopwords.txt (one word a line) and text.txt (a sample of the language).
+    /// For each language it writes xx.qwa (language detection), xx.swt (stop words) and
+    /// xx.wft (frequencies of base forms, as the morphology plug-ins of the Morph folder give them).
+    /// </summary>
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            if (args.Length != 2)
+            {
+                Console.Error.WriteLine("Usage: MorphData.exe <sources folder> <Morph folder>");
+                return 1;
+            }
+            string sources = args[0];
+            string morph = Path.GetFullPath(args[1]);
+
+            MorphoLoader.Instance.AppendFrom(morph);
+            foreach (string dir in Directory.GetDirectories(sources))
+            {
+                CultureInfo language = new AdvancedCultureInfo(Path.GetFileName(dir));
+                string name = Path.Combine(morph, LanguagesUtilites.LanguageToXmlString(language));
+                string text = File.ReadAllText(Path.Combine(dir, "text.txt"));
+
+                WriteQwa(language, File.ReadAllText(Path.Combine(dir, "alphabet.txt")), text, name + ".qwa");
+                new StopWordsTable(language, ReadLines(Path.Combine(dir, "stopwords.txt"))).Store(name + ".swt");
+                WriteFrequencies(language, text, name + ".wft");
+                Console.WriteLine("{0}: {1}.qwa, .swt, .wft", language.Name, name);
+            }
+            return 0;
+        }
+
+        static void WriteQwa(CultureInfo language, string alphabet, string text, string file)
+        {
+            QwaHolder holder = new QwaHolder(language.TwoLetterISOLanguageName);
+            holder.Symbols = alphabet.Trim().ToUpperInvariant();
+            holder.Words.AddRange(Qwa.LeaveBestStrings(Qwa.TextToWords(text), Qwa.LeaveBestWordsNumber));
+            holder.Store(file);
+        }
+
+        static void WriteFrequencies(CultureInfo language, string text, string file)
+        {
+            AbstractMorphoEngine engine = MorphoLoader.Instance.GetBetterFor(language);
+            FrequencyTable table = new FrequencyTable();
+            table.Language = language;
+            int count = 0;
+            foreach (string word in Qwa.TextToWords(text))
+            {
+                string baseForm = engine.GetBaseForm(word);
+                float old;
+                table.Words.TryGetValue(baseForm, out old);
+                table.Words[baseForm] = old + 1;
+                count++;
+            }
+            foreach (string baseForm in new List<string>(table.Words.Keys))
+                table.Words[baseForm] /= count;
+            table.Save(file);
+        }
+
+        static IEnumerable<string> ReadLines(string file)
+        {
+            List<string> result = new List<string>();
+            foreach (string line in File.ReadAllLines(file))
+                if (line.Trim().Length > 0)
+                    result.Add(line.Trim());
+            return result;
+        }
+    }
+}
