@@ -993,7 +993,7 @@ namespace Ralrilor.Digest{
 			}
 
 			static private Regex regexTime = 
-				new Regex(@"(?<=\s|^)\b(?:(?<TwelveHour>(?<Hour>(?:1[012]|\d))\:(?<Minutes>[012345]\d)(?:\:  (?<Seconds>(?:\d{4}|\d{2}))  (?:\.     (?<MSeconds>\d+)  )?)?\s?(?<DayPart>(?:am|pm)))  |(?<TwentyFourHour>(?<Hour>(?:2[0123]|[01]?\d))\:(?<Minutes>[012345]\d)(?:\:  (?<Seconds>(?:\d{4}|\d{2}))  (?:\.     (?<MSeconds>\d+)  )?)?)(?=\b)",
+				new Regex(@"(?<=\s|^)\b(?:(?<TwelveHour>(?<Hour>(?:1[012]|\d))\:(?<Minutes>[012345]\d)(?:\:  (?<Seconds>(?:\d{4}|\d{2}))  (?:\.     (?<MSeconds>\d+)  )?)?\s?(?<DayPart>(?:am|pm)))  |(?<TwentyFourHour>(?<Hour>(?:2[0123]|[01]?\d))\:(?<Minutes>[012345]\d)(?:\:  (?<Seconds>(?:\d{4}|\d{2}))  (?:\.     (?<MSeconds>\d+)  )?)?))(?=\b)",
 				RegexOptions.CultureInvariant | RegexOptions.Compiled | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
 
 			internal override void AddEntities(DigestProcessor processor){
