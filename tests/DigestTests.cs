@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using System.Xml;
 using Ralrilor.Digest;
@@ -8,6 +9,151 @@ using Xunit;
 
 namespace Caltetec.Tests
 {
+    public class DigestProcessorTests
+    {
+        internal const string English =
+            "Solar power is growing fast across Europe. Every year more homes install solar panels on their roofs, and solar power now covers a large share of the electricity demand on sunny days. The price of solar panels fell by 80 percent during the last decade.\r\n\r\n" +
+            "Grid operators must balance solar power with storage. Battery storage keeps the electricity produced at noon for the evening hours. Large battery storage plants were built near Berlin and Madrid, and new battery storage projects start every month.\r\n\r\n" +
+            "The European energy agency published its report on 12/03/2021. You can read it at http://www.energy-agency.example.org/report. For questions call the press office at +49 30 1234 5678 before 10:30 am. The agency's data server runs at 192.168.10.25 and serves the storage statistics.\r\n\r\n" +
+            "Experts expect that solar power and battery storage together will cover half of the electricity demand by 2040. Electricity prices may fall when solar panels and battery storage become cheaper.";
+
+        internal static Document Digest(string text, Requisitions requisitions, int keywords, int sentences)
+        {
+            return new DigestProcessor().ProcessText("test", text, new TextProcessParams(requisitions, keywords, sentences));
+        }
+
+        private static List<string> Texts(Document document, EntityType type)
+        {
+            return document.GetEntities(type).ConvertAll(delegate(Entity e) { return e.Text.ToLowerInvariant(); });
+        }
+
+        [Fact]
+        public void EnglishArticleGivesKeywordsKeySentencesAndEntities()
+        {
+            Document document = Digest(English, Document.AllRequisitions, 10, 3);
+
+            Assert.Empty(document.Errors);
+            Assert.Equal("en", document.MostPopularLanguage.TwoLetterISOLanguageName);
+            List<string> keywords = Texts(document, EntityType.Keyword);
+            Assert.Contains("battery storage", keywords);
+            Assert.Contains("solar power", keywords);
+            Assert.Contains("electricity", keywords);
+            Assert.DoesNotContain("the", keywords);
+            Assert.Equal(3, document.Digest.Sentences.Count);
+            Assert.Contains("Electricity prices may fall when solar panels and battery storage become cheaper.", document.Digest.Sentences.ConvertAll(delegate(ITextSource t) { return t.Text; }));
+            List<string> uris = Texts(document, EntityType.Uri);
+            Assert.Contains("http://www.energy-agency.example.org/report", uris);
+            Assert.Contains("192.168.10.25", uris);
+            Assert.Equal(new List<string> { "+49301 234-56-78" }, Texts(document, EntityType.PhoneNumber));
+            Assert.Equal(new List<string> { "10:30 am", "12/03/2021" }, Texts(document, EntityType.DateTime));
+            Assert.Contains("2040", Texts(document, EntityType.Number));
+        }
+
+        [Fact]
+        public void GermanTextIsDigestedInGermanAndLanguagesAreListed()
+        {
+            string german = "Die Sonnenenergie wächst in Deutschland sehr schnell. Jedes Jahr installieren mehr Familien Solaranlagen auf ihren Dächern. " +
+                "Die Solaranlagen liefern an sonnigen Tagen einen großen Teil des Stroms. Die Netzbetreiber müssen den Strom aus den Solaranlagen mit Speichern ausgleichen. " +
+                "Große Speicher halten den Strom vom Mittag für den Abend bereit. In vielen Städten werden neue Speicher gebaut.";
+            Document document = Digest(german, Document.AllRequisitions, 10, 2);
+
+            Assert.Equal("de", document.MostPopularLanguage.TwoLetterISOLanguageName);
+            List<string> keywords = Texts(document, EntityType.Keyword);
+            Assert.Contains("solaranlagen", keywords);
+            Assert.Contains("speicher", keywords);
+            List<string> languages = DigestProcessor.GetSupportedLanguages().ConvertAll(delegate(CultureInfo c) { return c.TwoLetterISOLanguageName; });
+            Assert.Subset(new HashSet<string>(languages), new HashSet<string> { "en", "de", "ru" });
+        }
+
+        [Fact]
+        public void TooShortTextGivesNoKeywordsAndWarns()
+        {
+            Document document = Digest("Short note.", Document.AllRequisitions, 10, 3);
+
+            Assert.Empty(document.Errors);
+            Assert.Empty(document.GetEntities(EntityType.Keyword));
+            Assert.Equal("Short note.", document.Digest.Sentences[0].Text);
+            List<int> codes = document.Warnings.ConvertAll(delegate(LogMessage m) { return m.Code; });
+            Assert.Equal(new List<int> { 2, 5, 6 }, codes);
+        }
+
+        [Fact]
+        public void KeywordsNeedThreeOccurrencesAndStopAtTheAskedNumber()
+        {
+            Document two = Digest(English, Requisitions.Keywords, 2, 0);
+            Assert.Equal(2, two.GetEntities(EntityType.Keyword).Count);
+            Assert.Empty(two.GetEntities(EntityType.Number));
+
+            // "grid" and "decade" occur once: never keywords, however many are asked for
+            List<string> all = Texts(Digest(English, Requisitions.Keywords, 50, 0), EntityType.Keyword);
+            Assert.DoesNotContain("grid", all);
+            Assert.DoesNotContain("decade", all);
+        }
+
+        [Fact]
+        public void DigestSkipsRepeatedAndNumberedSentences()
+        {
+            string text = "Battery storage keeps power for the night hours. Battery storage keeps power for the night hours. " +
+                "1. Battery storage 2. battery storage 3. battery storage list. Cheap battery storage helps every home with its solar roof.";
+            Document document = Digest(text, Requisitions.Keywords | Requisitions.Digest, 10, 2);
+
+            List<string> digest = document.Digest.Sentences.ConvertAll(delegate(ITextSource t) { return t.Text; });
+            Assert.Equal(new List<string> { "Battery storage keeps power for the night hours.", "Cheap battery storage helps every home with its solar roof." }, digest);
+
+            // A digest as long as the text keeps every sentence in order
+            Document whole = Digest("One two three four five six. Seven eight nine ten eleven twelve.", Requisitions.Digest, 10, 5);
+            Assert.Equal(2, whole.Digest.Sentences.Count);
+        }
+
+        [Fact]
+        public void EntityFindersRejectWhatOnlyLooksLikeDatesAndPhones()
+        {
+            Document document = Digest("Order 13/14/2020 was sent at 25:99 to room 12-3 and the call went to (812) 555 0199 on 31.12.2020.",
+                Requisitions.NamedEntities, 10, 0);
+
+            Assert.Equal(new List<string> { "31.12.2020" }, Texts(document, EntityType.DateTime));
+            Assert.Single(document.GetEntities(EntityType.PhoneNumber));
+        }
+    }
+
+    public class DigestXmlTests
+    {
+        [Fact]
+        public void DocumentAndResultRoundTripThroughXml()
+        {
+            Document document = DigestProcessorTests.Digest(DigestProcessorTests.English, Document.AllRequisitions, 10, 3);
+            string xml = document.ToXmlString();
+
+            Document read = new Document(xml);
+            Assert.Equal(xml, read.ToXmlString());
+            Assert.Equal(document.Words.Count, read.Words.Count);
+            Assert.Equal(document.Sentences[2].Words[1].Text, read.Sentences[2].Words[1].Text);
+            Assert.Equal(document.Entities.Count, read.Entities.Count);
+            Assert.Equal("en", read.MostPopularLanguage.TwoLetterISOLanguageName);
+
+            TextProcessingResult result = new TextProcessingResult(new List<string> { "a.txt" }, new TextProcessParams(Document.AllRequisitions, 10, 3));
+            result.Documents.Add(document);
+            string resultXml = result.ToXMLString();
+            TextProcessingResult readResult = new TextProcessingResult(resultXml);
+            Assert.Equal(resultXml, readResult.ToXMLString());
+            Assert.Equal("a.txt", readResult.Files[0]);
+        }
+
+        [Fact]
+        public void LargeSourceIsNotSavedInResult()
+        {
+            Document document = new Document();
+            document.Text = "Some source text.";
+            document.Warnings.Add(new LogMessage((int)WarningCodes.LargeSizeWarning, "large"));
+            TextProcessingResult result = new TextProcessingResult(new List<string>(), new TextProcessParams(Document.AllRequisitions));
+            result.Documents.Add(document);
+
+            TextProcessingResult read = new TextProcessingResult(result.ToXMLString());
+            Assert.Equal("", read.Documents[0].Text);
+            Assert.Throws<IOException>(() => new TextProcessingResult("<RalrilorDigest MinVer=\"2\"/>"));
+        }
+    }
+
     public class DigestTransportTests
     {
         private static byte[] Frame(DigestResponse response)
