@@ -128,11 +128,12 @@ namespace Caltetec.Tests
             Assert.Equal("PDF", pdf.SourceInfo.TypeID);
             Assert.Equal("Hello PDF world", pdf.Text.Trim());
 
-            List<TextEntity> zipped = Convert("e.zip", Zip("in/x.txt", Utf8("zipped text"), "y.htm", Utf8("<b>bold</b> words")));
-            Assert.Equal(2, zipped.Count);
-            Assert.Equal("e.zip/in/x.txt".Replace('/', Path.DirectorySeparatorChar), zipped[0].Name.Replace('/', Path.DirectorySeparatorChar));
+            List<TextEntity> zipped = Convert("e.zip", Zip("in/x.txt", Utf8("zipped text"), "y.htm", Utf8("<b>bold</b> words"), "z.bin", new byte[] { 1, 0, 2, 0, 0 }));
+            Assert.Equal(3, zipped.Count);
+            Assert.Equal(Path.Combine("e.zip", "in/x.txt"), zipped[0].Name);
             Assert.Equal("zipped text", zipped[0].Text.Trim());
             Assert.Equal("bold words", zipped[1].Text.Trim());
+            Assert.True(zipped[2].HaveErrors());
 
             List<TextEntity> mail = Convert("f.msg", Msg(HtmlRtf, "note.txt", Utf8("attached note")));
             Assert.Equal(2, mail.Count);
