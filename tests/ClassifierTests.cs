@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Ralrilor.Classifier;
+using Xunit;
+
+namespace Caltetec.Tests
+{
+    public class ClassifierTests
+    {
+        private static readonly CultureInfo En = new CultureInfo("en");
+
+        private const string SportText = "The coach said the team played a hard match and the players scored a late goal in the stadium.";
+        private const string CookingText = "Bake the cake in the oven with flour, butter and eggs, then serve it with cream.";
+        private const string ComputersText = "This laptop has a fast processor, more memory and a large disk and screen.";
+        private const string ProgrammingText = "The compiler found an error in the source code of a class method and the function tests.";
+
+        /// <summary>samples/classifier of the repository: one folder a language, one folder a category</summary>
+        private static string SamplesDir(string lang)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "samples", "classifier")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            return Path.Combine(dir, "samples", "classifier", lang);
+        }
+
+        private static string NameGuid(string path)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(path))).ToString();
+            }
+        }
+
+        private static void AddTexts(TextBaseCategory node, string dir, CultureInfo lang, string path)
+        {
+            foreach (string file in Directory.GetFiles(dir, "*.txt"))
+            {
+                ((ICollection<ITextSource>)node).Add(new TextSourceLoadOnCreate(path + "/" + Path.GetFileName(file), File.ReadAllText(file), lang));
+            }
+            foreach (string sub in Directory.GetDirectories(dir))
+            {
+                string subPath = path + "/" + Path.GetFileName(sub);
+                TextBaseCategoryChild child = new TextBaseCategoryChild(lang, Path.GetFileName(sub), NameGuid(subPath));
+                ((ICollection<ICategory>)node).Add(child);
+                AddTexts(child, sub, lang, subPath);
+            }
+        }
+
+        private static TextBaseCategoryRoot TextBase(string lang, string rootName)
+        {
+            CultureInfo ci = new CultureInfo(lang);
+            TextBaseCategoryRoot root = new TextBaseCategoryRoot(ci, "Categories", NameGuid(rootName));
+            AddTexts(root, SamplesDir(lang), ci, "");
+            return root;
+        }
+
+        private static IClassifier Learn(IClassifierTeacher teacher, ITextsBase textBase)
+        {
+            IClassifier classifier;
+            IProcessingResult result = teacher.Learn(textBase, new string[0], out classifier);
+            Assert.Empty(result.Errors);
+            Assert.NotNull(classifier);
+            return classifier;
+        }
+
+        /// <summary>Path of the deepest detected category that weighs most</summary>
+        private static string Best(ISingleProcessedData data)
+        {
+            IWeightedCategory best = data.WeightedCategories.Where(w => w.IsDetected)
+                .OrderByDescending(w => CategoryGeneral.GetLevel(w.Category)).ThenByDescending(w => w.Weight).FirstOrDefault();
+            return best == null ? null : CategoryGeneral.GetFullPath(best.Category, "/", En);
+        }
+
+        private static IClassifier Reload(IClassifier classifier)
+        {
+            MemoryStream stream = new MemoryStream();
+            classifier.Save(stream);
+            stream.Position = 0;
+            return PrTFIDFClassifierCreator.Instance.Create(stream);
+        }
+
+        [Fact]
+        public void TeachClassifySaveLoadClassify()
+        {
+            IClassifier classifier = Learn(PrTFIDFClassifierCreator.Instance.CreateTeacher(En), TextBase("en", ""));
+            IClassifier loaded = Reload(classifier);
+            foreach (IClassifier c in new[] { classifier, loaded })
+            {
+                Assert.Equal("Sport", Best(c.Classificate(SportText)));
+                Assert.Equal("Cooking", Best(c.Classificate(CookingText)));
+                Assert.Equal("Computers", Best(c.Classificate(ComputersText)));
+                Assert.Equal("Computers/Programming", Best(c.Classificate(ProgrammingText)));
+            }
+            Assert.Equal(ProblemType.EmptyText, loaded.Classificate("").ProblemType);
+        }
+
+        [Fact]
+        public void SecondLearnOfOneTeacherLeavesTheFirstClassifierAlone()
+        {
+            IClassifierTeacher teacher = PrTFIDFClassifierCreator.Instance.CreateTeacher(En);
+            IClassifier first = Learn(teacher, TextBase("en", ""));
+            TextBaseCategoryRoot other = new TextBaseCategoryRoot(En, "Other", NameGuid("other"));
+            TextBaseCategoryChild news = new TextBaseCategoryChild(En, "News", NameGuid("/News"));
+            ((ICollection<ICategory>)other).Add(news);
+            ((ICollection<ITextSource>)news).Add(new TextSourceLoadOnCreate("n1", "election news today, the election minister spoke", En));
+            ((ICollection<ITextSource>)news).Add(new TextSourceLoadOnCreate("n2", "news of the election and the minister", En));
+            Learn(teacher, other);
+
+            Assert.Equal(ProblemType.EmptyText, first.Classificate("election minister").ProblemType);
+            IClassifier loaded = Reload(first);
+            Assert.Equal("Sport", Best(loaded.Classificate(SportText)));
+            Assert.Equal("Cooking", Best(loaded.Classificate(CookingText)));
+        }
+
+        [Fact]
+        public void RareWordsAreDroppedFromTheDictionary()
+        {
+            IClassifier classifier = Learn(PrTFIDFClassifierCreator.Instance.CreateTeacher(En), TextBase("en", ""));
+            // "striker" is in one text of Sport only, "stadium" in two
+            Assert.Equal(ProblemType.EmptyText, classifier.Classificate("striker").ProblemType);
+            Assert.Equal("Sport", Best(classifier.Classificate("stadium")));
+        }
+
+        [Fact]
+        public void MultilingualClassifierMergesTreesOfOneRoot()
+        {
+            CultureInfo de = new CultureInfo("de");
+            IClassifier en = Learn(PrTFIDFClassifierCreator.Instance.CreateTeacher(En), TextBase("en", ""));
+            TextBaseCategoryRoot deBase = TextBase("de", "");
+            TextBaseCategoryChild travel = new TextBaseCategoryChild(de, "Reisen", NameGuid("/Travel"));
+            TextBaseCategoryChild trains = new TextBaseCategoryChild(de, "Bahn", NameGuid("/Travel/Trains"));
+            ((ICollection<ICategory>)deBase).Add(travel);
+            ((ICollection<ICategory>)travel).Add(trains);
+            ((ICollection<ITextSource>)trains).Add(new TextSourceLoadOnCreate("t1", "Der Zug fährt vom Bahnhof ab, der Zug hat Verspätung.", de));
+            ((ICollection<ITextSource>)trains).Add(new TextSourceLoadOnCreate("t2", "Am Bahnhof wartet der Zug auf die Reisenden.", de));
+            IClassifier deClassifier = Learn(PrTFIDFClassifierCreator.Instance.CreateTeacher(de), deBase);
+
+            MultilingualClassifier mcl = new MultilingualClassifier("test");
+            mcl[En] = en;
+            mcl[de] = deClassifier;
+            List<string> merged = ((ICollection<ICategory>)CategoryGeneral.Hierarchy(mcl.Categories.Root)).Select(c => c.Name).ToList();
+            Assert.Contains(NameGuid("/Travel/Trains"), merged);
+            Assert.Contains(NameGuid("/Computers/Programming"), merged);
+            Assert.Equal(merged.Count, merged.Distinct().Count());
+            Assert.Equal(6, CategoryGeneral.Hierarchy(deClassifier.Categories.Root).Count);
+            Assert.Equal(4, CategoryGeneral.Hierarchy(en.Categories.Root).Count);
+
+            IClassifier otherRoot = Learn(PrTFIDFClassifierCreator.Instance.CreateTeacher(En), TextBase("en", "another root"));
+            Assert.Throws<ArgumentException>(() => mcl[new CultureInfo("en")] = otherRoot);
+        }
+    }
+}
