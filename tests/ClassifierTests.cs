@@ -19,15 +19,21 @@ namespace Caltetec.Tests
         private const string ComputersText = "This laptop has a fast processor, more memory and a large disk and screen.";
         private const string ProgrammingText = "The compiler found an error in the source code of a class method and the function tests.";
 
-        /// <summary>samples/classifier of the repository: one folder a language, one folder a category</summary>
+        public ClassifierTests()
+        {
+            // the app's order: morphology first, then the classifier creator takes its languages
+            Assert.NotNull(ClassifierLoader.Instance);
+        }
+
+        /// <summary>The sample texts the MorphData example teaches the Morph folder's classifiers on</summary>
         private static string SamplesDir(string lang)
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "samples", "classifier")))
+            while (!Directory.Exists(Path.Combine(dir, "examples", "MorphData")))
             {
                 dir = Path.GetDirectoryName(dir);
             }
-            return Path.Combine(dir, "samples", "classifier", lang);
+            return Path.Combine(dir, "examples", "MorphData", "Sources", lang, "Categories");
         }
 
         private static string NameGuid(string path)
@@ -70,12 +76,12 @@ namespace Caltetec.Tests
             return classifier;
         }
 
-        /// <summary>Path of the deepest detected category that weighs most</summary>
+        /// <summary>Id of the deepest detected category that weighs most</summary>
         private static string Best(ISingleProcessedData data)
         {
             IWeightedCategory best = data.WeightedCategories.Where(w => w.IsDetected)
                 .OrderByDescending(w => CategoryGeneral.GetLevel(w.Category)).ThenByDescending(w => w.Weight).FirstOrDefault();
-            return best == null ? null : CategoryGeneral.GetFullPath(best.Category, "/", En);
+            return best == null ? null : best.Category.Name;
         }
 
         private static IClassifier Reload(IClassifier classifier)
@@ -90,14 +96,18 @@ namespace Caltetec.Tests
         public void TeachClassifySaveLoadClassify()
         {
             IClassifier classifier = Learn(PrTFIDFClassifierCreator.Instance.CreateTeacher(En), TextBase("en", ""));
-            IClassifier loaded = Reload(classifier);
+            // the Morph folder beside the tests holds the classifiers the MorphData example taught and saved
+            IClassifier loaded = ClassifierLoader.Classifier;
             foreach (IClassifier c in new[] { classifier, loaded })
             {
-                Assert.Equal("Sport", Best(c.Classificate(SportText)));
-                Assert.Equal("Cooking", Best(c.Classificate(CookingText)));
-                Assert.Equal("Computers", Best(c.Classificate(ComputersText)));
-                Assert.Equal("Computers/Programming", Best(c.Classificate(ProgrammingText)));
+                Assert.Equal(NameGuid("/Sport"), Best(c.Classificate(SportText)));
+                Assert.Equal(NameGuid("/Cooking"), Best(c.Classificate(CookingText)));
+                Assert.Equal(NameGuid("/Computers"), Best(c.Classificate(ComputersText)));
+                Assert.Equal(NameGuid("/Computers/Programming"), Best(c.Classificate(ProgrammingText)));
             }
+            Assert.Equal(NameGuid("/Cooking"), Best(loaded.Classificate("Den Kuchen mit Mehl, Butter und Eiern im Ofen backen und mit Sahne servieren.")));
+            Assert.Equal(NameGuid("/Sport"), Best(loaded.Classificate("Тренер сказал, что игроки команды забили гол в трудном матче.")));
+            Assert.Equal(ProblemType.UnsupportedLanguage, loaded.Classificate("Η ομάδα κέρδισε τον αγώνα με ένα γκολ στο γήπεδο.").ProblemType);
             Assert.Equal(ProblemType.EmptyText, loaded.Classificate("").ProblemType);
         }
 
@@ -115,8 +125,8 @@ namespace Caltetec.Tests
 
             Assert.Equal(ProblemType.EmptyText, first.Classificate("election minister").ProblemType);
             IClassifier loaded = Reload(first);
-            Assert.Equal("Sport", Best(loaded.Classificate(SportText)));
-            Assert.Equal("Cooking", Best(loaded.Classificate(CookingText)));
+            Assert.Equal(NameGuid("/Sport"), Best(loaded.Classificate(SportText)));
+            Assert.Equal(NameGuid("/Cooking"), Best(loaded.Classificate(CookingText)));
         }
 
         [Fact]
@@ -125,7 +135,7 @@ namespace Caltetec.Tests
             IClassifier classifier = Learn(PrTFIDFClassifierCreator.Instance.CreateTeacher(En), TextBase("en", ""));
             // "striker" is in one text of Sport only, "stadium" in two
             Assert.Equal(ProblemType.EmptyText, classifier.Classificate("striker").ProblemType);
-            Assert.Equal("Sport", Best(classifier.Classificate("stadium")));
+            Assert.Equal(NameGuid("/Sport"), Best(classifier.Classificate("stadium")));
         }
 
         [Fact]

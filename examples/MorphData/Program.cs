@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using Ralrilor.Classifier;
 using Ralrilor.Digest;
 using Ralrilor.NaturalTextParsing;
 
@@ -13,6 +16,8 @@ namespace Caltetec.MorphData
     /// stopwords.txt (one word a line) and text.txt (a sample of the language).
     /// For each language it writes xx.qwa (language detection), xx.swt (stop words) and
     /// xx.wft (frequencies of base forms, as the morphology plug-ins of the Morph folder give them).
+    /// Sources/xx/Categories/ holds categorized sample texts (a folder a category, *.txt its texts):
+    /// the TF-IDF classifier taught on them is written as xx.tclassifier.
     /// </summary>
     static class Program
     {
@@ -36,6 +41,9 @@ namespace Caltetec.MorphData
                 WriteQwa(language, File.ReadAllText(Path.Combine(dir, "alphabet.txt")), text, name + ".qwa");
                 new StopWordsTable(language, ReadLines(Path.Combine(dir, "stopwords.txt"))).Store(name + ".swt");
                 WriteFrequencies(language, text, name + ".wft");
+                if (Directory.Exists(Path.Combine(dir, "Categories")))
+                    TeachClassifier(language, Path.Combine(dir, "Categories"), ReadLines(Path.Combine(dir, "stopwords.txt")),
+                        Path.Combine(morph, language.TwoLetterISOLanguageName + MultilingualClassifierCreator.ClassifierExtension));
                 Console.WriteLine("{0}: {1}.qwa, .swt, .wft", language.Name, name);
             }
             return 0;
@@ -66,6 +74,38 @@ namespace Caltetec.MorphData
             foreach (string baseForm in new List<string>(table.Words.Keys))
                 table.Words[baseForm] /= count;
             table.Save(file);
+        }
+
+        static void TeachClassifier(CultureInfo language, string categories, IEnumerable<string> stopWords, string file)
+        {
+            // all languages share the category ids (from the folder paths), as MultilingualClassifier merges their trees
+            TextBaseCategoryRoot root = new TextBaseCategoryRoot(language, "Categories", NameGuid(""));
+            AddTexts(root, categories, language, "");
+            IClassifier classifier;
+            IProcessingResult result = PrTFIDFClassifierCreator.Instance.CreateTeacher(language).Learn(root, stopWords, out classifier);
+            if (classifier == null)
+                throw new InvalidOperationException(result.Errors.Count > 0 ? result.Errors[0].DefaultText : "Learning failed");
+            using (FileStream stream = File.Create(file))
+                classifier.Save(stream);
+        }
+
+        static void AddTexts(TextBaseCategory category, string dir, CultureInfo language, string path)
+        {
+            foreach (string textFile in Directory.GetFiles(dir, "*.txt"))
+                ((ICollection<ITextSource>)category).Add(new TextSourceLoadOnCreate(path + "/" + Path.GetFileName(textFile), File.ReadAllText(textFile), language));
+            foreach (string sub in Directory.GetDirectories(dir))
+            {
+                string subPath = path + "/" + Path.GetFileName(sub);
+                TextBaseCategoryChild child = new TextBaseCategoryChild(language, Path.GetFileName(sub), NameGuid(subPath));
+                ((ICollection<ICategory>)category).Add(child);
+                AddTexts(child, sub, language, subPath);
+            }
+        }
+
+        static string NameGuid(string path)
+        {
+            using (MD5 md5 = MD5.Create())
+                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(path))).ToString();
         }
 
         static IEnumerable<string> ReadLines(string file)
