@@ -94,6 +94,7 @@ namespace Iveonik.Parsing
 				foreach (Collocation lexeme in collocations)
 				{
 					FinderResults.LexemeResult lexRes;
+					if (docIndex == 0) // entries of collocation are totals over all documents
 					if (result.Lexemes.TryGetValue(lexeme.Lexeme.StemIndex, out lexRes))
 						lexRes.Count += lexeme.Entries.Count;
 					else
@@ -209,7 +210,7 @@ namespace Iveonik.Parsing
 
 					// Если между текущим словом и предыдущим есть знаки препинания, то разбиваем дерево
 					bool hasPunctuation = false;
-					for (int ch = sentence.Words[shift].TextStart; ch < (currentWord).TextStart; ch++)
+					for (int ch = sentence.Words[Math.Max(shift, wordCounter - 1)].TextEnd + 1; ch < (currentWord).TextStart; ch++)
 						if (TD.Text[ch].ToString().IndexOfAny(WordItem.Punctuation) > -1)
 						{
 							hasPunctuation = true; break;

@@ -284,6 +284,7 @@ namespace Ralrilor.Common
 				int index = br.ReadInt32();
 				string word = br.ReadString();
 				_mainForm.Add(normalform, index);
+				_indexLast = Math.Max(_indexLast, index + 1);
 				_words.Add(index, new IndexStatistics(new WordItem(String.IsNullOrEmpty(word)? normalform : word)));
 			}
 		}

@@ -188,7 +188,7 @@ namespace Ralrilor.Common
 				for (int i = 0; i < divider.Sentences[snt].Chars.Length; i++)
 				{
 					if (divider.Sentences[snt].Chars[i].ToString().IndexOfAny(punctuations) > -1)
-						sntParts.Add(i);
+						sntParts.Add(divider.Sentences[snt].TextStart + i);
 				}
 				sntParts.Add(divider.Sentences[snt].TextEnd);
 				int currPunct = 1;
