@@ -1,11 +1,13 @@
 using System.Threading;
 using Ralrilor.Digest;
+using Iveonik.Hubble;
 
 namespace Ralrilor.Collector
 {
 	/// <summary>
 	/// Queue of the indexer's storage tasks: TryAddTask refuses while the queue is full, the
 	/// dispatcher's thread starts queued tasks while fewer than MaxActiveTaskCount run.
+	/// A storage object has one task at a time, so that it is not stored twice.
 	/// </summary>
 	public class StorageTaskManager : TaskDispatcher
 	{
@@ -31,5 +33,29 @@ namespace Ralrilor.Collector
 		{
 		}
 		#endregion
+
+		/// <summary>
+		/// Queues the task; false while the queue is full or a task of the same storage object waits or runs.
+		/// </summary>
+		public bool TryAddTask(BaseStorageTask task)
+		{
+			lock (activeTasks)
+			{
+				lock (anticipantTasks)
+				{
+					foreach (TaskProcessor other in activeTasks)
+					{
+						if (!other.IsFinished() && ((BaseStorageTask)other).StorageUri == task.StorageUri)
+							return false;
+					}
+					foreach (TaskProcessor other in anticipantTasks)
+					{
+						if (((BaseStorageTask)other).StorageUri == task.StorageUri)
+							return false;
+					}
+					return base.TryAddTask(task);
+				}
+			}
+		}
 	}
 }

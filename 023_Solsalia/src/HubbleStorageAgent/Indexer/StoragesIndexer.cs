@@ -595,7 +595,7 @@ namespace Iveonik.Hubble
 				StopProvidersWatching();
 				StorageTaskManager.Instance.Stop();
 				AviableExtratorsInformer.Instance.StopWatchingForStorages();
-				PowerStatusManager.Instance.StopWatching();
+				try { PowerStatusManager.Instance.StopWatching(); } catch { } // no power status on this machine
 				_coollectorThread.Join(new TimeSpan(100));
 				_coollectorThread.Abort();
 			}

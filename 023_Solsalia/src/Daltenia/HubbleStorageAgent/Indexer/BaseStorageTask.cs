@@ -39,7 +39,21 @@ namespace Iveonik.Hubble
 				TerminateTask();
 				return;
 			}
+			if (_action == StorageTaskAction.Skip)
+			{
+				OnTaskIndexExists(this, EventArgs.Empty);
+				SuccessfulFinished();
+				return;
+			}
 			StartProviderThread();
+		}
+
+		/// <summary>
+		/// Db uri of the storage object.
+		/// </summary>
+		internal string StorageUri
+		{
+			get { return _rawDocument.MetaInformation.StorageUri; }
 		}
 
 		protected abstract void StartProviderThread();

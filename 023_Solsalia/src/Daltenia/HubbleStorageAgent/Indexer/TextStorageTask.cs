@@ -84,9 +84,9 @@ namespace Iveonik.Hubble
 					string entityName = string.Empty;
 					foreach (TextEntity entity in enteties)
 					{
-						if (entity.Name.Contains("\\:BODY:"))
-							entity.Name = entity.Name.Replace("\\:BODY:", string.Empty);
-						entityName = entity.Name.Substring(entity.Name.LastIndexOf('\\') + 1);
+						if (entity.Name.Contains(System.IO.Path.DirectorySeparatorChar + ":BODY:"))
+							entity.Name = entity.Name.Replace(System.IO.Path.DirectorySeparatorChar + ":BODY:", string.Empty);
+						entityName = entity.Name.Substring(entity.Name.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
 	
 						#region Проверка: если это не текстовый файл, то заапрувить по ссылке из MetaInformation (если контейнер)
 
@@ -204,8 +204,8 @@ namespace Iveonik.Hubble
 				DisplayUri = tmpDisplayUri;
 				if (isContainer)
 				{
-					if (entity.Name.Contains('\\'))
-						entity.Name = entity.Name.Substring(entity.Name.IndexOf('\\') + 1);
+					if (entity.Name.Contains(System.IO.Path.DirectorySeparatorChar))
+						entity.Name = entity.Name.Substring(entity.Name.IndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
 					else
 						entity.Name = string.Empty;
 					StorageUri = string.Format("{0}?{1}", tmpStorageUri, entity.Name);
