@@ -7,7 +7,8 @@ namespace Ralrilor.Collector
 	/// <summary>
 	/// Queue of the indexer's storage tasks: TryAddTask refuses while the queue is full, the
 	/// dispatcher's thread starts queued tasks while fewer than MaxActiveTaskCount run.
-	/// A storage object has one task at a time, so that it is not stored twice.
+	/// One task runs at a time (the store's index takes one writer) and a storage object has
+	/// one task at a time, so that it is not stored twice.
 	/// </summary>
 	public class StorageTaskManager : TaskDispatcher
 	{
@@ -29,7 +30,7 @@ namespace Ralrilor.Collector
 		}
 
 		private StorageTaskManager()
-			: base(2, 5, ThreadPriority.BelowNormal)
+			: base(1, 5, ThreadPriority.BelowNormal)
 		{
 		}
 		#endregion

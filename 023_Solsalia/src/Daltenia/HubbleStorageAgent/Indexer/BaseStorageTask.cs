@@ -87,7 +87,7 @@ namespace Iveonik.Hubble
 					break;
 				case StorageTaskAction.Remove:
 					DocumentAgregatorProvider.Instance.RemoveDocumentAgregator(uri);
-					break;
+					return;
 				default:
 					OnTaskIndexExists(this, EventArgs.Empty);
 					return;
