@@ -96,5 +96,132 @@ namespace Caltetec.Tests
             Assert.Empty(Search("meadows " + tag));
             Assert.Null(Provider.LoadMetaInformation(meta.StorageUri));
         }
+
+        [Fact]
+        public void PartsAreSentInStageOrderAndCategoriesAreStored()
+        {
+            string tag = "zp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Dictionary<string, float> uris = new Dictionary<string, float>();
+            for (int i = 0; i < 3; i++)
+            {
+                MetaInformation meta = Meta(tag + i + ".txt");
+                List<string> categories = new List<string> { "Work\\Reports" + i, "Travel" };
+                Provider.AddDocumentAgregator(new DocumentAgregator(new Ralrilor.Digest.TextProcessingResult(), categories, CultureInfo.GetCultureInfo("en-US"), meta, 0), meta.StorageUri);
+                uris.Add(meta.StorageUri, 0.5f);
+            }
+            MetaInformation first = Meta(tag + "0.txt");
+            Provider.UpdateDocumentAgregator(new DocumentAgregator(new Ralrilor.Digest.TextProcessingResult(), new List<string> { "Home" }, CultureInfo.InvariantCulture, first, 0), first.StorageUri);
+
+            SearchCustomer customer = new SearchCustomer();
+            Provider.LoadDocumentAgregators(new SenderInformation(customer, "2", tag, tag), uris, 2);
+            Assert.Equal(new[] { SendingProceedStage.NotStarted, SendingProceedStage.InProceed, SendingProceedStage.InProceed, SendingProceedStage.IsLast }, customer.Stages.ToArray());
+            Assert.Equal(3, customer.Documents.Count);
+            Assert.Equal(new[] { "Home" }, customer.Documents.Single(d => d.MetaInformation.StorageUri == first.StorageUri).Categories.ToArray());
+            Assert.Equal(new[] { "Work\\Reports1", "Travel" }, customer.Documents.Single(d => d.MetaInformation.StorageUri == Meta(tag + "1.txt").StorageUri).Categories.ToArray());
+
+            foreach (string uri in uris.Keys)
+                Provider.RemoveDocumentAgregator(uri);
+            customer = new SearchCustomer();
+            Provider.LoadDocumentAgregators(new SenderInformation(customer, "3", tag, tag), uris);
+            Assert.Empty(customer.Documents);
+        }
+
+        [Fact]
+        public void EachStemmerLanguageFindsOtherFormsOfAWord()
+        {
+            string[][] forms =
+            {
+                new[] { "English", "connections", "connected" },
+                new[] { "German", "Haus", "Hauses" },
+                new[] { "Russian", "\u043a\u043d\u0438\u0433\u0430\u043c\u0438", "\u043a\u043d\u0438\u0433\u0430" },
+                new[] { "Dutch", "boek", "boeken" },
+                new[] { "Spanish", "canciones", "canci\u00f3n" }
+            };
+            SqLiteDocumentAgregatorProvider.OptimizeIndex();
+            foreach (string[] form in forms)
+            {
+                string tag = "zl" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                Assert.Equal(LuceneWrapper.TestStemmer(form[0], form[1].ToLower()), LuceneWrapper.TestStemmer(form[0], form[2].ToLower()));
+                LuceneWrapper.Instance[form[0]].AddDocumentToIndex("test://" + tag, tag + ".txt", "Text " + form[1] + " " + tag);
+                Assert.Empty(LuceneWrapper.Instance.Search(form[2] + " " + tag));
+                Assert.Contains("test://" + tag, LuceneWrapper.Instance[form[0]].Search(form[2] + " " + tag, 10).Keys);
+                Assert.Contains("test://" + tag, Search(form[2] + " " + tag).Keys);
+                LuceneWrapper.Instance.Delete("test://" + tag);
+            }
+        }
+
+        [Fact]
+        public void AQueryThatCannotBeParsedIsReportedAsParseError()
+        {
+            SearchProcessor processor = new SearchProcessor();
+            SearchErrorEventArgs error = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                processor.SearchError += (s, e) => { error = e; done.Set(); };
+                processor.SearchFinished += (s, e) => done.Set();
+                processor.Search(processor, "(cranes AND", CultureInfo.GetCultureInfo("en-US"));
+                Assert.True(done.WaitOne(30000));
+            }
+            Assert.True(error.IsParseException);
+        }
+    }
+
+    public class SearchRulesTests
+    {
+        [Fact]
+        public void HashReadsEveryCharOnceAndIsTheSameForEqualUris()
+        {
+            Assert.Equal(97, Hashes.GetHash("a"));
+            Assert.Equal(98 + (97 << 6) + (97 << 16) - 97, Hashes.GetHash("ab"));
+            string uri = "file:///home/ann/Docs/report.txt";
+            Assert.Equal(Hashes.GetHash(uri), Hashes.GetHash(new string(uri.ToCharArray())));
+            Assert.NotEqual(Hashes.GetHash(uri), Hashes.GetHash(uri.Replace("report", "rep0rt")));
+        }
+
+        [Fact]
+        public void ProviderWithoutInstanceDoesNothingInsteadOfCallingItself()
+        {
+            AbstractDocumentAgregatorProvider kept = DocumentAgregatorProvider.Instance;
+            try
+            {
+                DocumentAgregatorProvider.Instance = null;
+                Assert.Null(DocumentAgregatorProvider.Instance.LoadMetaInformation("file:///x"));
+                DocumentAgregatorProvider.Instance.StopGettingByParts();
+            }
+            finally
+            {
+                DocumentAgregatorProvider.Instance = kept;
+            }
+        }
+
+        [Fact]
+        public void SearchEnginesAreFoundInTheGivenFolder()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "engines" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            System.IO.File.Copy(typeof(MadeSearchEngine).Assembly.Location, System.IO.Path.Combine(dir, "Made.dll"));
+            List<ISearchEngine> engines = SearchEngineManager.FindEngines(dir, "dll");
+            Assert.Equal("made", Assert.Single(engines).GetEngineName());
+            Assert.Empty(SearchEngineManager.FindEngines(dir, "exe"));
+        }
+    }
+
+    public class MadeSearchEngine : ISearchEngine
+    {
+        public string GetEngineName()
+        {
+            return "made";
+        }
+
+        public List<TextSearchResultType> TextSearch(string query, CultureInfo lang, uint maxAnswers, uint firstAnswer, out uint totalResults)
+        {
+            totalResults = 0;
+            return new List<TextSearchResultType>();
+        }
+
+        public string[] GetExtractedTerms(string query, List<TextSearchResultType> searchResults)
+        {
+            return new string[0];
+        }
     }
 }

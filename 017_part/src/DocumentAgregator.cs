@@ -123,6 +123,7 @@ namespace Iveonik.Hubble
 			this._metaInformation = information;
 			this._sourceText = text;
 			this.MakeDigest(text);
+			this.ClassificateText(text);
 
 			if (this._document.Documents.Count > 0 && this._document.Documents[0].Entities.Count < this._document.QueryParams.KeywordsNumber)
 			{

@@ -102,7 +102,7 @@ namespace Iveonik.Hubble
             DataTable documentDataTable = GetDocumentDataTable(GetHash2UriDict(uriList));
             foreach (DataRow row in documentDataTable.Rows)
             {
-                List<string> categories = new List<string>();
+                List<string> categories = FillCategories(DocIDfromURI((string)row["URI"]));
                 MetaInformation metaInformation = GetMetaDataFromDocRow(row);
                 TextProcessingResult textResult = null;
 
@@ -131,6 +131,7 @@ namespace Iveonik.Hubble
         /// <param name="URI"></param>
         public void Delete(string URI)
         {
+            DeleteDocCategories(DocIDfromURI(URI));
             ExecuteSqlQuery(string.Format("DELETE FROM Doc WHERE ID={0}", DocIDfromURI(URI)));
         }
         #endregion
@@ -198,6 +199,7 @@ namespace Iveonik.Hubble
                 command.Parameters.Add("@Source", DbType.String).Value = string.Empty;
                 this.RepeateSqlExecution(command);
             }
+            UpdateDocCategories(document.Categories, DocIDfromURI(document.MetaInformation.StorageUri));
         }
 
         /// <summary>
@@ -221,6 +223,7 @@ namespace Iveonik.Hubble
                 command.Parameters.Add("@Source", DbType.String).Value = string.Empty;
                 this.RepeateSqlExecution(command);
             }
+            TryRememberCategory(document.MetaInformation.StorageUri, document.Categories);
         }
 
         private string PreprocessValues(string[] values, string dopChar)
@@ -606,6 +609,7 @@ namespace Iveonik.Hubble
 
         private void DeleteDocCategories(int document)
         {
+            ExecuteSqlQuery(string.Format("DELETE FROM Doc_Cat WHERE Doc={0}", document));
         }
 
         /// <summary>
@@ -633,12 +637,14 @@ namespace Iveonik.Hubble
 
         private void TryRememberCategory(string DbUri, List<string> Categories)
         {
+            UpdateDocCategories(Categories, DocIDfromURI(DbUri));
         }
 
         private List<string> FillCategories(int documentID)
         {
             List<string> categoriesDocument = new List<string>();
-
+            if (documentID != 0)
+                categoriesDocument.AddRange(GetDocumentCategories(documentID));
             return categoriesDocument;
         }
 
@@ -648,12 +654,40 @@ namespace Iveonik.Hubble
 
             Stack<int> catStack = new Stack<int>();
             string sql = SelectSql("Doc_Cat", new string[] { "Cat" }, string.Format("Doc=\"{0}\"", DocID));
-
+            using (SQLiteDataReader reader = GetSqlReader(sql))
+            {
+                while (reader.Read())
+                    catStack.Push(reader.GetInt32(0));
+                reader.Close();
+            }
+            while (catStack.Count > 0)
+            {
+                using (SQLiteDataReader reader = GetSqlReader(SelectSql("Cat", new string[] { "Cat" }, string.Format("ID={0}", catStack.Pop()))))
+                {
+                    if (reader.Read())
+                        Categories.Insert(0, reader.GetString(0));
+                    reader.Close();
+                }
+            }
             return Categories;
         }
 
         private void UpdateDocCategories(List<string> Categories, int document)
         {
+            DeleteDocCategories(document);
+            foreach (string category in Categories)
+            {
+                if (CategoryNameToID(category) == 0)
+                {
+                    using (SQLiteCommand command = new SQLiteCommand(InsertSql("Cat", new string[] { "ID", "Cat" }), sql_con))
+                    {
+                        command.Parameters.Add("@ID", DbType.Int64).Value = null;
+                        command.Parameters.Add("@Cat", DbType.String).Value = category;
+                        RepeateSqlExecution(command);
+                    }
+                }
+                ExecuteSqlQuery(string.Format("INSERT INTO Doc_Cat VALUES({0},{1})", document, CategoryNameToID(category)));
+            }
         }
 
         /// <summary>
@@ -664,7 +698,7 @@ namespace Iveonik.Hubble
         public List<string> GetCategoryURIs(string category)
         {
             List<string> URIs = new List<string>();
-            
+            URIsFromDocIDList(category, GetCategoryDocIDList(category), URIs);
             return URIs;
         }
 
