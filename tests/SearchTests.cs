@@ -28,6 +28,12 @@ namespace Caltetec.Tests
     {
         private static readonly SqLiteDocumentAgregatorProvider Provider = new SqLiteDocumentAgregatorProvider();
 
+        static SearchStoreTests()
+        {
+            // the test host has no entry assembly: the agent's folder is the tests' folder
+            Ralrilor.Digest.XPDFConverter.SetApplicationExeDirectory(AppDomain.CurrentDomain.BaseDirectory);
+        }
+
         private static MetaInformation Meta(string name)
         {
             MetaInformation meta = new MetaInformation();
@@ -65,7 +71,8 @@ namespace Caltetec.Tests
         {
             string tag = "zq" + Guid.NewGuid().ToString("N").Substring(0, 8);
             MetaInformation meta = Meta(tag + ".txt");
-            DocumentAgregator first = new DocumentAgregator(meta, new[] { "alpha" }, "The harbour cranes were loading " + tag + " containers.");
+            DocumentAgregator first = new DocumentAgregator("The harbour cranes were loading " + tag + " containers. Cranes lift the containers high. "
+                + "Old cranes and new cranes work all night in the harbour.", meta);
             Provider.AddDocumentAgregator(first, meta.StorageUri);
 
             Assert.Contains(meta.StorageUri, Search("cranes " + tag).Keys);
@@ -75,7 +82,8 @@ namespace Caltetec.Tests
 
             MetaInformation changed = new MetaInformation(meta);
             changed.Size = "240";
-            Provider.UpdateDocumentAgregator(new DocumentAgregator(changed, new[] { "beta" }, "Quiet meadows of " + tag + " now."), meta.StorageUri);
+            Provider.UpdateDocumentAgregator(new DocumentAgregator("Quiet meadows of " + tag + " now. Sheep graze in the meadows. "
+                + "The meadows are green and the meadows are wide.", changed), meta.StorageUri);
             Assert.Empty(Search("cranes " + tag));
             Dictionary<string, float> found = Search("meadows " + tag);
             Assert.Equal(new[] { meta.StorageUri }, found.Keys.ToArray());
@@ -87,7 +95,8 @@ namespace Caltetec.Tests
             AbstractDocumentAgregator loaded = Assert.Single(customer.Documents);
             Assert.Equal(meta.StorageUri, loaded.MetaInformation.StorageUri);
             Assert.Equal(found[meta.StorageUri], loaded.Score);
-            Assert.Contains(loaded.Document.Documents[0].Entities.Values, e => e.Text == "beta");
+            Assert.Contains(loaded.Document.Documents[0].Entities.Values, e => e.Text.ToLower().StartsWith("meadow"));
+            Assert.Equal("English", loaded.Culture.EnglishName);
 
             SqLiteDocumentAgregatorProvider.OptimizeIndex();
             Assert.Single(Search("meadows " + tag));
