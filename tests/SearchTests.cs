@@ -32,6 +32,9 @@ namespace Caltetec.Tests
         {
             // the test host has no entry assembly: the agent's folder is the tests' folder
             Ralrilor.Digest.XPDFConverter.SetApplicationExeDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            // the agent's first DocumentAgregator sets the Morph path before any digest; here other tests may have digested already
+            typeof(DocumentAgregator).GetField("_path", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Morph"));
         }
 
         private static MetaInformation Meta(string name)
