@@ -92,7 +92,7 @@ namespace Caltetec.MorphData
         static void AddTexts(TextBaseCategory category, string dir, CultureInfo language, string path)
         {
             foreach (string textFile in Directory.GetFiles(dir, "*.txt"))
-                ((ICollection<ITextSource>)category).Add(new TextSourceLoadOnCreate(path + "/" + Path.GetFileName(textFile), File.ReadAllText(textFile), language));
+                ((ICollection<Ralrilor.Classifier.ITextSource>)category).Add(new TextSourceLoadOnCreate(path + "/" + Path.GetFileName(textFile), File.ReadAllText(textFile), language));
             foreach (string sub in Directory.GetDirectories(dir))
             {
                 string subPath = path + "/" + Path.GetFileName(sub);
