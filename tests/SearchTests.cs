@@ -85,10 +85,12 @@ namespace Caltetec.Tests
 
             MetaInformation changed = new MetaInformation(meta);
             changed.Size = "240";
-            Provider.UpdateDocumentAgregator(new DocumentAgregator("Quiet meadows of " + tag + " now. Sheep graze in the meadows. "
-                + "The meadows are green and the meadows are wide.", changed), meta.StorageUri);
+            DocumentAgregator second = new DocumentAgregator("Boil the pasta for " + tag + " in salted water. Fry garlic and onion in olive oil, "
+                + "add the pasta and the sauce. Bake the bread in the oven and serve the pasta warm.", changed);
+            Assert.NotEmpty(second.Categories);
+            Provider.UpdateDocumentAgregator(second, meta.StorageUri);
             Assert.Empty(Search("cranes " + tag));
-            Dictionary<string, float> found = Search("meadows " + tag);
+            Dictionary<string, float> found = Search("pasta " + tag);
             Assert.Equal(new[] { meta.StorageUri }, found.Keys.ToArray());
             Assert.Equal("240", Provider.LoadMetaInformation(meta.StorageUri).Size);
 
@@ -98,14 +100,14 @@ namespace Caltetec.Tests
             AbstractDocumentAgregator loaded = Assert.Single(customer.Documents);
             Assert.Equal(meta.StorageUri, loaded.MetaInformation.StorageUri);
             Assert.Equal(found[meta.StorageUri], loaded.Score);
-            Assert.Contains(loaded.Document.Documents[0].Entities.Values, e => e.Text.ToLower().StartsWith("meadow"));
+            Assert.Contains(loaded.Document.Documents[0].Entities.Values, e => e.Text.ToLower() == "pasta");
             Assert.Equal("English", loaded.Culture.EnglishName);
 
             SqLiteDocumentAgregatorProvider.OptimizeIndex();
-            Assert.Single(Search("meadows " + tag));
+            Assert.Single(Search("pasta " + tag));
 
             Provider.RemoveDocumentAgregator(meta.StorageUri);
-            Assert.Empty(Search("meadows " + tag));
+            Assert.Empty(Search("pasta " + tag));
             Assert.Null(Provider.LoadMetaInformation(meta.StorageUri));
         }
 
