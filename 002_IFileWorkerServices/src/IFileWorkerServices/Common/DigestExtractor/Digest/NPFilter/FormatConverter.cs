@@ -252,6 +252,8 @@ namespace Ralrilor.Digest
             this.Name = name;
             this.SourceInfo.FileName = name;
             this.SourceInfo.OCR = ocr;
+            this.SourceInfo.Converter = converter;
+            this.SourceInfo.TypeID = typeID;
         }
 
         public TextEntity(string typeID, string name, string text, string converter, bool ocr, int pages, int sizeInBytes)
