@@ -53,8 +53,8 @@ namespace Isv738.ASCnvLib
 
     public static class Converter
     {
-        public const int UnsupportedFormatError = 1;
-        public const int DamagedDataError = 2;
+        private const int UnsupportedFormatError = 1;
+        private const int DamagedDataError = 2;
 
         public class SourceInfo
         {
