@@ -8,6 +8,7 @@ using Ralrilor.Common;
 using Ralrilor.Digest;
 using Ralrilor.NaturalTextParsing;
 using Xunit;
+using WordItem = Ralrilor.Common.WordItem;
 
 namespace Caltetec.Tests
 {
