@@ -86,7 +86,7 @@ namespace Caltetec.Tests
         [Fact]
         public void TextLanguageDetectorFindsEnglishGermanRussianAndEmptyText()
         {
-            LoadMorph();
+            TextLanguageDetector.LoadHolders(LoadMorph()); // loaded a second time, as ClassifierLoader may in the same process
             Assert.Equal("en", TextLanguageDetector.GetLanguage("My brother works in the harbour and he likes his job very much.").Name);
             Assert.Equal("de", TextLanguageDetector.GetLanguage("Mein Bruder arbeitet im Hafen, und er mag seine Arbeit sehr.").Name);
             Assert.Equal("ru", TextLanguageDetector.GetLanguage("Мой брат работает в порту, и ему очень нравится его работа.").Name);

@@ -14,7 +14,12 @@ namespace Ralrilor.Common
         public static void LoadHolders(string path)
         {
             foreach (string file in System.IO.Directory.GetFiles(path, "*.qwa"))
-                QwaHolders.Add(QwaHolder.FromFile(file));
+            {
+                QwaHolder holder = QwaHolder.FromFile(file);
+                // a language loaded twice has no letters of its own and is no more detected
+                if (!QwaHolders.Exists(delegate(QwaHolder h) { return h.LangCode == holder.LangCode; }))
+                    QwaHolders.Add(holder);
+            }
         }
 
         public static List<QwaHolder> QwaHolders = new List<QwaHolder>();
