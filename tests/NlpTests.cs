@@ -9,6 +9,8 @@ using Ralrilor.Digest;
 using Ralrilor.NaturalTextParsing;
 using Xunit;
 using WordItem = Ralrilor.Common.WordItem;
+using Word = Ralrilor.NaturalTextParsing.Word;
+using Paragraph = Ralrilor.NaturalTextParsing.Paragraph;
 
 namespace Caltetec.Tests
 {
