@@ -47,7 +47,7 @@ namespace Iveonik.Algorithm
         {
             for (int i = 0; i < data.Count; i++)
             {
-                if (data[i] > _intervals[0].MinValue)
+                if (data[i] >= _intervals[0].MinValue)
                 {
                     int j = 0;
                     for (; j < _countIntervals && data[i] > _intervals[j].MaxValue; j++) ;

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 
 using Iveonik.Parsing;
-using Iveonik.Parsing.LexemeEntries;
 
 namespace Iveonik.Thesaurus.HubbleCloud
 {
@@ -39,7 +38,7 @@ namespace Iveonik.Thesaurus.HubbleCloud
 			foreach (var item in keywords)
 			{
 				var lexems = new List<string>();
-				foreach (Entry lexemeEntry in CrutchParser.ParseBySeparators(item, 0, item.Length))
+				foreach (LexemeEntries.Entry lexemeEntry in CrutchParser.ParseBySeparators(item, 0, item.Length))
 				{
 					int start = lexemeEntry.Start;
 					int length = lexemeEntry.Length;
@@ -158,6 +157,8 @@ namespace Iveonik.Thesaurus.HubbleCloud
 					finderResults.Add(result);
 					foreach (ILexeme keyword in info.Keywords)
 					{
+						if (keyword.StemIndex < 0)
+							keyword.StemIndex = lexems.GetStemIndex(keyword.Word, info.Info.Language);
 						result.Lexemes.TryGetValue(keyword.StemIndex, out keyfind);
 						if (keyfind == null)
 						{
