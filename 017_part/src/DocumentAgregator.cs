@@ -27,8 +27,6 @@ namespace Iveonik.Hubble
 			}
 		}
 
-        private CultureInfo _culture = CultureInfo.InvariantCulture;
-
 		private IEnumerable<string> GetEntetiesFromFileName(MetaInformation info)
 		{
 			List<string> result = new List<string>();
@@ -125,6 +123,7 @@ namespace Iveonik.Hubble
 			this._metaInformation = information;
 			this._sourceText = text;
 			this.MakeDigest(text);
+			this.ClassificateText(text);
 
 			if (this._document.Documents.Count > 0 && this._document.Documents[0].Entities.Count < this._document.QueryParams.KeywordsNumber)
 			{
