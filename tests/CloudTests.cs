@@ -94,8 +94,8 @@ namespace Caltetec.Tests
             NonuniformGridDouble grid = new NonuniformGridDouble(4, 0, 10, 0, 10);
             grid.AddRectangle(4, 6, 4, 6);
             List<NonuniformGridDouble.GridRectangle> free = grid.GetEmptyRectangles();
-            Assert.Equal(96.0, free.Sum(r => r.Width * r.Height));
-            Assert.DoesNotContain(free, r => r.MinX < 6 && r.MaxX > 4 && r.MinY < 6 && r.MaxY > 4);
+            Assert.Equal(new[] { "0 10 0 4", "0 10 6 10", "0 4 0 10", "6 10 0 10" },
+                free.Select(r => string.Format("{0} {1} {2} {3}", r.MinX, r.MaxX, r.MinY, r.MaxY)).OrderBy(r => r).ToArray());
             List<NonuniformGridDouble.GridRectangle> fitting = grid.GetEmptyRectangles(new NonuniformGridDouble.GridSize(10, 4));
             Assert.All(fitting, r => Assert.True(r.Width >= 10 && r.Height >= 4));
             Assert.NotEmpty(fitting);
