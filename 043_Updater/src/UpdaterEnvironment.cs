@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Security.Principal;
 using Microsoft.Win32;
 using System.Windows.Forms;
-using FamilyUpdaterAPI;
 using Ralrilor.Common;
 
 namespace Ralrilor.Update
@@ -25,11 +24,11 @@ namespace Ralrilor.Update
 
 		private UpdaterSettings Settings = new UpdaterSettings();
 
-		private string startUpPath = Path.GetDirectoryName( Assembly.GetExecutingAssembly().GetName().CodeBase.Substring(8));
+		private string startUpPath = Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location);
 
 		private UpdaterEnvironment()
 		{
-			string updaterExeFilePath = Path.GetFullPath( Assembly.GetExecutingAssembly().GetName().Name) + ".config";
+			string updaterExeFilePath = Path.Combine(startUpPath, Assembly.GetExecutingAssembly().GetName().Name) + ".config";
 			if(File.Exists(updaterExeFilePath) && ObjectSerializer.CanDeserialize(updaterExeFilePath, typeof(UpdaterSettings)))
 			{
 				Settings = ObjectSerializer.Deserilize(updaterExeFilePath, typeof(UpdaterSettings)) as UpdaterSettings;
@@ -66,7 +65,7 @@ namespace Ralrilor.Update
 		string _workingPath;
 		public string WorkingPath
 		{
-			get{return FormPath(_workingPath, "\\");}
+			get{return FormPath(_workingPath, Path.DirectorySeparatorChar.ToString());}
 		}
 		string _journalPath;
 		public string JournalPath
@@ -82,7 +81,7 @@ namespace Ralrilor.Update
 		//пути для скачивания локального списка компонент (те, которые установлены)
 		public string GetLocalPath(Product product)
 		{
-			return GetPathFor(_workingPath, "\\", product);
+			return GetPathFor(_workingPath, Path.DirectorySeparatorChar.ToString(), product);
 		}
 		//пути для скачивания списка компонент (те, которые доступны)
 		public string GetRemotePath(Product product)
@@ -105,7 +104,7 @@ namespace Ralrilor.Update
             {
                 RegistryKey machineKey = Registry.LocalMachine;
                 machineKey = machineKey.OpenSubKey(Settings.RunOnceNode);
-                return machineKey.GetValue(Settings.RunOnceKeyName) != null;
+                return machineKey != null && machineKey.GetValue(Settings.RunOnceKeyName) != null;
             }
             set
             {

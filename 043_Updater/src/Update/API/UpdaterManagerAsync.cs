@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using FamilyUpdaterAPI;
 using Ralrilor.Common;
 using System.Windows.Forms;
 using System.ComponentModel;
@@ -82,6 +81,7 @@ namespace Ralrilor.Update
 			{
 				LoggerBase.Instance.AddRecord(e);
 				_processResult = new ProcessResult(_errorMessage, false);
+				GenerateEventWithControlInvoke(new ShowProgressInvoke(OnEndAsync), new ProgressEventArgs(_errorMessage, 0));
 			}
 		}
 		private void _manager_AdminRightsNeed(object sender, EventArgs e)

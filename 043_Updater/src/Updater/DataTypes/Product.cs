@@ -59,6 +59,7 @@ namespace Ralrilor.Update
                     return UpdaterEnvironment.Instance.NullVersion;
 
                 string version = superKey.GetValue(UpdaterEnvironment.Instance.VersionKeyName) as string;
+                superKey.Close();
 
                 if (version != null)
                     return version;

@@ -11,6 +11,8 @@ using System.ComponentModel;
 using Ralrilor.Common;
 
 using Ralrilor.Network;
+using ProgressEventArgs = Ralrilor.Common.ProgressEventArgs;
+using ProgressEventHandler = Ralrilor.Common.ProgressEventHandler;
 
 namespace Ralrilor.Update
 {
@@ -300,7 +302,7 @@ namespace Ralrilor.Update
 
                 if (product == null)
                 {
-                    _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.InstallingUpdates, 0, ProgressEventArgs.ProgressStyles.UnknownProgress));
+                    _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.InstallingUpdates, 0, ProgressEventArgs.ProgressStyles.ActionIndicator));
                     LogMessage("No more files for download.");
                     ChangeState(_manager._statesFactory.CreateSelfUpdateState(_manager));
                 }
@@ -323,7 +325,7 @@ namespace Ralrilor.Update
                     }
                     else if (!loadresult.Sucessfully)
                     {
-                        _manager.OnProgress(new ProgressEventArgs(new LocalizableMessage(loadresult.Message.MessageID, loadresult.Message.DefaultText), 0, ProgressEventArgs.ProgressStyles.UnknownProgress));
+                        _manager.OnProgress(new ProgressEventArgs(new LocalizableMessage(loadresult.Message.MessageID, loadresult.Message.DefaultText), 0, ProgressEventArgs.ProgressStyles.ActionIndicator));
                         throw new Exception(remoteFileName + " can't be download.");
                     }
                     else
@@ -348,7 +350,7 @@ namespace Ralrilor.Update
 
             void dloader_Progress(object sender, ProgressEventArgs args)
             {
-                _manager.OnProgress(new ProgressEventArgs(new LocalizableMessage(args.Message.MessageID, args.Message.DefaultText), args.Done, ProgressEventArgs.ProgressStyles._Normal));
+                _manager.OnProgress(new ProgressEventArgs(new LocalizableMessage(args.Message.MessageID, args.Message.DefaultText), args.Done, ProgressEventArgs.ProgressStyles.Percents));
                 if (_manager.NeedFinish())
                     args.Cancel = true;
             }
@@ -371,7 +373,7 @@ namespace Ralrilor.Update
                 try
                 {
                     LoggerBase.Instance.AddRecord(_exp);
-                    _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.ErrorsWhileUpdating, 0, ProgressEventArgs.ProgressStyles.UnknownProgress));
+                    _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.ErrorsWhileUpdating, 0, ProgressEventArgs.ProgressStyles.ActionIndicator));
                     _manager._succExit = false;
                     _manager._exitMessage = LocalizableMessages.ErrorsWhileUpdating;
                     ChangeState(_manager._statesFactory.CreateFinalizeState(_manager));
@@ -406,7 +408,7 @@ namespace Ralrilor.Update
                 else
                 {
                     LogMessage("Self-updates are found. Notifying user...");
-                    _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.NewSelfUpdatesAreFound, 0, ProgressEventArgs.ProgressStyles.Information));
+                    _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.NewSelfUpdatesAreFound, 0, ProgressEventArgs.ProgressStyles.ModalInfo));
                     CancelEventArgs e = new CancelEventArgs(false);
                     _manager.OnNeedSelfUpdate(e);
                     if (e.Cancel)
@@ -477,7 +479,7 @@ namespace Ralrilor.Update
                 }
                 else
                 {
-                    _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.DownloadingUpdates, 0, ProgressEventArgs.ProgressStyles.UnknownProgress));
+                    _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.DownloadingUpdates, 0, ProgressEventArgs.ProgressStyles.ActionIndicator));
                     LogMessage("User agree for update.");
                     return true;
                 }
@@ -534,7 +536,7 @@ namespace Ralrilor.Update
 
             protected override void TryActivate()
             {
-                _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.SearchingForNotCompletedTasks, 0, ProgressEventArgs.ProgressStyles.UnknownProgress));
+                _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.SearchingForNotCompletedTasks, 0, ProgressEventArgs.ProgressStyles.ActionIndicator));
 
                 LogMessage("Trying load journal localy...");
                 
@@ -570,14 +572,14 @@ namespace Ralrilor.Update
 
             private void DownloadJournal()
             {
-                _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.SearchingForNewUpdates, 0, ProgressEventArgs.ProgressStyles.UnknownProgress));
+                _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.SearchingForNewUpdates, 0, ProgressEventArgs.ProgressStyles.ActionIndicator));
 
                 _dloader = DownLoadsManager.Instance;
                 _dloader.Progress += new ProgressEventHandler(dloader_Progress);
                 ProcessResult result = _dloader.Download(UpdaterEnvironment.Instance.UpdateInfoURI, UpdaterEnvironment.Instance.UpdateInfoPath);
                 if (!result.Sucessfully)
                 {
-                    _manager.OnProgress(new ProgressEventArgs(new LocalizableMessage(result.Message.MessageID, result.Message.DefaultText), 0, ProgressEventArgs.ProgressStyles.UnknownProgress));
+                    _manager.OnProgress(new ProgressEventArgs(new LocalizableMessage(result.Message.MessageID, result.Message.DefaultText), 0, ProgressEventArgs.ProgressStyles.ActionIndicator));
                     throw new Exception("Can't download journal file.");
                 }
                 else
@@ -590,7 +592,7 @@ namespace Ralrilor.Update
 
             private void dloader_Progress(object sender, ProgressEventArgs args)
             {
-                _manager.OnProgress(new ProgressEventArgs(new LocalizableMessage(args.Message.MessageID, args.Message.DefaultText), args.Done, ProgressEventArgs.ProgressStyles._Normal));
+                _manager.OnProgress(new ProgressEventArgs(new LocalizableMessage(args.Message.MessageID, args.Message.DefaultText), args.Done, ProgressEventArgs.ProgressStyles.Percents));
             }
         }
         #endregion
@@ -700,7 +702,7 @@ namespace Ralrilor.Update
                 try
                 {
                     if (_manager._succExit)
-                        _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.UpdateSuccessfullyComplete, 100, ProgressEventArgs.ProgressStyles.UnknownProgress));
+                        _manager.OnProgress(new ProgressEventArgs(LocalizableMessages.UpdateSuccessfullyComplete, 100, ProgressEventArgs.ProgressStyles.ActionIndicator));
                     SendLog();
 
                     Clear();
