@@ -87,7 +87,7 @@ namespace Caltetec.Tests
             changed.Size = "240";
             DocumentAgregator second = new DocumentAgregator("Boil the pasta for " + tag + " in salted water. Fry garlic and onion in olive oil, "
                 + "add the pasta and the sauce. Bake the bread in the oven and serve the pasta warm.", changed);
-            Assert.NotEmpty(second.Categories);
+            Assert.Contains("Cooking", second.Categories);
             Provider.UpdateDocumentAgregator(second, meta.StorageUri);
             Assert.Empty(Search("cranes " + tag));
             Dictionary<string, float> found = Search("pasta " + tag);

@@ -78,8 +78,9 @@ namespace Caltetec.MorphData
 
         static void TeachClassifier(CultureInfo language, string categories, IEnumerable<string> stopWords, string file)
         {
-            // all languages share the category ids (from the folder paths), as MultilingualClassifier merges their trees
-            TextBaseCategoryRoot root = new TextBaseCategoryRoot(language, "Categories", NameGuid(""));
+            // all languages share the category ids (from the folder paths), as MultilingualClassifier merges their trees;
+            // the folder names are the default (invariant) captions that the agregator reads
+            TextBaseCategoryRoot root = new TextBaseCategoryRoot(CultureInfo.InvariantCulture, "Categories", NameGuid(""));
             AddTexts(root, categories, language, "");
             IClassifier classifier;
             IProcessingResult result = PrTFIDFClassifierCreator.Instance.CreateTeacher(language).Learn(root, stopWords, out classifier);
@@ -96,7 +97,7 @@ namespace Caltetec.MorphData
             foreach (string sub in Directory.GetDirectories(dir))
             {
                 string subPath = path + "/" + Path.GetFileName(sub);
-                TextBaseCategoryChild child = new TextBaseCategoryChild(language, Path.GetFileName(sub), NameGuid(subPath));
+                TextBaseCategoryChild child = new TextBaseCategoryChild(CultureInfo.InvariantCulture, Path.GetFileName(sub), NameGuid(subPath));
                 ((ICollection<ICategory>)category).Add(child);
                 AddTexts(child, sub, language, subPath);
             }
