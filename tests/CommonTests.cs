@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Ralrilor.Common;
+using Ralrilor.Digest;
 using Xunit;
 
 namespace Caltetec.Tests
@@ -113,6 +114,18 @@ namespace Caltetec.Tests
             string xml = ObjectSerializer.SerializeToString(back);
             Assert.True(ObjectSerializer.CanDeserializeString(xml, typeof(SettingsSample)));
             Assert.False(ObjectSerializer.CanDeserializeString("<Other/>", typeof(SettingsSample)));
+        }
+
+        [Fact]
+        public void ActivationStaysInForceWithoutALicence()
+        {
+            Assert.False(AUtils.IsActivated(ProductsID.CaltetecDesktop, true));
+            string signed = AUtils.SignCode("0A1B2C3D");
+            Assert.True(AUtils.CheckCodeCheckSum(signed));
+            Assert.Equal(new byte[] { 0x0A, 0x1B, 0x2C, 0x3D }, AUtils.StringToCode(signed));
+            char last = signed[signed.Length - 1];
+            Assert.False(AUtils.CheckCodeCheckSum(signed.Substring(0, signed.Length - 1) + (last == '0' ? '1' : '0')));
+            Assert.False(AUtils.IsValidUnsignedCode("0A1"));
         }
     }
 }
