@@ -1,0 +1,189 @@
+// Stand-in for the Outlook host program (the Outlook.Application object model that 034's late binding drives
+// through Type.InvokeMember): an in-memory mail store of folders, mails and attachments. No MAPI, no window.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace OutlookStandIn
+{
+    public class Application
+    {
+        private readonly NameSpace _mapi = new NameSpace();
+
+        /// <summary>Outlook's GetNamespace("MAPI"), reached by the binding as a property with an argument.</summary>
+        [IndexerName("GetNamespace")]
+        public NameSpace this[string type]
+        {
+            get { return type == "MAPI" ? _mapi : null; }
+        }
+    }
+
+    /// <summary>A one-based collection, as Outlook's Folders, Items and Attachments.</summary>
+    public class Collection<T>
+    {
+        private readonly List<T> _items = new List<T>();
+
+        public int Count
+        {
+            get { return _items.Count; }
+        }
+
+        [IndexerName("Item")]
+        public T this[int index]
+        {
+            get { return _items[index - 1]; }
+        }
+
+        public T Add(T item)
+        {
+            _items.Add(item);
+            return item;
+        }
+
+        internal IEnumerable<T> All
+        {
+            get { return _items; }
+        }
+    }
+
+    public class Store
+    {
+        private readonly string _storeID = Guid.NewGuid().ToString("N");
+
+        public string StoreID { get { return _storeID; } }
+    }
+
+    public class NameSpace
+    {
+        private readonly Store _store = new Store();
+        private readonly Collection<Folder> _folders = new Collection<Folder>();
+
+        public Collection<Folder> Folders { get { return _folders; } }
+        public Store DefaultStore { get { return _store; } }
+
+        public Folder AddFolder(string name)
+        {
+            return _folders.Add(new Folder(name, "\\\\" + name, _store.StoreID));
+        }
+
+        public Folder GetFolderFromID(string entryID, string storeID)
+        {
+            foreach (Folder folder in AllFolders(_folders))
+                if (folder.EntryID == entryID && folder.StoreID == storeID)
+                    return folder;
+            throw new ArgumentException("No folder " + entryID);
+        }
+
+        public MailItem GetItemFromID(string entryID, string storeID)
+        {
+            foreach (Folder folder in AllFolders(_folders))
+                foreach (MailItem mail in folder.Items.All)
+                    if (mail.EntryID == entryID && folder.StoreID == storeID)
+                        return mail;
+            throw new ArgumentException("No item " + entryID);
+        }
+
+        private static IEnumerable<Folder> AllFolders(Collection<Folder> folders)
+        {
+            foreach (Folder folder in folders.All)
+            {
+                yield return folder;
+                foreach (Folder sub in AllFolders(folder.Folders))
+                    yield return sub;
+            }
+        }
+    }
+
+    public class Folder
+    {
+        private readonly Collection<Folder> _folders = new Collection<Folder>();
+        private readonly Collection<MailItem> _items = new Collection<MailItem>();
+
+        public Folder(string name, string fullFolderPath, string storeID)
+        {
+            Name = name;
+            FullFolderPath = fullFolderPath;
+            StoreID = storeID;
+            EntryID = Guid.NewGuid().ToString("N");
+        }
+
+        public string Name { get; private set; }
+        public string FullFolderPath { get; private set; }
+        public string EntryID { get; private set; }
+        public string StoreID { get; private set; }
+        public Collection<Folder> Folders { get { return _folders; } }
+        public Collection<MailItem> Items { get { return _items; } }
+
+        public Folder AddFolder(string name)
+        {
+            return _folders.Add(new Folder(name, FullFolderPath + "\\" + name, StoreID));
+        }
+    }
+
+    public class MailItem
+    {
+        private readonly Collection<Attachment> _attachments = new Collection<Attachment>();
+
+        public MailItem(string subject, string body)
+        {
+            Subject = subject;
+            Body = body;
+            HTMLBody = "<html><body>" + body + "</body></html>";
+            BodyFormat = 1;
+            EntryID = Guid.NewGuid().ToString("N");
+            CreationTime = LastModificationTime = DateTime.Now;
+        }
+
+        public string EntryID { get; private set; }
+        public string Subject { get; private set; }
+        public string Body { get; private set; }
+        public string HTMLBody { get; private set; }
+        public int BodyFormat { get; private set; }
+        public DateTime CreationTime { get; private set; }
+        public DateTime LastModificationTime { get; private set; }
+        public Collection<Attachment> Attachments { get { return _attachments; } }
+
+        public int Size
+        {
+            get
+            {
+                int size = Body.Length;
+                foreach (Attachment attachment in _attachments.All)
+                    size += attachment.Size;
+                return size;
+            }
+        }
+
+        /// <summary>Saves the mail's text (the stand-in writes every format as text).</summary>
+        public void SaveAs(string path, object type)
+        {
+            File.WriteAllText(path, Subject + Environment.NewLine + Body);
+        }
+
+        /// <summary>No window here.</summary>
+        public void Display(bool modal)
+        {
+        }
+    }
+
+    public class Attachment
+    {
+        private readonly byte[] _data;
+
+        public Attachment(string fileName, byte[] data)
+        {
+            FileName = fileName;
+            _data = data;
+        }
+
+        public string FileName { get; private set; }
+        public string PathName { get { return string.Empty; } }
+        public int Size { get { return _data.Length; } }
+
+        public void SaveAsFile(string path)
+        {
+            File.WriteAllBytes(path, _data);
+        }
+    }
+}
