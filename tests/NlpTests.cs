@@ -8,6 +8,9 @@ using Ralrilor.Common;
 using Ralrilor.Digest;
 using Ralrilor.NaturalTextParsing;
 using Xunit;
+using WordItem = Ralrilor.Common.WordItem;
+using Word = Ralrilor.NaturalTextParsing.Word;
+using Paragraph = Ralrilor.NaturalTextParsing.Paragraph;
 
 namespace Caltetec.Tests
 {
@@ -85,7 +88,7 @@ namespace Caltetec.Tests
         [Fact]
         public void TextLanguageDetectorFindsEnglishGermanRussianAndEmptyText()
         {
-            LoadMorph();
+            TextLanguageDetector.LoadHolders(LoadMorph()); // loaded a second time, as ClassifierLoader may in the same process
             Assert.Equal("en", TextLanguageDetector.GetLanguage("My brother works in the harbour and he likes his job very much.").Name);
             Assert.Equal("de", TextLanguageDetector.GetLanguage("Mein Bruder arbeitet im Hafen, und er mag seine Arbeit sehr.").Name);
             Assert.Equal("ru", TextLanguageDetector.GetLanguage("Мой брат работает в порту, и ему очень нравится его работа.").Name);
