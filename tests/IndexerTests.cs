@@ -134,6 +134,7 @@ namespace Caltetec.Tests
         public void Dispose()
         {
             StoragesIndexer.Instance.StopIndexer();
+            Directory.Delete(Root, true);
         }
     }
 

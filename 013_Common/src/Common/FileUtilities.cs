@@ -9,10 +9,10 @@ namespace Ralrilor.Common
     /// <summary>File helpers shared by the products.</summary>
     public static class FileUtilities
     {
-        /// <summary>Extensions ('|'-separated) that the converters turn into text.</summary>
+        /// <summary>Extensions ('|'-separated, with their dot, as FileInfo.Extension gives them) that the converters turn into text.</summary>
         public static string SupportedHubbleExtensions
         {
-            get { return "txt|htm|html|xml|docx|xlsx|pptx|pdf|zip|msg|rtf|eml"; }
+            get { return ".txt|.htm|.html|.xml|.docx|.xlsx|.pptx|.pdf|.zip|.msg|.rtf|.eml"; }
         }
 
         /// <summary>Grants everyone full access to the file (Windows only; the file may not exist yet).</summary>
