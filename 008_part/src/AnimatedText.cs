@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Farticus;
 using System.Threading;
 using System.Security;
 using System.Windows.Resources;

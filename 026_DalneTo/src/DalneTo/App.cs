@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace DalneTo
 {
-    public class App : Application
+    public partial class App : Application
     {
     }
 }

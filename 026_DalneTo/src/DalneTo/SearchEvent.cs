@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using Ralrilor.Algorithm;
 using Iveonik.Thesaurus.WebCloud;
+using Iveonik.Hubble;
 
 namespace DalneTo
 {
+    public delegate void SearchEventHandler(object sender, SearchEventArgs args);
+
     public class SearchEventArgs : EventArgs
     {
         private List<QueryLexeme> _queryLexems;

@@ -1,4 +1,3 @@
-using Iveonik.Hubble.DataSource;
 using Iveonik.Search;
 using System;
 using System.Collections.Generic;
