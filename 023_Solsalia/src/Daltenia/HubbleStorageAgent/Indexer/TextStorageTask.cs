@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ralrilor.Digest;
 using Ralrilor.Common;
-using Ralrilor.AggregatorDocuments;
 
 namespace Iveonik.Hubble
 {
@@ -24,7 +23,7 @@ namespace Iveonik.Hubble
 		}
 		void InitializeConvertor()
 		{
-			_converter = new RecursiveConverter(TextProcessParams.OcrConverterSelectionParams.UseBest, true);
+			_converter = new RecursiveConverter(TextProcessParams.OcrConverterSelectionParams.PreferVector, true);
 			XPDFConverter.SetApplicationExeDirectory(IOSync.ExeDirectory);
 		}
 		private IList<TextEntity> GetTextFromStrorage(byte[] data)
@@ -34,12 +33,12 @@ namespace Iveonik.Hubble
 			{
 				if (_converter == null)
 				{
-					_converter = new RecursiveConverter(TextProcessParams.OcrConverterSelectionParams.UseBest, true);
+					_converter = new RecursiveConverter(TextProcessParams.OcrConverterSelectionParams.PreferVector, true);
 					XPDFConverter.SetApplicationExeDirectory(IOSync.ExeDirectory);
 				}
 				try
 				{
-					string name = _rawDocument.MetaInformation.DisplayUri.Substring(_rawDocument.MetaInformation.DisplayUri.LastIndexOf('\\') + 1);
+					string name = System.IO.Path.GetFileName(_rawDocument.MetaInformation.DisplayUri);
 					listTextEntities = _converter.GetTextEntities(name, data);
 				}
 				catch (Exception ex)
