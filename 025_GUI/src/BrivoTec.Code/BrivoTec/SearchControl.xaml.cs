@@ -252,7 +252,7 @@ namespace Iveonik.Hubble {
             }
             NavigationEventArgs e = new NavigationEventArgs(sendInfo, agregators);
             OnNavigationChanged(this, e);
-            if (sendInfo.SendingStage == SendingProceedStage.Cancel)
+            if (sendInfo.SendingStage == SendingProceedStage.Cancel || sendInfo.SendingStage == SendingProceedStage.IsLast)
                 PrepareForNewSearch();
         }
 

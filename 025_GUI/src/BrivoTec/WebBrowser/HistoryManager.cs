@@ -34,6 +34,7 @@ namespace Iveonik.Hubble
 
         private static readonly HistoryManager _instance = new HistoryManager();
         private History<HistoryNavigationItem> _history;
+        private HistoryNavigationItem _goingTo;
 
         public event EventHandler<HistoryNavigationItem> AddedHistoryItem;
         public event EventHandler<HistoryNavigationItem> RemovedHistoryItem;
@@ -46,12 +47,19 @@ namespace Iveonik.Hubble
         public void SetMainNavigationControl(INavigation navigation, IHistoryNavigation historyNavigation)
         {
             _history = new History<HistoryNavigationItem>(historyNavigation.BackControl, historyNavigation.ForwardControl, HistoryLimit);
-            _history.GotoItem += (sender, args) => NavigationManager.Instance.Navigate(args.Item.Info);
+            _history.GotoItem += (sender, args) =>
+            {
+                _goingTo = args.Item;
+                NavigationManager.Instance.Navigate(args.Item.Info);
+            };
         }
 
         public bool TryAddHistoryItem(SenderInformation info)
         {
-            if (_history == null || String.IsNullOrEmpty(info.DisplayExpandedPath))
+            // the search started by going back or forward comes back here later: it stays where it is in the history
+            bool fromHistory = _goingTo != null && _goingTo.ToString() == info.DisplayExpandedPath;
+            _goingTo = null;
+            if (_history == null || fromHistory || String.IsNullOrEmpty(info.DisplayExpandedPath))
             {
                 return false;
             }
