@@ -159,6 +159,9 @@ namespace Iveonik.Thesaurus.HubbleCloud
 					{
 						if (keyword.StemIndex < 0)
 							keyword.StemIndex = lexems.GetStemIndex(keyword.Word, info.Info.Language);
+						if (keyword.CountParts > 1 && keyword.StemIndex >= 0)
+							foreach (ILexeme part in keyword.Parts)
+								part.StemIndex = lexems.GetStemIndex(part.Word, info.Info.Language);
 						result.Lexemes.TryGetValue(keyword.StemIndex, out keyfind);
 						if (keyfind == null)
 						{
