@@ -1,4 +1,3 @@
-using Iveonik.Hubble.DataSource;
 using Iveonik.Search;
 using System;
 using System.Collections.Generic;
@@ -253,7 +252,7 @@ namespace Iveonik.Hubble {
             }
             NavigationEventArgs e = new NavigationEventArgs(sendInfo, agregators);
             OnNavigationChanged(this, e);
-            if (sendInfo.SendingStage == SendingProceedStage.Cancel)
+            if (sendInfo.SendingStage == SendingProceedStage.Cancel || sendInfo.SendingStage == SendingProceedStage.IsLast)
                 PrepareForNewSearch();
         }
 
