@@ -147,6 +147,7 @@ namespace Caltetec.Tests
             Assert.Contains("Error opening a PDF file.", brokenPdf.Errors[0].Text);
             TextEntity binary = Single(Convert("h.bin", new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13 }));
             Assert.True(binary.HaveErrors());
+            Assert.Equal(string.Empty, Single(Convert("empty.txt", new byte[0])).Text.Trim());
         }
 
         [Fact]

@@ -268,7 +268,7 @@ namespace Isv738.ASCnvLib
             if (text.Length > 0 && text[0] == '\uFEFF')
                 text = text.Substring(1);
             int end = text.IndexOf('\0');
-            return end == text.Length - 1 ? text.Substring(0, end) : text;
+            return end >= 0 && end == text.Length - 1 ? text.Substring(0, end) : text;
         }
 
         #endregion
