@@ -261,6 +261,7 @@ namespace Ralrilor.Hubble.Agent
 
         private void CreateHelpMenu()
         {
+            Items.Add(CreateItem(AgentSettingsCaption, null, OnAgentSettings));
             Items.Add(CreateItem(AboutCaption, null, OnAgentAbout));
             Items.Add(CreateSeparator());
             Items.Add(CreateItem(AgentExitCaption, null, OnAgentExit));
