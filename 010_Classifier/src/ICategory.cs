@@ -405,8 +405,9 @@ namespace Ralrilor.Classifier
 					{
 						return false;
 					}
-					owner.Subcategories.Add(new NamedNode(category, false));
-					hierarchy1.Add(category);
+					NamedNode copy = new NamedNode(category, false);
+					owner.Subcategories.Add(copy);
+					hierarchy1.Add(copy);
 				}
 				return true;
 			}
@@ -866,7 +867,7 @@ namespace Ralrilor.Classifier
 	/// <summary>
 	/// Class for text database with hierarchy of categories.
 	/// </summary>
-	public class TextBaseCategory : NamedNode, ITextsBase
+	public class TextBaseCategory : NamedNode, ITextsBase, IList<ITextSource>
 	{
 		/// <summary>
 		/// List of documents included in the node and the children.
