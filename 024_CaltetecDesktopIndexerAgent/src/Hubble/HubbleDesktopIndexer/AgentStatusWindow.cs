@@ -27,7 +27,7 @@ namespace Ralrilor.Hubble.Agent
         #region Members
 
         private readonly object _locker = new object();
-        private IndexerState _state = IndexerState.Working;
+        private IndexerState _state = IndexerState.Running;
         private string _folder = String.Empty;
         private AgentStatus _status;
         private List<string> _keywords = new List<string>();
@@ -75,6 +75,7 @@ namespace Ralrilor.Hubble.Agent
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 120));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
 
+            _stateLabel.Name = "stateLabel";
             _stateLabel.Font = new Font(Font, FontStyle.Bold);
             _stateLabel.AutoSize = true;
             table.Controls.Add(_stateLabel, 0, 0);
@@ -96,6 +97,7 @@ namespace Ralrilor.Hubble.Agent
             _keywordsBox.Dock = DockStyle.Fill;
             AddRow(table, "Keywords:", _keywordsBox);
 
+            _pauseButton.Name = "pauseButton";
             _pauseButton.AutoSize = true;
             _pauseButton.Click += new EventHandler(_pauseButton_Click);
             table.Controls.Add(_pauseButton, 1, table.RowCount);
