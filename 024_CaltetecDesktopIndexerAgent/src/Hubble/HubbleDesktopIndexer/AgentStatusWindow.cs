@@ -81,21 +81,21 @@ namespace Ralrilor.Hubble.Agent
             table.Controls.Add(_stateLabel, 0, 0);
             table.SetColumnSpan(_stateLabel, 2);
             table.RowCount = 1;
-            AddRow(table, "Folder:", _folderLabel);
-            AddRow(table, "File:", _fileLabel);
-            AddRow(table, "Processed files:", _processedLabel);
-            AddRow(table, "Skipped files:", _skippedLabel);
-            AddRow(table, "Speed:", _speedLabel);
-            AddRow(table, "Time for task:", _taskTimeLabel);
-            AddRow(table, "Started:", _startedLabel);
-            AddRow(table, "Processing time:", _timeLabel);
+            AddRow(table, "Folder:", _folderLabel, "folderLabel");
+            AddRow(table, "File:", _fileLabel, "fileLabel");
+            AddRow(table, "Processed files:", _processedLabel, "processedLabel");
+            AddRow(table, "Skipped files:", _skippedLabel, "skippedLabel");
+            AddRow(table, "Speed:", _speedLabel, "speedLabel");
+            AddRow(table, "Time for task:", _taskTimeLabel, "taskTimeLabel");
+            AddRow(table, "Started:", _startedLabel, "startedLabel");
+            AddRow(table, "Processing time:", _timeLabel, "timeLabel");
 
             _keywordsBox.Multiline = true;
             _keywordsBox.ReadOnly = true;
             _keywordsBox.ScrollBars = ScrollBars.Vertical;
             _keywordsBox.Height = 80;
             _keywordsBox.Dock = DockStyle.Fill;
-            AddRow(table, "Keywords:", _keywordsBox);
+            AddRow(table, "Keywords:", _keywordsBox, "keywordsBox");
 
             _pauseButton.Name = "pauseButton";
             _pauseButton.AutoSize = true;
@@ -107,8 +107,9 @@ namespace Ralrilor.Hubble.Agent
             FormClosing += new FormClosingEventHandler(AgentStatusWindow_FormClosing);
         }
 
-        private static void AddRow(TableLayoutPanel table, string caption, Control value)
+        private static void AddRow(TableLayoutPanel table, string caption, Control value, string name)
         {
+            value.Name = name;
             Label label = new Label();
             label.Text = caption;
             label.AutoSize = true;
