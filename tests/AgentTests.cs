@@ -13,6 +13,7 @@ using Xunit;
 
 namespace Caltetec.Tests
 {
+    [Collection("SearchStore")]
     public class AgentTests
     {
         private class TrayMenu : HubbleAgentContextMenuStrip
@@ -163,14 +164,13 @@ namespace Caltetec.Tests
         }
 
         [Fact]
-        public void OptionsWindowSavesPriorityAndStoragesOfTheRunningIndexer()
+        public void OptionsWindowSavesPriorityAndStorages()
         {
             string file = Path.Combine(IOSync.GrossbayDataDirPath, "agent_settings.xml");
             string kept = File.Exists(file) ? File.ReadAllText(file) : null;
-            AgentSettings live = StoragesIndexer.Instance.IndexerSettings;
-            IndexingPriority priority = live.IndexPriority;
             string folder = CommonTests.TempDir();
-            AgentSettingsWindow window = new AgentSettingsWindow();
+            AgentSettings settings = AgentSettings.GetAgentSettings();
+            AgentSettingsWindow window = new AgentSettingsWindow(settings);
             try
             {
                 window.Show();
@@ -181,9 +181,8 @@ namespace Caltetec.Tests
                 AgentSettings saved = AgentSettings.GetAgentSettings();
                 Assert.Equal(IndexingPriority.Slow, saved.IndexPriority);
                 Assert.Equal(folder, saved.StoragesSettings[VolumeID.GetStorageUri(folder)].ConnectionString);
-                Assert.Same(live, StoragesIndexer.Instance.IndexerSettings);
 
-                window = new AgentSettingsWindow();
+                window = new AgentSettingsWindow(settings);
                 window.Show();
                 ListBox storages = (ListBox)window.Controls.Find("storagesListBox", true)[0];
                 storages.SelectedIndex = storages.Items.Cast<object>().ToList().FindIndex(i => i.ToString().StartsWith(folder));
@@ -193,8 +192,6 @@ namespace Caltetec.Tests
             }
             finally
             {
-                live.StoragesSettings.Remove(VolumeID.GetStorageUri(folder));
-                live.IndexPriority = priority;
                 if (kept == null) File.Delete(file); else File.WriteAllText(file, kept);
                 window.Dispose();
             }
