@@ -36,6 +36,7 @@ namespace Ralrilor.Hubble.Agent
 
                 bool needRun = false;
                 _mutex = new Mutex(true, _exeName + "single", out needRun);
+                if (needRun) needRun = TakeInstanceFile();
                 if (needRun)
                 {
                     //sets translation file
@@ -60,6 +61,24 @@ namespace Ralrilor.Hubble.Agent
             }
         }
         
+        /// <summary>
+        /// Under Mono a named mutex is seen by its own process only: the running instance also
+        /// keeps its process id in a file of the data folder.
+        /// </summary>
+        private static bool TakeInstanceFile()
+        {
+            string fileName = System.IO.Path.Combine(IOSync.GrossbayDataDirPath, _exeName + ".pid");
+            int currentId = Process.GetCurrentProcess().Id;
+            try
+            {
+                Process other = Process.GetProcessById(int.Parse(System.IO.File.ReadAllText(fileName)));
+                if (other.Id != currentId && !other.HasExited) return false;
+            }
+            catch { }
+            System.IO.File.WriteAllText(fileName, currentId.ToString());
+            return true;
+        }
+
         private static void TryStartCaltetecPipeRunner()
         {            
             try

@@ -82,7 +82,9 @@ namespace Iveonik.Hubble
 		{
 			lock (locker)
 			{
-				return Settings.StoragesSettings[name];
+				// a storage removed in the agent's options is crawled on, unsaved, until the next start
+				StorageSettings settings;
+				return Settings.StoragesSettings.TryGetValue(name, out settings) ? settings : new StorageSettings();
 			}
 		}
 

@@ -92,6 +92,7 @@ namespace Ralrilor.Hubble.Agent
 
             _keywordsBox.Multiline = true;
             _keywordsBox.ReadOnly = true;
+            _keywordsBox.TabStop = false;
             _keywordsBox.ScrollBars = ScrollBars.Vertical;
             _keywordsBox.Height = 80;
             _keywordsBox.Dock = DockStyle.Fill;
