@@ -32,7 +32,7 @@ namespace Iveonik.Hubble
 			List<string> result = new List<string>();
 
 			string displayURI = info.DisplayUri;
-			string[] dirPath = displayURI.Split('\\');
+			string[] dirPath = displayURI.Split(Path.DirectorySeparatorChar);
 
 			for (int i = 1; i < dirPath.Length - 1; i++)
 			{
