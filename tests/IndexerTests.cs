@@ -157,13 +157,12 @@ namespace Caltetec.Tests
         [Fact]
         public void StorageIsCrawledConvertedStoredAndSearchableThenSkippedAndUpdated()
         {
-            string[] stored = { "A/a.txt", "A/b.html", "A/c.zip?inner/d.txt", "A/e.pdf", "A/f.bin", "A/sub/g.txt" };
+            string[] stored = { "A/a.txt", "A/empty.txt", "A/b.html", "A/c.zip?inner/d.txt", "A/e.pdf", "A/f.bin", "A/sub/g.txt" };
             IndexerRun.WaitFor(() => Array.TrueForAll(stored, f => _run.Stored(f) != null));
             foreach (string f in new[] { "a", "b", "d", "e", "g" })
                 Assert.Contains(_run.Uri(stored[Array.FindIndex(stored, s => s.Contains(f + "."))]), _run.Search(_run.Word(f)));
             Assert.Empty(_run.Search(_run.Word("h")));
             Assert.Null(_run.Stored("A/black/h.txt"));
-            Assert.Null(_run.Stored("A/empty.txt"));
             TaskFinishedEventArgs text = _run.Indexed.Find(e => e.TaskResult.MetaInformation.StorageUri == _run.Uri("A/a.txt"));
             Assert.Contains(text.TaskResult.Document.Documents[0].Entities.Values, k => k.Text.ToLower() == "compiler");
             Assert.NotEmpty(text.TaskResult.Categories);
