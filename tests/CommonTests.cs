@@ -91,16 +91,23 @@ namespace Caltetec.Tests
         [Fact]
         public void ProductsManagerFindsRegisteredProduct()
         {
-            const string key = @"SOFTWARE\RalriLor Technologies GmbH\" + ProductsID.CaltetecBrowser;
+            const string key = @"SOFTWARE\RalriLor Technologies GmbH\CaltetecTestProduct";
             using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(key))
             {
-                rk.SetValue("MainExeFilePath", "/opt/caltetec/browser.exe");
+                rk.SetValue("MainExeFilePath", "/opt/caltetec/test.exe");
                 rk.SetValue("Version", "1.2.0.0");
             }
-            Product product = ProductsManager.Instance.WhoAmI(ProductsID.CaltetecBrowser);
-            Assert.Equal("/opt/caltetec/browser.exe", product.ExeName);
-            Assert.Equal("1.2.0.0", product.Version);
-            Assert.Null(ProductsManager.Instance.WhoAmI("NoSuchProduct"));
+            try
+            {
+                Product product = ProductsManager.Instance.WhoAmI("CaltetecTestProduct");
+                Assert.Equal("/opt/caltetec/test.exe", product.ExeName);
+                Assert.Equal("1.2.0.0", product.Version);
+                Assert.Null(ProductsManager.Instance.WhoAmI("NoSuchProduct"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(key);
+            }
         }
 
         [Fact]
