@@ -596,7 +596,7 @@ namespace Iveonik.Hubble
 				StorageTaskManager.Instance.Stop();
 				AviableExtratorsInformer.Instance.StopWatchingForStorages();
 				try { PowerStatusManager.Instance.StopWatching(); } catch { } // no power status on this machine
-				_coollectorThread.Join(new TimeSpan(100));
+				_coollectorThread.Join(new TimeSpan(0, 0, 1));
 				_coollectorThread.Abort();
 			}
 		}
