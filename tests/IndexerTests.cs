@@ -183,11 +183,13 @@ namespace Caltetec.Tests
         public void CreatedFileIsIndexedAndDeletedOneRemovedWhileItRuns()
         {
             IndexerRun.WaitFor(() => _run.Stored("A/sub/old.txt") != null);
+            _run.Write("A/black/new.txt", "Black sheep " + _run.Word("blacknew") + " graze.");
             _run.Write("A/sub/new.txt", "Fresh snow " + _run.Word("new") + " covers the village.");
             File.Delete(_run.Path_("A/sub/old.txt"));
             IndexerRun.WaitFor(() => _run.Stored("A/sub/new.txt") != null && _run.Stored("A/sub/old.txt") == null);
             Assert.Contains(_run.Uri("A/sub/new.txt"), _run.Search(_run.Word("new")));
             Assert.Empty(_run.Search(_run.Word("old")));
+            Assert.Null(_run.Stored("A/black/new.txt"));
         }
 
         [Fact]

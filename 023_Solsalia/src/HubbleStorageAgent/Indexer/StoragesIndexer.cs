@@ -197,6 +197,9 @@ namespace Iveonik.Hubble
 		void SendActiveExctratorTask(object sender, RawDocumentEventArgs args, StorageTaskAction action)
 		{
 			MetaInformation meta = args.RawDocument.MetaInformation;
+			AbstractHubbleConnector connector = Connectors.Values.FirstOrDefault(c => c.ActiveExtractor == sender);
+			if (action != StorageTaskAction.Remove && connector != null && IsInBlackListedFolder(meta.StorageUri, connector.PassiveExtractor.RootFolder))
+				return;
 			BaseStorageTask st;
 			if (action != StorageTaskAction.Remove && Settings.ProcessedExt.ContainsKey(meta.Extension) && Convert.ToInt64(meta.Size) < 83886080)
 				st = new TextStorageTask(args.RawDocument, action, Settings.ProcessedExt, null);
@@ -512,6 +515,21 @@ namespace Iveonik.Hubble
 		private bool IsInBlackList(string uri)
 		{
 			return Settings.BlackList.ContainsKey(uri);
+		}
+
+		/// <summary>
+		/// One of the object's folders, up to the storage's root folder, is in the black list
+		/// </summary>
+		private bool IsInBlackListedFolder(string uri, string rootFolder)
+		{
+			int end;
+			while (uri.Length > rootFolder.Length && (end = uri.LastIndexOfAny(new char[] { '/', '\\' })) > 0)
+			{
+				uri = uri.Substring(0, end);
+				if (IsInBlackList(uri))
+					return true;
+			}
+			return IsInBlackList(rootFolder);
 		}
 
 		private void SaveIndexState()
