@@ -12,7 +12,7 @@ namespace Ralrilor.Common
         /// <summary>Extensions ('|'-separated, with their dot, as FileInfo.Extension gives them) that the converters turn into text.</summary>
         public static string SupportedHubbleExtensions
         {
-            get { return ".txt|.htm|.html|.xml|.docx|.xlsx|.pptx|.pdf|.zip|.msg|.rtf|.eml"; }
+            get { return ".txt|.htm|.html|.xml|.docx|.xlsx|.pptx|.pdf|.zip|.msg"; }
         }
 
         /// <summary>Grants everyone full access to the file (Windows only; the file may not exist yet).</summary>
