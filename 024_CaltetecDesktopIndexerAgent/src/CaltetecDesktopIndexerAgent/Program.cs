@@ -72,7 +72,7 @@ namespace Ralrilor.Hubble.Agent
             try
             {
                 Process other = Process.GetProcessById(int.Parse(System.IO.File.ReadAllText(fileName)));
-                if (other.Id != currentId && !other.HasExited) return false;
+                if (other.Id != currentId && !other.HasExited && other.StartTime <= System.IO.File.GetLastWriteTime(fileName)) return false;
             }
             catch { }
             System.IO.File.WriteAllText(fileName, currentId.ToString());
