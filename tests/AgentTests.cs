@@ -85,6 +85,10 @@ namespace Caltetec.Tests
 
                 IndexerStateSynchronizer.Instance.SetState(IndexerState.AlreadyIndexed);
                 Assert.Equal(AgentStatusWindow.FinishedCaption, Find(window, "stateLabel"));
+                // the indexer's "nothing new to learn" is not the user's pause
+                IndexerStateSynchronizer.Instance.SetState(IndexerState.Paused);
+                Assert.Equal(AgentStatusWindow.FinishedCaption, Find(window, "stateLabel"));
+                Assert.Equal(AgentStatusWindow.PauseCaption, Find(window, "pauseButton"));
             }
             finally
             {

@@ -15,7 +15,8 @@ namespace Caltetec.Tests
 {
     /// <summary>
     /// The agent's indexer, started once for the test process on made storages written into agent_settings.xml:
-    /// A (files of each kind, a subfolder, a black-listed subfolder) and B (resumed from a saved position).
+    /// A (files of each kind, a subfolder, a black-listed subfolder), B (resumed from a saved position, first in the settings)
+    /// and a removable storage that is not present, which must not stop B's first pass.
     /// </summary>
     public class IndexerRun : IDisposable
     {
@@ -50,7 +51,7 @@ namespace Caltetec.Tests
                 ext.Append(Item(e, e));
             File.WriteAllText(Path.Combine(IOSync.GrossbayDataDirPath, "agent_settings.xml"),
                 "<CaltetecAgentSettings><State>Running</State><IndexingPriority>Normal</IndexingPriority><StoragesSettings>"
-                + Storage("A", "") + Storage("B", "<string>" + Uri("B/sub2") + "</string>")
+                + Storage("B", "<string>" + Uri("B/sub2") + "</string>", false) + Storage("A", "", false) + Storage("Absent", "", true)
                 + "</StoragesSettings><BlackList>" + black + "</BlackList><ProcessedExt>" + ext + "</ProcessedExt></CaltetecAgentSettings>");
 
             Ralrilor.Digest.XPDFConverter.SetApplicationExeDirectory(AppDomain.CurrentDomain.BaseDirectory); // no entry assembly in the test host
@@ -123,11 +124,11 @@ namespace Caltetec.Tests
             return "<item><key><string>" + key + "</string></key><value><string>" + value + "</string></value></item>";
         }
 
-        private string Storage(string folder, string lastPosition)
+        private string Storage(string folder, string lastPosition, bool removable)
         {
             string name = VolumeID.GetStorageUri(Path_(folder));
             return "<item><key><string>" + name + "</string></key><value><StorageSettings><TypeID>$Local</TypeID><Name>" + name
-                + "</Name><Removable>false</Removable><LastIndexed>2020-01-01T00:00:00</LastIndexed><ConnectionString>" + Path_(folder)
+                + "</Name><Removable>" + removable.ToString().ToLower() + "</Removable><LastIndexed>2020-01-01T00:00:00</LastIndexed><ConnectionString>" + Path_(folder)
                 + "</ConnectionString><LastPosition>" + lastPosition + "</LastPosition></StorageSettings></value></item>";
         }
 
@@ -203,11 +204,13 @@ namespace Caltetec.Tests
         [Fact]
         public void ArrivedDriveGetsARemovableConnectorAndIsIndexed()
         {
-            _run.Write("Drive/usb.txt", "Portable drive " + _run.Word("usb") + " notes.");
             Dolinay.DriveDetector detector = VolumeID.Instance.DriveWatcher;
             Dolinay.DriveDetectorEventHandler arrived = (Dolinay.DriveDetectorEventHandler)typeof(Dolinay.DriveDetector)
                 .GetField("DeviceArrived", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(detector);
             arrived(detector, new Dolinay.DriveDetectorEventArgs { Drive = _run.Path_("Drive") });
+            // the drive is mounted after the collector asked for its next connector: it must wait for the connection
+            Thread.Sleep(3000);
+            _run.Write("Drive/usb.txt", "Portable drive " + _run.Word("usb") + " notes.");
 
             Assert.True(StoragesIndexer.Instance.IndexerSettings.StoragesSettings[VolumeID.GetStorageUri(_run.Path_("Drive"))].Removable);
             IndexerRun.WaitFor(() => _run.Stored("Drive/usb.txt") != null);

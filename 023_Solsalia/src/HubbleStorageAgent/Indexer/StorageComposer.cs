@@ -89,31 +89,33 @@ namespace Iveonik.Hubble
 		}
 
 		/// <summary>
-		/// Keeps the connector (a removable one goes first to the collector) and starts watching for its storage.
+		/// Keeps the connector and starts watching for its storage: a removable one goes first to the collector
+		/// once its storage is connected.
 		/// </summary>
 		protected void AddConnector(AbstractHubbleConnector connector)
 		{
 			if (connector == null)
 				return;
+			bool removable;
 			lock (locker)
 			{
-				if (GetStorageSettings(connector.Name).Removable)
-				{
-					RemovableConnectors.Push(connector);
-					_need_sync = true;
-				}
-				else
-				{
+				removable = GetStorageSettings(connector.Name).Removable;
+				if (!removable)
 					Connectors[connector.Name] = connector;
-				}
 			}
-			connector.DataProvider.StorageConnected += new EventHandler(DataProvider_StorageConnected);
+			connector.DataProvider.StorageConnected += delegate(object sender, EventArgs e)
+			{
+				if (removable)
+				{
+					lock (locker)
+					{
+						RemovableConnectors.Push(connector);
+						_need_sync = true;
+					}
+				}
+				SubmitActiveExtractors();
+			};
 			connector.DataProvider.StartWatchingForStorage();
-		}
-
-		private void DataProvider_StorageConnected(object sender, EventArgs e)
-		{
-			SubmitActiveExtractors();
 		}
 
 		/// <summary>

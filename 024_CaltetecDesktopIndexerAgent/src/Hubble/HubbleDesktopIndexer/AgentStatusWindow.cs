@@ -169,7 +169,8 @@ namespace Ralrilor.Hubble.Agent
 
         private bool IsPaused
         {
-            get { return _state == IndexerState.Paused || _state == IndexerState.PauseRequested; }
+            // only the user's pause: the indexer's Paused means nothing new to learn, as for the tray menu
+            get { return _state == IndexerState.PauseRequested; }
         }
 
         private void UpdateView()
@@ -189,7 +190,7 @@ namespace Ralrilor.Hubble.Agent
             {
                 Text = StatusWindowCaption;
                 if (IsPaused) _stateLabel.Text = PausedCaption;
-                else if (_state == IndexerState.AlreadyIndexed) _stateLabel.Text = FinishedCaption;
+                else if (_state == IndexerState.AlreadyIndexed || _state == IndexerState.Paused) _stateLabel.Text = FinishedCaption;
                 else _stateLabel.Text = LearningCaption;
                 _pauseButton.Text = IsPaused ? ResumeCaption : PauseCaption;
 
