@@ -193,6 +193,37 @@ namespace Caltetec.Tests
         }
 
         [Fact]
+        public void AnnouncedOutlookMailsAreStoredSearchableAndRemovedOnTheNextPass()
+        {
+            OutlookStandIn.Application outlook = new OutlookStandIn.Application();
+            OutlookStandIn.Folder inbox = outlook["MAPI"].AddFolder("Inbox");
+            OutlookStandIn.MailItem kept = inbox.Items.Add(new OutlookStandIn.MailItem("Budget", "The budget " + _run.Word("mail") + " was approved."));
+            OutlookStandIn.MailItem gone = inbox.Items.Add(new OutlookStandIn.MailItem("Lunch", "Lunch " + _run.Word("gone") + " at noon."));
+            OutlookStandIn.MailItem report = inbox.AddFolder("Projects").Items.Add(new OutlookStandIn.MailItem("Report", "The report is attached."));
+            report.Attachments.Add(new OutlookStandIn.Attachment("report.txt", Encoding.UTF8.GetBytes("Sales " + _run.Word("attached") + " grew.")));
+            Func<OutlookStandIn.MailItem, string> uri = mail => "$Outlook://" + outlook["MAPI"].DefaultStore.StoreID + "/" + mail.EntryID + "?";
+            Func<string, MetaInformation> stored = DocumentAgregatorProvider.Instance.LoadMetaInformation;
+            Action announce = () => typeof(AviableExtratorsInformer).GetMethod("OutlookAviable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(AviableExtratorsInformer.Instance, null);
+            OutlookDataProvider.Application = new LateBindingObject(outlook);
+            try
+            {
+                announce();
+                IndexerRun.WaitFor(() => stored(uri(kept)) != null && stored(uri(gone)) != null && stored(uri(report) + "report.txt") != null);
+                Assert.Contains(uri(kept), _run.Search(_run.Word("mail")));
+                Assert.Contains(uri(report) + "report.txt", _run.Search(_run.Word("attached")));
+
+                inbox.Items.Remove(2);
+                announce();
+                IndexerRun.WaitFor(() => stored(uri(gone)) == null && _run.Search(_run.Word("gone")).Count == 0);
+                Assert.Contains(uri(kept), _run.Search(_run.Word("mail")));
+            }
+            finally
+            {
+                OutlookDataProvider.Application = null;
+            }
+        }
+
+        [Fact]
         public void StorageResumesFromItsSavedPosition()
         {
             IndexerRun.WaitFor(() => _run.Stored("B/y.txt") != null);

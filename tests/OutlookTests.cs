@@ -36,5 +36,16 @@ namespace Caltetec.Tests
             Assert.Equal("Report", mapi.GetItemFromID(read.EntryID).Subject);
             Assert.Null(mapi.GetItemFromID("missing"));
         }
+
+        [Fact]
+        public void WithoutARunningOutlookTheConnectorStaysUnconnected()
+        {
+            AbstractHubbleConnector connector = new OutlookConnectorsCreator().CreateConnector("Outlook", "Outlook");
+            bool connected = false;
+            connector.DataProvider.StorageConnected += delegate { connected = true; };
+            connector.DataProvider.StartWatchingForStorage();
+            Assert.False(connected);
+            Assert.Null(connector.PassiveExtractor);
+        }
     }
 }

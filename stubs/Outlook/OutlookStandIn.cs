@@ -1,9 +1,11 @@
 // Stand-in for the Outlook host program (the Outlook.Application object model that 034's late binding drives
-// through Type.InvokeMember): an in-memory mail store of folders, mails and attachments. No MAPI, no window.
+// through Type.InvokeMember): an in-memory mail store of folders, mails and attachments; a mail is saved as an
+// Outlook .msg compound file (over OpenMcdf). No MAPI, no window.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Text;
 
 namespace OutlookStandIn
 {
@@ -39,6 +41,11 @@ namespace OutlookStandIn
         {
             _items.Add(item);
             return item;
+        }
+
+        public void Remove(int index)
+        {
+            _items.RemoveAt(index - 1);
         }
 
         internal IEnumerable<T> All
@@ -155,10 +162,53 @@ namespace OutlookStandIn
             }
         }
 
-        /// <summary>Saves the mail's text (the stand-in writes every format as text).</summary>
+        /// <summary>Saves the mail as a .msg (the stand-in writes every type so, with Unicode property streams):
+        /// the message class, the HTML body in compressed RTF (characters past ASCII as code page 1252 escapes)
+        /// and each attachment's data and file name.</summary>
         public void SaveAs(string path, object type)
         {
-            File.WriteAllText(path, Subject + Environment.NewLine + Body);
+            StringBuilder rtf = new StringBuilder(@"{\rtf1\ansi\ansicpg1252\fromhtml1 {\*\htmltag0 ");
+            foreach (byte b in Encoding.GetEncoding(1252).GetBytes(HTMLBody))
+                rtf.Append(b < 128 ? ((char)b).ToString() : string.Format("\\'{0:x2}", b));
+            using (OpenMcdf.RootStorage root = OpenMcdf.RootStorage.Create(path))
+            {
+                AddStream(root, "__substg1.0_001A001F", Encoding.Unicode.GetBytes("IPM.Note"));
+                AddStream(root, "__substg1.0_10090102", CompressedRtf(Encoding.ASCII.GetBytes(rtf.Append("}}").ToString())));
+                int i = 0;
+                foreach (Attachment attachment in _attachments.All)
+                {
+                    OpenMcdf.Storage storage = root.CreateStorage(string.Format("__attach_version1.0_#{0:X8}", i++));
+                    AddStream(storage, "__substg1.0_37010102", attachment.Data);
+                    AddStream(storage, "__substg1.0_3707001F", Encoding.Unicode.GetBytes(attachment.FileName));
+                }
+            }
+        }
+
+        private static void AddStream(OpenMcdf.Storage storage, string name, byte[] data)
+        {
+            using (Stream stream = storage.CreateStream(name))
+            {
+                stream.Write(data, 0, data.Length);
+            }
+        }
+
+        /// <summary>LZFu compressed RTF made of literals only: a flag byte 0 before each 8 bytes (no CRC).</summary>
+        private static byte[] CompressedRtf(byte[] raw)
+        {
+            MemoryStream payload = new MemoryStream();
+            for (int i = 0; i < raw.Length; i += 8)
+            {
+                payload.WriteByte(0);
+                payload.Write(raw, i, Math.Min(8, raw.Length - i));
+            }
+            MemoryStream result = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(result);
+            writer.Write((uint)payload.Length + 12);
+            writer.Write((uint)raw.Length);
+            writer.Write(0x75465A4C);
+            writer.Write(0u);
+            writer.Write(payload.ToArray());
+            return result.ToArray();
         }
 
         /// <summary>No window here.</summary>
@@ -180,6 +230,7 @@ namespace OutlookStandIn
         public string FileName { get; private set; }
         public string PathName { get { return string.Empty; } }
         public int Size { get { return _data.Length; } }
+        internal byte[] Data { get { return _data; } }
 
         public void SaveAsFile(string path)
         {

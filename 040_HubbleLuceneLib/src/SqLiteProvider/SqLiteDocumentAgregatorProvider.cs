@@ -41,6 +41,11 @@ namespace Iveonik.Hubble
             return SQLiteProcessor.Instance.GetMetaDatabyDbUri(indexDbUri);
         }
 
+        public override IList<string> LoadIndexDbUries(string prefix)
+        {
+            return SQLiteProcessor.Instance.GetURIsByPrefix(prefix);
+        }
+
         public override void AddDocumentAgregator(AbstractDocumentAgregator documentAgregator, string indexDbUri)
         {
             AddToLuceneIndex(indexDbUri, documentAgregator);

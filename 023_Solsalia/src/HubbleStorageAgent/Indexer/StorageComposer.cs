@@ -14,7 +14,8 @@ namespace Iveonik.Hubble
 
 		private static readonly AbstractConnectorsCreator[] _creators = new AbstractConnectorsCreator[]
 		{
-			new FileSystemConnectorsCreator()
+			new FileSystemConnectorsCreator(),
+			new OutlookConnectorsCreator()
 		};
 
 		protected AgentSettings Settings;

@@ -504,12 +504,32 @@ namespace Iveonik.Hubble
 					break;
 				}
 			}
+			if (connector.ActiveExtractor == null && !_need_exit && !IsInBlackList(connector.PassiveExtractor.RootFolder))
+				RemoveVanishedDocuments(connector);
 			
 			if (!_need_sync)
 				storageSettings.LastIndexed = DateTime.Now;
 			else
 				_need_sync = false;
 			SaveIndexState();
+		}
+
+		/// <summary>
+		/// A storage that tells no changes (no active extractor), after each pass that was not black-listed:
+		/// its stored objects that it holds no more are removed.
+		/// </summary>
+		private void RemoveVanishedDocuments(AbstractHubbleConnector connector)
+		{
+			foreach (string uri in DocumentAgregatorProvider.Instance.LoadIndexDbUries(connector.PassiveExtractor.RootFolder))
+			{
+				MetaInformation meta = DocumentAgregatorProvider.Instance.LoadMetaInformation(uri);
+				if (connector.DataProvider.CheckExistsInStorage(meta))
+					continue;
+				BaseStorageTask st = new NonTextStorageTask(connector.DataProvider.GetRawDocumentFromStorage(meta), StorageTaskAction.Remove);
+				LoggerBase.Instance.AddRecord(string.Format("{0} sended for {1}", uri, StorageTaskAction.Remove));
+				while (!StorageTaskManager.Instance.TryAddTask(st) && !_need_exit)
+					Thread.Sleep(5);
+			}
 		}
 
 		private bool IsInBlackList(string uri)

@@ -22,6 +22,11 @@ namespace Iveonik.Hubble
         /// </summary>
         public abstract MetaInformation LoadMetaInformation(string indexDbUri);
 
+        /// <summary>
+        /// The db uries of the stored documents that begin with the prefix.
+        /// </summary>
+        public abstract IList<string> LoadIndexDbUries(string prefix);
+
 
         /// <summary>
         /// Add document to network

@@ -60,6 +60,11 @@ namespace Iveonik.Hubble
             return Instance.LoadMetaInformation(indexDbUri);
         }
 
+        public override IList<string> LoadIndexDbUries(string prefix)
+        {
+            return Instance.LoadIndexDbUries(prefix);
+        }
+
         public override void UpdateDocumentAgregator(AbstractDocumentAgregator newdocumentAgregator, string indexDbUri)
         {
             Instance.UpdateDocumentAgregator(newdocumentAgregator, indexDbUri);

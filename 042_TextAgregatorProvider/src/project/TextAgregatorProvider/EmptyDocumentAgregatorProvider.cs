@@ -11,6 +11,11 @@ namespace Iveonik.Hubble
             return null;
         }
 
+        public override IList<string> LoadIndexDbUries(string prefix)
+        {
+            return new List<string>();
+        }
+
         public override void RemoveDocumentAgregator(string indexDbUri)
         {
             

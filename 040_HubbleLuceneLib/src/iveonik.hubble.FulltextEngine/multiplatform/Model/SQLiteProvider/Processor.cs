@@ -702,6 +702,26 @@ namespace Iveonik.Hubble
             return URIs;
         }
 
+        /// <summary>
+        /// The URIs of the documents that begin with the prefix.
+        /// </summary>
+        public List<string> GetURIsByPrefix(string prefix)
+        {
+            List<string> URIs = new List<string>();
+            string sql = SelectSql("Doc", new string[] { "Uri" }, "substr(Uri, 1, length(@prefix)) = @prefix");
+            using (SQLiteCommand command = new SQLiteCommand(sql, sql_con))
+            {
+                command.Parameters.Add("@prefix", DbType.String).Value = prefix;
+                using (SQLiteDataReader reader = RepeateSqlReaderExecution(command))
+                {
+                    while (reader.Read())
+                        URIs.Add(reader.GetString(0));
+                    reader.Close();
+                }
+            }
+            return URIs;
+        }
+
         private SQLiteConnection sql_con;
         private const int _countTryingSqlCommand = 20;
     }
