@@ -44,16 +44,9 @@ namespace Iveonik.Hubble
 
         public override IList<RawDocument> GetFiles(string rootFolder)
         {
-            List<RawDocument> files = new List<RawDocument>();
-            if (rootFolder != RootFolder)
-            {
-                OutlookBindingFolder folder = GetFolder(rootFolder);
-                foreach (OutlookBindingMailItem mail in folder.GetMails())
-                {
-                    files.Add(new OutlookRawDocument(new OutlookMetaInformation(_dataProvider, folder.StoreID, mail), mail));
-                }
-            }
-            return files;
+            if (rootFolder == RootFolder)
+                return new List<RawDocument>();
+            return ((OutlookDataProvider)_dataProvider).GetMailDocuments(GetFolder(rootFolder));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using Ralrilor.Common;
 
@@ -78,6 +79,19 @@ namespace Iveonik.Hubble
         {
             string[] ids = storageUri.Split('/', '?');
             return _nameSpace.GetItemFromID(ids[1], ids[0]);
+        }
+
+        /// <summary>
+        /// The mails of the folder as raw documents.
+        /// </summary>
+        public IList<RawDocument> GetMailDocuments(OutlookBindingFolder folder)
+        {
+            List<RawDocument> files = new List<RawDocument>();
+            foreach (OutlookBindingMailItem mail in folder.GetMails())
+            {
+                files.Add(new OutlookRawDocument(new OutlookMetaInformation(this, folder.StoreID, mail), mail));
+            }
+            return files;
         }
 
         public override bool CheckExistsInStorage(MetaInformation info)

@@ -60,15 +60,9 @@ namespace Iveonik.Hubble
 
         public override IList<RawDocument> GetFiles()
         {
-            List<RawDocument> files = new List<RawDocument>();
-            if (_folder != null)
-            {
-                foreach (OutlookBindingMailItem mail in _folder.GetMails())
-                {
-                    files.Add(new OutlookRawDocument(new OutlookMetaInformation(_dataProvider, _folder.StoreID, mail), mail));
-                }
-            }
-            return files;
+            if (_folder == null)
+                return new List<RawDocument>();
+            return ((OutlookDataProvider)_dataProvider).GetMailDocuments(_folder);
         }
 
         public override IList<RawDocument> GetFilesAndFolders()
