@@ -139,6 +139,35 @@ namespace Caltetec.Tests
         }
 
         [Fact]
+        public void CategoryHarvesterSumsTheShareOfAWordInEachText()
+        {
+            Ralrilor.Common.TextHarvester first = new Ralrilor.Common.TextHarvester();
+            first.Add(1);
+            first.Add(2);
+            Ralrilor.Common.TextHarvester second = new Ralrilor.Common.TextHarvester();
+            second.Add(1, 2);
+            second.Add(3, 2);
+            Ralrilor.Common.PositiveHarvester positive = new Ralrilor.Common.PositiveHarvester();
+            positive.AddPositive(first);
+            positive.AddPositive(second);
+            Assert.Equal(1.0, positive.GetPositive(1), 6);
+        }
+
+        [Fact]
+        public void TextSetInPlaceOfAnotherTakesItsCategory()
+        {
+            TextBaseCategoryRoot root = new TextBaseCategoryRoot(En, "Other", NameGuid("other"));
+            TextBaseCategoryChild category = new TextBaseCategoryChild(En, "News", NameGuid("/News"));
+            ((ICollection<ICategory>)root).Add(category);
+            ITextSource old = new TextSourceLoadOnCreate("n1", "election news", En);
+            ITextSource replacing = new TextSourceLoadOnCreate("n2", "minister news", En);
+            ((ICollection<ITextSource>)category).Add(old);
+            ((IList<ITextSource>)category)[0] = replacing;
+            Assert.Contains(category, replacing.Categories);
+            Assert.DoesNotContain(category, old.Categories);
+        }
+
+        [Fact]
         public void MultilingualClassifierMergesTreesOfOneRoot()
         {
             CultureInfo de = new CultureInfo("de");

@@ -121,6 +121,28 @@ namespace Caltetec.Tests
             string xml = ObjectSerializer.SerializeToString(back);
             Assert.True(ObjectSerializer.CanDeserializeString(xml, typeof(SettingsSample)));
             Assert.False(ObjectSerializer.CanDeserializeString("<Other/>", typeof(SettingsSample)));
+
+            xml = ObjectSerializer.SerializeToString(new SettingsSample { Name = "Gr\u00fc\u00dfe" });
+            Assert.StartsWith("<?xml", xml);
+            Assert.Equal("Gr\u00fc\u00dfe", ((SettingsSample)ObjectSerializer.DeserilizeFromString(xml, typeof(SettingsSample))).Name);
+        }
+
+        [Fact]
+        public void SettingsAreSavedUnderAPlainFileNameInTheCurrentFolder()
+        {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = TempDir();
+            try
+            {
+                ObjectSerializer.Serialize("settings.xml", new SettingsSample { Name = "plain" });
+                Assert.Equal("plain", ((SettingsSample)ObjectSerializer.Deserilize("settings.xml", typeof(SettingsSample))).Name);
+                new TextConverterSettings().SaveToFile("converters.xml");
+                Assert.IsType<TextConverterSettings>(BaseSerializator.LoadFromFile("converters.xml", typeof(TextConverterSettings)));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
         }
 
         [Fact]

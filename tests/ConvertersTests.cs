@@ -156,9 +156,37 @@ namespace Caltetec.Tests
             List<TextSegment> segments = new List<TextSegment>();
             segments.Add(new PlaneTextSegment("plain", "The river flows to the sea. The sea is wide and deep."));
             TextProcessingResult saved = new SingleProcessor("1").ProcessText("1", segments, new TextProcessParams());
-            TextEntity read = Single(Convert("saved.digest", saved.ToArray(Requisitions.Digest)));
+            byte[] digestOnly = saved.ToArray(Requisitions.Digest);
+            TextEntity read = Single(Convert("saved.digest", digestOnly));
             Assert.False(read.HaveErrors());
             Assert.Contains("The river flows to the sea.", read.Text);
+            Document savedDocument = new TextProcessingResult(new MemoryStream(digestOnly)).Documents[0];
+            Assert.Equal("", savedDocument.Text);
+            Assert.Empty(savedDocument.GetEntities(EntityType.Keyword));
+        }
+
+        [Fact]
+        public void AsyncProcessorEndsAndIsFreeWhenItsEndSubscriberThrows()
+        {
+            SingleDigestProcessorAsync processor = new SingleDigestProcessorAsync();
+            processor.ProcessingEndAsync += delegate { throw new InvalidOperationException("subscriber"); };
+            processor.BeginProcessText("1", new List<TextSegment> { new PlaneTextSegment("plain", "The river flows to the sea.") }, new TextProcessParams());
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (processor.Busy() && DateTime.Now < end)
+                Thread.Sleep(100);
+            Assert.False(processor.Busy());
+            Assert.NotNull(processor.LastProcessingResult);
+        }
+
+        [Fact]
+        public void MailBodyParserCopiesBoldTextAndSwitchesToTheFontsCodePage()
+        {
+            // the mail body stream: 207 bytes before the RTF text
+            string rtf = new string(' ', 207) + @"{\rtf1\ansi\ansicpg1252 \deff0{\fonttbl{\f0\fswiss\fcharset0 Arial;}{\f1\fswiss\fcharset204 Arial;}}"
+                + @"{\htmlrtf0 \b Bold\b0  text \f1 \'cf\'f0\'e8\'e2\'e5\'f2 \htmlrtf hidden\htmlrtf0  shown}}";
+            Type parser = typeof(TextEntity).Assembly.GetType("Ralrilor.Digest.MsgMainStreamParser");
+            byte[] text = (byte[])parser.GetMethod("GetSource").Invoke(Activator.CreateInstance(parser, true), new object[] { Encoding.ASCII.GetBytes(rtf) });
+            Assert.EndsWith("Bold text \u041f\u0440\u0438\u0432\u0435\u0442  shown", Encoding.Unicode.GetString(text));
         }
 
         [Fact]

@@ -130,6 +130,7 @@ namespace Caltetec.Tests
             Assert.Equal(document.Sentences[2].Words[1].Text, read.Sentences[2].Words[1].Text);
             Assert.Equal(document.Entities.Count, read.Entities.Count);
             Assert.Equal("en", read.MostPopularLanguage.TwoLetterISOLanguageName);
+            Assert.Same(InvariantCultureInfo.Instance, LanguagesUtilites.XmlStringToLanguage(null));
 
             TextProcessingResult result = new TextProcessingResult(new List<string> { "a.txt" }, new TextProcessParams(Document.AllRequisitions, 10, 3));
             result.Documents.Add(document);
@@ -248,6 +249,14 @@ namespace Caltetec.Tests
             Assert.Equal("en", readGlobal.Languages[0].TwoLetterISOLanguageName);
             Assert.Equal(1000, readGlobal.MaxTextSize);
             Assert.NotNull(read.ResponseParams.SelectSingleNode("Format[@Type='PDF']"));
+            // only the asked parameters are written, and a parameter set without a version writes its languages
+            XmlElement languagesOnly = new DigestResponse(DigestResponseType.Parameters).ResponseParams;
+            new GlobalParam(new List<CultureInfo> { new CultureInfo("de") }).FillXmlElement(languagesOnly, GlobalParam.Params.Languages);
+            Assert.Null(languagesOnly["Version"]);
+            Assert.Equal("de", new GlobalParam(languagesOnly).Languages[0].TwoLetterISOLanguageName);
+            XmlElement versionOnly = new DigestResponse(DigestResponseType.Parameters).ResponseParams;
+            global.FillXmlElement(versionOnly, GlobalParam.Params.Version);
+            Assert.Null(versionOnly["Languages"]);
 
             DigestResponse error = new DigestResponse(DigestResponseType.CommonError,
                 new List<LogMessage> { new LogMessage(3, "Session not found") }, new List<LogMessage>());
@@ -293,6 +302,25 @@ namespace Caltetec.Tests
             Assert.Equal(0, dispatcher.CountAnticipantTasks);
             Assert.True(dispatcher.TryAddTask(new CountingTask()));
             dispatcher.Stop();
+            Assert.True(dispatcher.IsFinished());
+        }
+
+        [Fact]
+        public void FullLogWritesReceivedDataBesideTheLogFile()
+        {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = CommonTests.TempDir();
+            LogStream.LogDetailization = LogDetailization.FullLevel;
+            try
+            {
+                LogStream.AddStringAsRecieved(MessageCategory.Action, "query", new byte[] { 1, 2, 3 });
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Directory.GetFiles(LogStream.RecievedDataDirectory)[0]));
+            }
+            finally
+            {
+                LogStream.LogDetailization = LogDetailization.IncompleteLevel;
+                Environment.CurrentDirectory = cwd;
+            }
         }
     }
 }

@@ -248,6 +248,41 @@ namespace Caltetec.Tests
         }
 
         [Fact]
+        public void PauseAndResumeAtOnceLeaveTheCollectorIndexing()
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                StoragesIndexer.Instance.PauseIndexer();
+                StoragesIndexer.Instance.ResumeIndexer();
+                Thread.Sleep(i % 5);
+            }
+            Assert.NotEqual(IndexerState.Paused, StoragesIndexer.Instance.IndexingState);
+            uint processed = _run.ProcessedFiles;
+            IndexerRun.WaitFor(() => _run.ProcessedFiles > processed + 20);
+        }
+
+        [Fact]
+        public void PlainPathsAndConnectionStringsKeepTheirParts()
+        {
+            Assert.Equal(@"C:\docs\a.txt", VolumeID.StorageUriToLocalUri(@"C:\docs\a.txt"));
+            Assert.Equal("[Inbox]user=ann;password=secret", UriesComposer.FormConnectionString(new[] { "Inbox" }, "ann", "secret"));
+        }
+
+        [Fact]
+        public void FileSystemProviderNamesFoldersAndCopiesDroppedFiles()
+        {
+            _run.Write("Drop/in/d.txt", "dropped");
+            FileSystemDataProvider provider = new FileSystemDataProvider("$Local", _run.Root, null);
+            Assert.Equal("in", provider.GetName(VolumeID.GetStorageUri(_run.Path_("Drop/in"))));
+
+            System.Windows.Forms.DataObject data = new System.Windows.Forms.DataObject(System.Windows.Forms.DataFormats.FileDrop, new[] { _run.Path_("Drop/in/d.txt") });
+            System.Windows.Forms.DragDropEffects all = System.Windows.Forms.DragDropEffects.Copy | System.Windows.Forms.DragDropEffects.Move | System.Windows.Forms.DragDropEffects.Link;
+            provider.TakeDroppedObject(IntPtr.Zero, new System.Windows.Forms.DragEventArgs(data, 0, 0, 0, all, all), VolumeID.GetStorageUri(_run.Path_("Drop")));
+            Assert.True(File.Exists(_run.Path_("Drop/d.txt")));
+            Assert.True(File.Exists(_run.Path_("Drop/in/d.txt")));
+        }
+
+        [Fact]
         public void TaskAddsSkipsUpdatesAndRemovesByTheStoredMetaInformation()
         {
             _run.Write("T/t.bin", "x");

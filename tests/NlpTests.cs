@@ -141,6 +141,12 @@ namespace Caltetec.Tests
             Assert.IsType<NeutralMorph>(MorphoLoader.Instance.GetBetterFor(new CultureInfo("fr")));
             Assert.Equal("MAISONS", MorphoLoader.Instance.GetBetterFor(new CultureInfo("fr")).GetBaseForm("maisons"));
             Assert.Same(MorphoLoader.Instance[MorphoLoader.NeutralIndex], MorphoLoader.Instance["xx"]);
+
+            // a morph*.dll that holds interfaces (types without a base type) is looked through
+            string other = CommonTests.TempDir();
+            File.Copy(typeof(Xunit.Abstractions.ITest).Assembly.Location, Path.Combine(other, "morphInterfaces.dll"));
+            MorphoLoader.Instance.AppendFrom(other);
+            Assert.Equal(count, MorphoLoader.Instance.Count);
         }
 
         [Fact]
@@ -150,13 +156,15 @@ namespace Caltetec.Tests
             MorphoCollection words = new MorphoCollection(En);
             words.AddWord(new WordItem("houses"));
             words.AddWord(new WordItem("river"));
+            words.AddStopWord(new WordItem("the"));
             MemoryStream stream = new MemoryStream();
             words.Save(stream);
             stream.Position = 0;
 
             MorphoCollection loaded = new MorphoCollection(stream);
             Assert.Equal(1, loaded.GetWordIndex(new WordItem("rivers")));
-            Assert.Equal(2, loaded.AddWord(new WordItem("bridge")));
+            Assert.True(loaded.IsInStopWords(new WordItem("the")));
+            Assert.Equal(3, loaded.AddWord(new WordItem("bridge")));
         }
 
         #endregion
@@ -237,6 +245,13 @@ namespace Caltetec.Tests
             planter = new SuffixTreePlanter(En, new List<string>());
             planter.AddToStatistics("It is a fine day here. We saw red house, small dog. They saw red house, small dog.", 3);
             Assert.Equal(new[] { "red house", "saw red house", "small dog" }, planter.GetWordsCombinations().OrderBy(s => s));
+
+            SuffixTreeNode node = new SuffixTreeNode(0);
+            SuffixTreeNode branch = new SuffixTreeNode(7);
+            node.AddBranch(branch);
+            node.RemoveBranch(branch);
+            node.AddBranch(new SuffixTreeNode(7));
+            Assert.Single(node.Branches);
         }
 
         #endregion

@@ -58,7 +58,7 @@ namespace Caltetec.Tests
             File.WriteAllText(Path.Combine(cache, "DalneTo.exe"), "");
             Directory.CreateDirectory(Path.Combine(lad, "Apps", "2.0", "Data"));
             string ini = Path.Combine(sidebar, "Settings.ini");
-            File.WriteAllText(ini, "[Root]\nSection0=1\nPickerFile=DalneTo.gadget\n\n[Section 1]\nPrivateSetting_GadgetName=C:\\Gadgets\\DalneTo.gadget\n\n[Section 2]\nPrivateSetting_GadgetName=C:\\Gadgets\\Clock.Gadget\n");
+            File.WriteAllText(ini, "[Root]\nSection0=1\nPickerFile=DalneTo.gadget\n\n[Section 1]\nPrivateSetting_GadgetName=C:\\Gadgets\\DalneTo.gadget\n\n[Section 2]\nPrivateSetting_GadgetName=C:\\Gadgets\\Clock.Gadget\nPrivateSetting_Url=http://example.org/?city=Bonn\nPrivateSetting_Size=2\n");
             string run = TempDir();
             File.Copy(Path.Combine(_bin, "mage.exe"), Path.Combine(run, "mage.exe"));
 
@@ -70,6 +70,8 @@ namespace Caltetec.Tests
             Assert.DoesNotContain("DalneTo", settings);
             Assert.Contains("[Section 2]", settings);
             Assert.Contains("Section0=1", settings);
+            Assert.Contains("PrivateSetting_Url=http://example.org/?city=Bonn", settings);
+            Assert.Contains("PrivateSetting_Size=2", settings);
             string log = File.ReadAllText(Path.Combine(run, "log.txt"));
             Assert.Contains("Cleared " + Path.Combine(lad, "Apps", "2.0", "Data"), log);
 

@@ -180,6 +180,14 @@ namespace Caltetec.Tests
         }
 
         [Fact]
+        public void AProductWithoutRegistryKeyNeedsNoRebootAndAnUnplannedRebootIsCleared()
+        {
+            Assert.False(Ralrilor.Update.UpdaterEnvironment.Instance.NeedReboot("NoSuchProduct" + Guid.NewGuid().ToString("N")));
+            Ralrilor.Update.UpdaterEnvironment.Instance.RebootPlanned = false;
+            Assert.False(Ralrilor.Update.UpdaterEnvironment.Instance.RebootPlanned);
+        }
+
+        [Fact]
         public void JournalTakesSubProductsAndAResumedJournalNeedsNoServerList()
         {
             Install("CaltetecDesktop", "1.0.0.0");

@@ -183,7 +183,7 @@ namespace Ralrilor.Digest
                 MorphoEngineCreator mec;
                 foreach (Type type in assembly.GetTypes())
                 {
-                    if (type.BaseType.FullName.Equals(PluginFinder.BaseType) && type.IsClass)
+                    if (type.IsClass && PluginFinder.BaseType.Equals(type.BaseType.FullName))
                     {
                         mec = (MorphoEngineCreator)Activator.CreateInstance(type);
                         FillEngines(mec, path);

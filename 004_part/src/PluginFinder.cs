@@ -24,7 +24,7 @@ namespace Ralrilor.Digest
                 {
                     Assembly assembly = Assembly.LoadFile(file);
                     foreach (Type type in assembly.GetTypes())
-                        if (type.BaseType.FullName.Equals(BaseType) && type.IsClass)
+                        if (type.IsClass && BaseType.Equals(type.BaseType.FullName))
                             plugins.Add(file);
                 }
                 catch (Exception ex)

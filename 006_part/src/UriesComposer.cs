@@ -39,7 +39,7 @@ namespace Iveonik.Hubble
             {
                 sb.Append(string.Format("[{0}]", storage));
             }
-            sb.Append(string.Format("user={0}", userName));
+            sb.Append(string.Format("user={0};", userName));
             sb.Append(string.Format("password={0}", password));
 
             return sb.ToString();

@@ -81,7 +81,7 @@ namespace Iveonik.AnimatedText
                 textBlock = _textBlockQueue.Peek();
                 DeleteTextBlock(textBlock);
             }
-            else if (_textBlockQueue.Count >= MaxWordCount)
+            else if (_textBlockQueue.Count > 0 && _textBlockQueue.Count >= MaxWordCount)
             {
                 textBlock = _textBlockQueue.Peek();
                 if (_wordQueue.Count > 0)

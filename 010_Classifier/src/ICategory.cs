@@ -1047,7 +1047,11 @@ namespace Ralrilor.Classifier
 				_documents[index] = value;
 				if (value != source)
 				{
-					while (source.Categories.Remove(this)){}
+					while (source != null && source.Categories.Remove(this)){}
+					if (value != null && !value.Categories.Contains(this))
+					{
+						value.Categories.Add(this);
+					}
 				}
 			}
 		}

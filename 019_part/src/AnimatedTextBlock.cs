@@ -35,7 +35,8 @@ namespace Iveonik.AnimatedText
         {
 
             storyBoardWordMove = new Storyboard();
-            storyBoardWordMove.SetValue(Timeline.DesiredFrameRateProperty, FrameRate);
+            if (FrameRate > 0) // no frame rate set: the default one
+                storyBoardWordMove.SetValue(Timeline.DesiredFrameRateProperty, FrameRate);
             AddTranslateAnimation(storyBoardWordMove);
              storyBoardWordMove.Begin(_containerForTextBlock);
 
@@ -109,7 +110,8 @@ namespace Iveonik.AnimatedText
         #endregion
         public void Stop()
         {
-            storyBoardWordMove.BeginAnimation(TextBlock.FontSizeProperty, null);
+            if (storyBoardWordMove != null)
+                RenderTransform.BeginAnimation(TranslateTransform.XProperty, null);
 
         }
     }

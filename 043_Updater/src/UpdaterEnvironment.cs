@@ -116,7 +116,7 @@ namespace Ralrilor.Update
                 }
                 else
                 {
-                    machineKey.DeleteValue(Settings.RunOnceKeyName);
+                    machineKey.DeleteValue(Settings.RunOnceKeyName, false);
                 }
             }
         }
@@ -125,8 +125,8 @@ namespace Ralrilor.Update
 		{
 			RegistryKey machineKey = Registry.LocalMachine;
 			machineKey = machineKey.OpenSubKey(Settings.ProductsNode);
-			machineKey = machineKey.OpenSubKey(productID);
-			return (machineKey.GetValue(Settings.RebootKeyName) as string) == Settings.RebootKeyValue;
+			machineKey = machineKey == null ? null : machineKey.OpenSubKey(productID);
+			return machineKey != null && (machineKey.GetValue(Settings.RebootKeyName) as string) == Settings.RebootKeyValue;
 		}
 		
 

@@ -11,7 +11,7 @@ namespace Ralrilor.Digest
         {
             string folder = Path.GetDirectoryName(fileName);
 
-            if (!Directory.Exists(folder)) Directory.CreateDirectory(folder);
+            if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder)) Directory.CreateDirectory(folder);
 
             using (FileStream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
             {
@@ -27,7 +27,7 @@ namespace Ralrilor.Digest
 
         public static object LoadFromFile(string fileName, System.Type type)
         {
-            return LoadFromStream(new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite), type);
+            return LoadFromStream(new FileStream(fileName, FileMode.Open, FileAccess.Read), type);
         }
 
         public static object LoadFromStream(Stream stream, System.Type type)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 namespace Ralrilor.Digest
 {
@@ -40,6 +41,7 @@ namespace Ralrilor.Digest
 
         #region Log in file
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         static private void CreateNeedFolders()
         {
             if (!createdLog)
@@ -110,6 +112,7 @@ namespace Ralrilor.Digest
                 if (LogDetailization != LogDetailization.IncompleteLevel)
                 {
                     CreateNeedFolders();
+                    if (!Enable) return;
 
                     lock (logWriter)
                     {
@@ -159,6 +162,7 @@ namespace Ralrilor.Digest
         {
             if (LogDetailization == LogDetailization.FullLevel)
             {
+                CreateNeedFolders();
                 AddStringWithBinaryData(category, st, data, "From client recieved data in file :", recievedDir);
             }
         }
@@ -167,6 +171,7 @@ namespace Ralrilor.Digest
         {
             if (LogDetailization == LogDetailization.FullLevel)
             {
+                CreateNeedFolders();
                 AddStringWithBinaryData(category, st, data, "By server sent data in file :", sendDir);
             }
         }
@@ -176,6 +181,7 @@ namespace Ralrilor.Digest
             if (Enable)
             {
                 CreateNeedFolders();
+                if (!Enable) return;
 
                 AddString(category, st);
 

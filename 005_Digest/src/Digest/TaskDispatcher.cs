@@ -79,7 +79,7 @@ namespace Ralrilor.Digest
                 List<TaskProcessor> list;
                 lock (activeTasks)
                 {
-                    list = activeTasks;
+                    list = new List<TaskProcessor>(activeTasks);
                 }
                 return list;
             }
@@ -142,6 +142,7 @@ namespace Ralrilor.Digest
         {
             base.Stop();
             mainThread.Abort();
+            TerminatedFinished();
         }
 
         public virtual void Restart()

@@ -18,7 +18,7 @@ namespace Ralrilor.Common
         public static void Serialize(String fileName, object objectToSerialize)
         {
             var dir = Path.GetDirectoryName(fileName);
-            if(!Directory.Exists(dir))
+            if(!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
             }
@@ -35,7 +35,8 @@ namespace Ralrilor.Common
             XmlSerializer s = new XmlSerializer(objectToSerialize.GetType());
             MemoryStream ms = new MemoryStream();
             s.Serialize(ms, objectToSerialize);
-            return Encoding.Default.GetString(ms.ToArray());
+            ms.Position = 0;
+            return new StreamReader(ms).ReadToEnd();
         }
 
         public static bool CanDeserialize(String fileName, Type type)

@@ -14,7 +14,7 @@ namespace Ralrilor.Digest {
     /// <param name="langString">Language string of attribute</param>
     public static CultureInfo XmlStringToLanguage(string langString) {
 
-      if (langString.Equals("ne",StringComparison.InvariantCultureIgnoreCase)||string.IsNullOrEmpty(langString))
+      if (string.IsNullOrEmpty(langString)||langString.Equals("ne",StringComparison.InvariantCultureIgnoreCase))
         return InvariantCultureInfo.Instance;
       try {
         return new AdvancedCultureInfo(langString);

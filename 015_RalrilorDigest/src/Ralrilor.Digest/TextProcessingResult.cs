@@ -159,7 +159,9 @@ namespace Ralrilor.Digest {
 
     public byte[] ToArray(Requisitions requisitions) {
       using (MemoryStream stream=new MemoryStream()) {
-        ToXMLDocument().Save(stream);
+        TextProcessParams saved=queryParams==null? new TextProcessParams() : queryParams.Clone();
+        saved.Requisitions=requisitions;
+        new TextProcessingResult(files,saved){documents=documents}.ToXMLDocument().Save(stream);
         return stream.ToArray();
       }
     }

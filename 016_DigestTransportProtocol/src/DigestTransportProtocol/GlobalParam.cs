@@ -163,10 +163,14 @@ namespace Ralrilor.Digest
 
         public void FillXmlElement(XmlElement root, Params requiredParams) 
         {
-            XmlElement vers = XmlHelper.AppendChild(root, NameElementVersion);
-            version.FillXmlElement(vers);
+            if ((requiredParams & Params.Version) != 0 && version != null)
+            {
+                XmlElement vers = XmlHelper.AppendChild(root, NameElementVersion);
+                version.FillXmlElement(vers);
+            }
 
-            StoreLanguages(root);
+            if ((requiredParams & Params.Languages) != 0)
+                StoreLanguages(root);
             StoreLimits(root);
 
             StoreFormats(root);

@@ -235,6 +235,8 @@ namespace Iveonik.Hubble
                     FileInfo file = new FileInfo(path);
                     return file;
                 }
+                if (Directory.Exists(path))
+                    return new DirectoryInfo(path);
                 return null;
             }
             return null;
@@ -656,7 +658,7 @@ namespace Iveonik.Hubble
                     i++;
                 }
 
-                switch (e.AllowedEffect)
+                switch (e.AllowedEffect & (DragDropEffects)(-(int)e.AllowedEffect)) // the first allowed of copy, move and link
                 {
                     case DragDropEffects.Copy:
                         ExecuteShellOperation(hWnd, items, destItems, ShellFileOperation.FileOperations.FO_COPY);

@@ -43,6 +43,7 @@ namespace Ralrilor.Common {
 			if(this.ContainsKey(indexWord)) {
 				this._statisticsPositive[indexWord].CountOccur+=countOccur;
 				this._statisticsPositive[indexWord].CountDocuments+=countDocuments;
+				this._statisticsPositive[indexWord].Normed+=normed;
 			}
 			else this._statisticsPositive.Add(indexWord, new StatisticsData(countOccur, countDocuments, normed));
 		}

@@ -40,7 +40,8 @@ namespace Ralrilor.Common
 
         public void RemoveBranch(SuffixTreeNode branch)
         {
-            this._branches.Remove(branch);
+            if (this._branches.Remove(branch))
+                this._rootIndexes.Remove(branch._rootIndex);
         }
     }
 }

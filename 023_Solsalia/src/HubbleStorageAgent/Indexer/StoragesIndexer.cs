@@ -387,13 +387,10 @@ namespace Iveonik.Hubble
 		}
 		private void PauseProcessing()
 		{
-			if (_indexingState == IndexerState.Paused)
+			lock (locker)
 			{
-				try
-				{
-					Thread.Sleep(System.Threading.Timeout.Infinite);
-				}
-				catch { }
+				while (_indexingState == IndexerState.Paused)
+					Monitor.Wait(locker);
 			}
 		}
 		private bool NeedSwithOrExit(StorageSettings ag)
@@ -618,10 +615,10 @@ namespace Iveonik.Hubble
 		}
 		public void ResumeIndexer()
 		{
-			if (_coollectorThread != null && ((_coollectorThread.ThreadState & ThreadState.WaitSleepJoin) != 0))
+			lock (locker)
 			{
 				_indexingState = IndexerState.Indexing;
-				_coollectorThread.Interrupt();
+				Monitor.PulseAll(locker);
 			}
 		}
 

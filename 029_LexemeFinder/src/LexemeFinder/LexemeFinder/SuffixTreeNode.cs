@@ -92,7 +92,8 @@ namespace Iveonik.Parsing
         /// <param name="branch">Removed branch.</param>
         public void RemoveBranch(SuffixTreeNode branch)
         {
-            this._branches.Remove(branch);
+            if (this._branches.Remove(branch))
+                this._rootIndexes.Remove(branch._rootIndex);
         }
         #endregion
         #region Constructors

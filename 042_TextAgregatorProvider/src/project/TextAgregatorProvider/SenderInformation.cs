@@ -114,7 +114,8 @@ namespace Iveonik.Hubble
             _sender = sender;
             _senderId = senderId;
 
-            _displayExpandedPath = historyDisplayPath;
+            _displPath = historyDisplayPath;
+            _displayExpandedPath = internalExpandedPath;
             _expandedPath = internalExpandedPath;
         }
 

@@ -138,7 +138,9 @@ namespace Iveonik.Hubble
 			else
 			{
 				string serial = URI.Substring(0, tmpIndex);
-				ulong iserial = Convert.ToUInt64(serial);
+				ulong iserial;
+				if (!ulong.TryParse(serial, out iserial)) // a plain local path: its drive letter is no serial
+					return URI;
 				string letter = Instance.GetVolumeLatter(iserial);
 				if (letter != null)
 					return URI.Replace(serial, letter);

@@ -171,7 +171,7 @@ namespace QuaraRel
 
         private static void ClearSidebarSettings()
         {
-            Regex regex = new Regex(@"(?<head>[\[][^\[\]]+[\]])(?:[\r\n]+[^=\r\n]+=[^=\r\n]*)*");
+            Regex regex = new Regex(@"(?<head>[\[][^\[\]]+[\]])(?:[\r\n]+[^\[\r\n][^\r\n]*)*");
             Regex gadgetRegex1 = new Regex(@"[\[]\s*[^\[\]]+\d+\s*[\]]");
 
             try

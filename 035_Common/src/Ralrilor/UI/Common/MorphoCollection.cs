@@ -287,6 +287,9 @@ namespace Ralrilor.Common
 				_indexLast = Math.Max(_indexLast, index + 1);
 				_words.Add(index, new IndexStatistics(new WordItem(String.IsNullOrEmpty(word)? normalform : word)));
 			}
+			int stopCount = br.ReadInt32();
+			for (int i = 0; i < stopCount; i++)
+				_stopWords.Add(br.ReadInt32());
 		}
 		
 		/// <summary>
@@ -306,6 +309,9 @@ namespace Ralrilor.Common
 				bw.Write(String.Equals(word, pair.Key, StringComparison.InvariantCultureIgnoreCase)? "" : word);
 				
 			}
+			bw.Write(_stopWords.Count);
+			foreach (int index in _stopWords)
+				bw.Write(index);
 
 		}
 	}

@@ -81,7 +81,7 @@ namespace Iveonik.Hubble
 
         private void InitializeThread()
         {
-            _statusThread = new Thread(new ThreadStart(this.RefreshStatus));
+            _statusThread = new Thread(delegate() { while (true) { RefreshStatus(); Thread.Sleep((int)RefreshSpeed); } });
             _statusThread.IsBackground = true;
             _statusThread.Priority = ThreadPriority.Lowest;
             _statusThread.Start();
@@ -106,7 +106,7 @@ namespace Iveonik.Hubble
                     PowerStatus _status = SystemInformation.PowerStatus;
                     Ralrilor.Common.LoggerBase.Instance.AddRecord(new Exception(string.Format("Current battery charge status : {0} ", _status.BatteryChargeStatus.ToString())));
 
-                    if (_previousStatus != _status)
+                    if (_previousStatus.PowerLineStatus != _status.PowerLineStatus || _previousStatus.BatteryChargeStatus != _status.BatteryChargeStatus)
                     {
                         _previousStatus = _status;
                         OnPowerStatusChanged(this, new PowerEventArgs(_status));

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace Ralrilor.Digest
 {
@@ -61,6 +62,8 @@ namespace Ralrilor.Digest
             bool bisTagSuccessfull = true;
 
             string data = Encoding.ASCII.GetString(RtfData);
+            foreach (Match font in Regex.Matches(data, @"(\\f\d+)[^;{}]*\\fcharset(\d+)"))
+                charSets[font.Groups[1].Value] = int.Parse(font.Groups[2].Value);
 
             processTags(ref data, ref processPosition, ref bisTagSuccessfull);
 
@@ -96,6 +99,13 @@ namespace Ralrilor.Digest
                     tagOut.Write(buff, 0, buff.Length);
                 }
 
+                if (curCP != outCP)
+                {
+                    byte[] buff = tagConvert(tagOut, outCP);
+                    procOut.Write(buff, 0, buff.Length);
+                    outCP = curCP;
+                }
+
                 if (wtitableSeparators.Contains(data[position].ToString()))
                 {
                     byte[] buff = this.tagProcessor(data[position].ToString(), ref mayCopy, ref spaceCopy, ref curCP);
@@ -111,13 +121,6 @@ namespace Ralrilor.Digest
                 else
                 {
                     byte[] buff;
-                    if (curCP != outCP)
-                    {
-                        buff = tagConvert(tagOut, outCP);
-                        procOut.Write(buff, 0, buff.Length);
-                        outCP = curCP;
-                    }
-
                     if (data[position] == '{')
                     {
                         buff = tagConvert(tagOut, curCP);
@@ -157,13 +160,13 @@ namespace Ralrilor.Digest
         private byte[] tagProcessor(string tag, ref bool mayCopy, ref bool spaceCopy, ref int curCP)
         {
             Encoding dosMail = Encoding.GetEncoding(curCP);
-            if (opentags.Contains(tag))
+            if (Array.IndexOf(opentags.Split(','), tag) >= 0)
             {
                 mayCopy = true;
                 spaceCopy = false;
                 return new byte[0];
             }
-            else if (closetags.Contains(tag))
+            else if (Array.IndexOf(closetags.Split(','), tag) >= 0)
             {
                 mayCopy = false;
                 spaceCopy = false;

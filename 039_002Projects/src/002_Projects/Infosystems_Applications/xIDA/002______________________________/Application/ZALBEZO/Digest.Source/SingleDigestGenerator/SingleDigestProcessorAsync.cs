@@ -158,11 +158,17 @@ namespace Ralrilor.Digest
                     GenerateEventWithControlInvoke(
                         new ShowProgress(OnProcessingEndAsync),
                         new DigestProgressArgs("", 1, "Text processing is finished"));
-
-				processStarted = false;
 			}
 			catch (ThreadAbortException)
 			{
+			}
+			catch (Exception)
+			{
+				// a failed processing or end subscriber must not end the process
+			}
+			finally
+			{
+				processStarted = false;
 			}
 		}
 
