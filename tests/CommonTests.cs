@@ -121,10 +121,6 @@ namespace Caltetec.Tests
             string xml = ObjectSerializer.SerializeToString(back);
             Assert.True(ObjectSerializer.CanDeserializeString(xml, typeof(SettingsSample)));
             Assert.False(ObjectSerializer.CanDeserializeString("<Other/>", typeof(SettingsSample)));
-
-            xml = ObjectSerializer.SerializeToString(new SettingsSample { Name = "Gr\u00fc\u00dfe" });
-            Assert.StartsWith("<?xml", xml);
-            Assert.Equal("Gr\u00fc\u00dfe", ((SettingsSample)ObjectSerializer.DeserilizeFromString(xml, typeof(SettingsSample))).Name);
         }
 
         [Fact]

@@ -114,6 +114,24 @@ namespace Caltetec.Tests
             Assert.Equal(new List<string> { "31.12.2020" }, Texts(document, EntityType.DateTime));
             Assert.Single(document.GetEntities(EntityType.PhoneNumber));
         }
+
+        [Fact]
+        public void FullLogWritesReceivedDataBesideTheLogFile()
+        {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = CommonTests.TempDir();
+            LogStream.LogDetailization = LogDetailization.FullLevel;
+            try
+            {
+                LogStream.AddStringAsRecieved(MessageCategory.Action, "query", new byte[] { 1, 2, 3 });
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Directory.GetFiles(LogStream.RecievedDataDirectory)[0]));
+            }
+            finally
+            {
+                LogStream.LogDetailization = LogDetailization.IncompleteLevel;
+                Environment.CurrentDirectory = cwd;
+            }
+        }
     }
 
     public class DigestXmlTests
@@ -303,24 +321,6 @@ namespace Caltetec.Tests
             Assert.True(dispatcher.TryAddTask(new CountingTask()));
             dispatcher.Stop();
             Assert.True(dispatcher.IsFinished());
-        }
-
-        [Fact]
-        public void FullLogWritesReceivedDataBesideTheLogFile()
-        {
-            string cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = CommonTests.TempDir();
-            LogStream.LogDetailization = LogDetailization.FullLevel;
-            try
-            {
-                LogStream.AddStringAsRecieved(MessageCategory.Action, "query", new byte[] { 1, 2, 3 });
-                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Directory.GetFiles(LogStream.RecievedDataDirectory)[0]));
-            }
-            finally
-            {
-                LogStream.LogDetailization = LogDetailization.IncompleteLevel;
-                Environment.CurrentDirectory = cwd;
-            }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Iveonik.Hubble;
@@ -162,6 +163,21 @@ namespace Caltetec.Tests
                 Assert.Contains("test://" + tag, Search(form[2] + " " + tag).Keys);
                 LuceneWrapper.Instance.Delete("test://" + tag);
             }
+        }
+
+        [Fact]
+        public void SearchesLeaveNoIndexFilesOpen()
+        {
+            string tag = "zf" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            LuceneWrapper.Instance.AddDocumentToIndex("test://" + tag, tag + ".txt", "Text " + tag);
+            int open = Directory.GetFiles("/proc/self/fd").Length;
+            for (int i = 0; i < 20; i++)
+            {
+                Assert.Contains("test://" + tag, LuceneWrapper.Instance.Search(tag).Keys);
+                Assert.Contains("test://" + tag, LuceneWrapper.Instance.Search(tag, 10).Keys);
+            }
+            Assert.InRange(Directory.GetFiles("/proc/self/fd").Length, 0, open + 5);
+            LuceneWrapper.Instance.Delete("test://" + tag);
         }
 
         [Fact]

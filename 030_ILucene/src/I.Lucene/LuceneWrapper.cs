@@ -133,10 +133,12 @@ namespace Iveonik.Search
             if (string.IsNullOrEmpty(query))
                 return results;
 
-            IndexReader reader = DirectoryReader.Open(directory);
-            IndexSearcher searcher = new IndexSearcher(reader);
-            SearchInField(query, results, searcher, cContentField);
-            SearchInField(query, results, searcher, cNameContentField);
+            using (IndexReader reader = DirectoryReader.Open(directory))
+            {
+                IndexSearcher searcher = new IndexSearcher(reader);
+                SearchInField(query, results, searcher, cContentField);
+                SearchInField(query, results, searcher, cNameContentField);
+            }
 
             return results;
         }
@@ -148,10 +150,12 @@ namespace Iveonik.Search
             if (string.IsNullOrEmpty(query))
                 return results;
 
-            IndexReader reader = DirectoryReader.Open(directory);
-            IndexSearcher searcher = new IndexSearcher(reader);
-            SearchInField(query, results, searcher, cContentField, n);
-            SearchInField(query, results, searcher, cNameContentField, n);
+            using (IndexReader reader = DirectoryReader.Open(directory))
+            {
+                IndexSearcher searcher = new IndexSearcher(reader);
+                SearchInField(query, results, searcher, cContentField, n);
+                SearchInField(query, results, searcher, cNameContentField, n);
+            }
 
             return results;
         }
