@@ -171,10 +171,7 @@ namespace Caltetec.Tests
             SingleDigestProcessorAsync processor = new SingleDigestProcessorAsync();
             processor.ProcessingEndAsync += delegate { throw new InvalidOperationException("subscriber"); };
             processor.BeginProcessText("1", new List<TextSegment> { new PlaneTextSegment("plain", "The river flows to the sea.") }, new TextProcessParams());
-            DateTime end = DateTime.Now.AddSeconds(60);
-            while (processor.Busy() && DateTime.Now < end)
-                Thread.Sleep(100);
-            Assert.False(processor.Busy());
+            IndexerRun.WaitFor(() => !processor.Busy());
             Assert.NotNull(processor.LastProcessingResult);
         }
 
