@@ -712,8 +712,3 @@ namespace Iveonik.Hubble
         }
     }
 }
-
-namespace Dolinay
-{
-    public delegate void DriveDetectorEventHandler(object sender, DriveDetectorEventArgs e);
-}
