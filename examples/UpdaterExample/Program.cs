@@ -1,4 +1,4 @@
-// Example of a product's update window (job L14): it plays IUpdaterGui on the console and runs
+// Example of a product's update window: it plays IUpdaterGui on the console and runs
 // UpdaterManagerAsync, as a product's window would. Its questions are answered on standard input (y/n).
 using System;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 // Stand-in for the Ralrilor.Network.Downloads.Core downloader library (a segmented HTTP/FTP
-// download manager with extensions) that 018's DownLoadsManager is written on; it can't be had.
+// download manager with extensions) that DownLoadsManager is written on; it can't be had.
 // Only the members DownLoadsManager calls: each download runs on its own thread over .NET's own
 // WebRequest (http, https, ftp, bound by HttpFtpProtocolExtension) into its local file, with
 // progress, an error event and an end event when no download is left.
@@ -78,7 +78,7 @@ namespace Ralrilor.Network.Downloads.Core
         private readonly ResourceLocation _location;
         private readonly string _localFile;
         private long _fileSize = -1;
-        private long _transfered;
+        private long _transferred;
         private volatile bool _cancelled;
         private Exception _lastError;
 
@@ -101,7 +101,7 @@ namespace Ralrilor.Network.Downloads.Core
         /// <summary>Done part in percents, 0 while the size is unknown.</summary>
         public double Progress
         {
-            get { return _fileSize > 0 ? Interlocked.Read(ref _transfered) * 100.0 / _fileSize : 0; }
+            get { return _fileSize > 0 ? Interlocked.Read(ref _transferred) * 100.0 / _fileSize : 0; }
         }
 
         internal bool Cancelled
@@ -139,7 +139,7 @@ namespace Ralrilor.Network.Downloads.Core
                         while (!_cancelled && (read = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
                             output.Write(buffer, 0, read);
-                            Interlocked.Add(ref _transfered, read);
+                            Interlocked.Add(ref _transferred, read);
                         }
                     }
                 }

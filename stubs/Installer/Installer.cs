@@ -1,5 +1,5 @@
 // Stand-in for a product's installer as the update server serves it ({ID}_{Version}_Install.exe),
-// which the updater (043 UpdaterManager) starts with the product's CommandLine ("/FamilyUpdater").
+// which the updater (UpdaterManager) starts with the product's CommandLine ("/FamilyUpdater").
 // It reads the product ID and version from its own file name, writes the version under
 // HKLM\Software\RalriLor Technologies GmbH\{ID} with the installation result (the restart-needed
 // one when given /restart) and exits with 1, the code the updater takes for success.

@@ -1,4 +1,4 @@
-// Stand-in for the Outlook host program (the Outlook.Application object model that 034's late binding drives
+// Stand-in for the Outlook host program (the Outlook.Application object model that the Outlook binding drives late-bound
 // through Type.InvokeMember): an in-memory mail store of folders, mails and attachments; a mail is saved as an
 // Outlook .msg compound file (over OpenMcdf). No MAPI, no window.
 using System;
