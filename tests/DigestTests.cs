@@ -74,7 +74,7 @@ namespace Caltetec.Tests
             Assert.Empty(document.GetEntities(EntityType.Keyword));
             Assert.Equal("Short note.", document.Digest.Sentences[0].Text);
             List<int> codes = document.Warnings.ConvertAll(delegate(LogMessage m) { return m.Code; });
-            Assert.Equal(new List<int> { 2, 5, 6 }, codes);
+            Assert.Equal(new List<int> { (int)WarningCodes.TextInUnknownOrUnsupportedLanguage, (int)WarningCodes.InsufficientKeywords, (int)WarningCodes.InsufficientSentences }, codes);
         }
 
         [Fact]

@@ -14,7 +14,7 @@ using Paragraph = Ralrilor.NaturalTextParsing.Paragraph;
 
 namespace Caltetec.Tests
 {
-    /// <summary>Text parsing, language detection, morphology and lexemes (jobs L2-L5)</summary>
+    /// <summary>Text parsing, language detection, morphology and lexemes</summary>
     public class NlpTests
     {
         static readonly object _lock = new object();
@@ -50,7 +50,7 @@ namespace Caltetec.Tests
             return results.Lexemes.Values.Where(r => r.Word.CountParts > 1).Select(r => r.Word.Word + " x" + r.Count).ToList();
         }
 
-        #region L2 text parsing
+        #region Text parsing
 
         [Fact]
         public void TextDividerSplitsParagraphsSentencesWordsAndUrls()
@@ -83,7 +83,7 @@ namespace Caltetec.Tests
 
         #endregion
 
-        #region L3 language detection
+        #region Language detection
 
         [Fact]
         public void TextLanguageDetectorFindsEnglishGermanRussianAndEmptyText()
@@ -110,7 +110,7 @@ namespace Caltetec.Tests
 
         #endregion
 
-        #region L4 morphology
+        #region Morphology
 
         [Fact]
         public void MorphoLoaderGivesBaseFormsAndTablesFromMorphFolder()
@@ -169,7 +169,7 @@ namespace Caltetec.Tests
 
         #endregion
 
-        #region L5 lexemes and collocations
+        #region Lexemes and collocations
 
         const string Exchange = "The New York Stock Exchange opened. Traders of the New York Stock Exchange were glad. " +
             "Later the New York Stock Exchange closed, and traders went home.";

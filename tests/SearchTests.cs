@@ -16,9 +16,9 @@ namespace Caltetec.Tests
         public readonly List<SendingProceedStage> Stages = new List<SendingProceedStage>();
         public readonly List<AbstractDocumentAgregator> Documents = new List<AbstractDocumentAgregator>();
 
-        public void GetYourQuery(IList<AbstractDocumentAgregator> documents, SenderInformation stage)
+        public void GetYourQuery(IList<AbstractDocumentAgregator> documents, SenderInformation sendInfo)
         {
-            Stages.Add(stage.SendingStage);
+            Stages.Add(sendInfo.SendingStage);
             if (documents != null)
                 Documents.AddRange(documents);
         }
@@ -41,7 +41,7 @@ namespace Caltetec.Tests
         private static MetaInformation Meta(string name)
         {
             MetaInformation meta = new MetaInformation();
-            meta.StorageUri = UriesComposerForm("file", "/tmp/made/" + name);
+            meta.StorageUri = FormUri("file", "/tmp/made/" + name);
             meta.DisplayUri = "C:\\made\\" + name;
             meta.Size = "120";
             meta.CreationTime = new DateTime(2024, 3, 1, 10, 0, 0);
@@ -49,7 +49,7 @@ namespace Caltetec.Tests
             return meta;
         }
 
-        private static string UriesComposerForm(string scheme, string path)
+        private static string FormUri(string scheme, string path)
         {
             return string.Format("{0}://{1}", scheme, path);
         }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Caltetec.Tests
 {
-    /// Jobs B1 and C1: the console programs run with mono, as their users run them.
+    /// NirCmdWrapper and QuaraRel: the console programs run with mono, as their users run them.
     public class ToolsTests
     {
         private static readonly string _bin = AppDomain.CurrentDomain.BaseDirectory;

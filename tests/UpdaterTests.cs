@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Caltetec.Tests
 {
-    /// Job L14: the updater example (IUpdaterGui on the console, UpdaterManagerAsync) against a static
+    /// The updater example (IUpdaterGui on the console, UpdaterManagerAsync) against a static
     /// HTTP server on 127.0.0.1 started here, with the stand-in installer and a registry of its own.
     public class UpdaterTests : IDisposable
     {

@@ -16,7 +16,7 @@ using Xunit;
 namespace Caltetec.Tests
 {
     /// <summary>
-    /// The parts of the WPF jobs (D1-D3, E1-E3) that run without WPF, called in the order the gadget
+    /// The classes of the WPF projects that run without WPF, called in the order the gadget
     /// (CaltetecPage, MapControl, CenterCloudPanel) and the browser controls call them.
     /// </summary>
     [Collection("SearchStore")]
