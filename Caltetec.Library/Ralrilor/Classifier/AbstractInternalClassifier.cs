@@ -9,7 +9,7 @@ namespace Ralrilor.Classifier
     #region IInternalClassifier
     public interface IInternalClassifier : ICategories
     {
-        void CloneCategories(ICategory tocopyRoot);
+        void CloneCategories(ICategory rootToCopy);
 
         ICollection<ICategory> Classify(IDictionary<int, double> document,
             ICollection<ICategory> candidates, SingleProcessedData processedData);
@@ -58,16 +58,16 @@ namespace Ralrilor.Classifier
         /// <summary>
         /// Клонирует структуру категорий
         /// </summary>
-        /// <param name="tocopyRoot"></param>
-        public virtual void CloneCategories(ICategory tocopyRoot)
+        /// <param name="rootToCopy"></param>
+        public virtual void CloneCategories(ICategory rootToCopy)
         {
             _isLearned = false;
-            ConstructHierarchy(tocopyRoot);
+            ConstructHierarchy(rootToCopy);
         }
 
-        protected void ConstructHierarchy(ICategory tocopyRoot)
+        protected void ConstructHierarchy(ICategory rootToCopy)
         {
-            _root = tocopyRoot;
+            _root = rootToCopy;
             _hierarchy = CategoryGeneral.Hierarchy(_root);
         }
 
@@ -106,16 +106,16 @@ namespace Ralrilor.Classifier
                 throw new ArgumentNullException("childToCopy");
             }
             parentWithin.Subcategories.Add(childToCopy);
-            ICategory chwc = null;
+            ICategory childWithin = null;
             foreach (ICategory sc in parentWithin.Subcategories)
             {
                 if (sc.Name == childToCopy.Name)
                 {
-                    chwc = sc;
+                    childWithin = sc;
                     break;
                 }
             }
-            _hierarchy.Add(chwc);
+            _hierarchy.Add(childWithin);
         }
 
         [NonSerialized]
@@ -197,7 +197,7 @@ namespace Ralrilor.Classifier
                 if (_countLearnStep >= _currentLearnStep && _countLearnStep > 0)
                 {
                     _currentLearnStep++;
-                    portion = ((float)_currentLearnStep) / ((float)_countLearnStep);
+                    portion = ((float)_currentLearnStep) / _countLearnStep;
                 }
                 ProgressEventArgs args = new ProgressEventArgs(portion, message);
                 _learnProgressEvent(this, args);

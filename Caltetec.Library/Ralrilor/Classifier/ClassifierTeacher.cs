@@ -146,7 +146,7 @@ namespace Ralrilor.Classifier
             }
 
             _currentLearnStep++;
-            Single progress = Math.Min(_countLearnSteps > 0 ? (Single)_currentLearnStep / (Single)_countLearnSteps : (Single)0, 1);
+            Single progress = Math.Min(_countLearnSteps > 0 ? (Single)_currentLearnStep / _countLearnSteps : 0, 1);
             ProgressEventArgs e = new ProgressEventArgs(progress, message);
             _eventLearnProgress(this, e);
             if (e.Cancel)
@@ -211,7 +211,7 @@ namespace Ralrilor.Classifier
                 ExcludeNotMutual(cat, logIdf, LevelToDigNotMutual);
             }
 
-            AddExcludedToStopWords();
+            RemoveExcludedFromRoot();
         }
 
         protected virtual bool ParseAndLearn(ProcessingResult processingResult, ITextSource textSource)
@@ -281,16 +281,16 @@ namespace Ralrilor.Classifier
                     {
                         if (leveledHarvester.GetCountDocuments(hashCode) <= minCountRare)
                         {
-                            bool deleteHashCode = false;
+                            bool keepHashCode = false;
                             foreach (ICategory sub in leveledCat.Subcategories)
                             {
                                 if (_categories[sub].ContainsKey(hashCode))
                                 {
-                                    deleteHashCode = true;
+                                    keepHashCode = true;
                                     break;
                                 }
                             }
-                            if (!deleteHashCode)
+                            if (!keepHashCode)
                             {
                                 leveledHarvester.Remove(hashCode);
                             }
@@ -351,7 +351,7 @@ namespace Ralrilor.Classifier
             }
         }
 
-        protected virtual void AddExcludedToStopWords()
+        protected virtual void RemoveExcludedFromRoot()
         {
             IHarvester rootHarvester = _categories[_categories.Root];
 

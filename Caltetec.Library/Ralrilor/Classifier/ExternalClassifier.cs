@@ -130,8 +130,7 @@ namespace Ralrilor.Classifier
                     throw new ProblemTypeException(ProblemType.EmptyText);
                 }
 
-                IList<WordItem> words = null;
-                words = Ralrilor.Common.Parser.Parse(text);
+                IList<WordItem> words = Ralrilor.Common.Parser.Parse(text);
 
                 TextHarvester textHarvester = _languageStatistics.MakeParseStatistics(words);
 

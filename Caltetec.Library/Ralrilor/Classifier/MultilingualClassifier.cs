@@ -45,18 +45,18 @@ namespace Ralrilor.Classifier
             {
                 return false;
             }
-            Dictionary<CultureInfo, IClassifier> d = new Dictionary<CultureInfo, IClassifier>(_classifierCollection);
+            Dictionary<CultureInfo, IClassifier> classifiers = new Dictionary<CultureInfo, IClassifier>(_classifierCollection);
 
             //добавляем классификатор для поддерживаемых языков
             bool addClassifier = false;
-            foreach (CultureInfo l in classifier.Options.SupportedLanguages)
+            foreach (CultureInfo language in classifier.Options.SupportedLanguages)
             {
-                d[l] = classifier;
+                classifiers[language] = classifier;
                 addClassifier = true;
             }
             if (addClassifier)
             {
-                ICategories categories = MergeTrees(d.Values);
+                ICategories categories = MergeTrees(classifiers.Values);
                 if (categories == null)
                 {
                     addClassifier = false;
@@ -64,7 +64,7 @@ namespace Ralrilor.Classifier
                 else
                 {
                     _categories = categories;
-                    _classifierCollection = d;
+                    _classifierCollection = classifiers;
                 }
                 UpdateLanguages();
             }
@@ -93,14 +93,14 @@ namespace Ralrilor.Classifier
                 return false;
             }
 
-            Dictionary<CultureInfo, IClassifier> d = new Dictionary<CultureInfo, IClassifier>(_classifierCollection); ;
+            Dictionary<CultureInfo, IClassifier> classifiers = new Dictionary<CultureInfo, IClassifier>(_classifierCollection);
             if (classifier.Options.IsLanguageSupported(language))
             { //если классификатор поддерживает указанный язык, добавляем его поддержку
-                d[language] = classifier;
-                ICategories categories = MergeTrees(d.Values); ;
+                classifiers[language] = classifier;
+                ICategories categories = MergeTrees(classifiers.Values);
                 if (categories != null)
                 {
-                    _classifierCollection = d;
+                    _classifierCollection = classifiers;
                     _categories = categories;
                     UpdateLanguages();
                     return true;
@@ -190,10 +190,10 @@ namespace Ralrilor.Classifier
             }
 
             classifier.ClassificateProgressEvent += this._eventClassificateProgress;
-            ISingleProcessedData spd = classifier.Classificate(text);
+            ISingleProcessedData processedData = classifier.Classificate(text);
             classifier.ClassificateProgressEvent -= this._eventClassificateProgress;
 
-            return spd;
+            return processedData;
         }
 
         private ProgressEventHandler _eventClassificateProgress;
@@ -226,9 +226,9 @@ namespace Ralrilor.Classifier
         #region Реализация IDisposable
         public void Dispose()
         {
-            foreach (IClassifier cl in _classifierCollection.Values)
+            foreach (IClassifier classifier in _classifierCollection.Values)
             {
-                cl.Dispose();
+                classifier.Dispose();
             }
         }
         #endregion

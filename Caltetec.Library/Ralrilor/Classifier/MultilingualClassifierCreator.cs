@@ -28,13 +28,13 @@ namespace Ralrilor.Classifier
             MultilingualClassifier mcl = new MultilingualClassifier(_options);
             if (Directory.Exists(folderClassifiers))
             {
-                string nameTemp;
+                string fileName;
                 foreach (CultureInfo ci in _options.SupportedLanguages)
                 {
-                    nameTemp = Path.Combine(folderClassifiers, ci.TwoLetterISOLanguageName + ClassifierExtension);
-                    if (File.Exists(nameTemp))
+                    fileName = Path.Combine(folderClassifiers, ci.TwoLetterISOLanguageName + ClassifierExtension);
+                    if (File.Exists(fileName))
                     {
-                        using (FileStream fileStream = new FileStream(nameTemp, FileMode.Open, FileAccess.Read, FileShare.Read))
+                        using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                         {
                             mcl[ci] = this.Create(fileStream);
                         }

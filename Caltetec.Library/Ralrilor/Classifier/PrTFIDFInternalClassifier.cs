@@ -39,9 +39,9 @@ namespace Ralrilor.Classifier
 
         #region IInternalClassifier implementation
 
-        public override void CloneCategories(ICategory tocopyRoot)	
+        public override void CloneCategories(ICategory rootToCopy)	
 		{
-            _root = new PrTFIDFRootCategory(tocopyRoot);
+            _root = new PrTFIDFRootCategory(rootToCopy);
 			base.CloneCategories(_root);
 		}
 		

@@ -38,7 +38,7 @@ namespace Ralrilor.Classifier
                     {
                         if (IsVirtual(child))
                         {
-                            VirtualCategoryMethods.ReassignToReferences(weightedList, (IVirtualCategory)child, newWeight);
+                            VirtualCategoryMethods.ReassignToReferences(weightedList, child, newWeight);
                         }
                         else
                         {
