@@ -18,7 +18,7 @@ namespace Ralrilor.Classifier
         // Создание классификатора
         IClassifier Create(Stream stream);
 
-        IClassifier Create(string conectString);
+        IClassifier Create(string connectString);
 
     }
 }
