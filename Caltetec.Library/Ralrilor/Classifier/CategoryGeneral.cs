@@ -86,12 +86,12 @@ namespace Ralrilor.Classifier
 		/// <returns>If successful the root otherwise nul.</returns>
 		public static ICategory Root(ICategory node)
 		{
-			ICategory temp = node;
-			while (temp != null && temp.Owner != null)
+			ICategory root = node;
+			while (root != null && root.Owner != null)
 			{
-				temp = temp.Owner;
+				root = root.Owner;
 			}
-			return temp;
+			return root;
 		}
 
 		/// <summary>
@@ -194,11 +194,11 @@ namespace Ralrilor.Classifier
 				throw new ArgumentNullException("separator");
 			}
 			string fullpath = node.GetCaption(language);
-			ICategory temp = node.Owner;
-			while (temp != null && temp.Owner != null)
+			ICategory ancestor = node.Owner;
+			while (ancestor != null && ancestor.Owner != null)
 			{
-				fullpath = temp.GetCaption(language) + separator + fullpath;
-				temp = temp.Owner;
+				fullpath = ancestor.GetCaption(language) + separator + fullpath;
+				ancestor = ancestor.Owner;
 			}
 			return fullpath;
 		}
@@ -256,14 +256,14 @@ namespace Ralrilor.Classifier
 			{
 				throw new ArgumentNullException("category");
 			}
-			int n = 0;
+			int level = 0;
 			ICategory parent = category.Owner;
 			while (parent != null)
 			{
 				parent = parent.Owner;
-				n++;
+				level++;
 			}
-			return n;
+			return level;
 		}
 		/// <summary>
 		/// Gets all hierarchy subset with all ancestors for each subset item.
@@ -321,11 +321,11 @@ namespace Ralrilor.Classifier
 				if (node != null)
 				{
 					result.Add(node);
-					ICategory temp = node.Owner;
-					while (temp != null)
+					ICategory ancestor = node.Owner;
+					while (ancestor != null)
 					{
-						result.Remove(temp);
-						temp = temp.Owner;
+						result.Remove(ancestor);
+						ancestor = ancestor.Owner;
 					}
 				}
 			}
@@ -494,8 +494,7 @@ namespace Ralrilor.Classifier
 				throw new ArgumentNullException("node");
 			}
 			_id = new Guid(node.Name);
-			ICollection<System.Globalization.CultureInfo> cultures = new List<System.Globalization.CultureInfo>();
-			cultures = node.CaptionLanguages;
+			ICollection<System.Globalization.CultureInfo> cultures = node.CaptionLanguages;
 			foreach (System.Globalization.CultureInfo culture in cultures)
 			{
 				SetCaption(culture, node.GetCaption(culture));
@@ -1089,8 +1088,8 @@ namespace Ralrilor.Classifier
 		/// </summary>
 		void ICollection<ITextSource>.Clear()
 		{
-			ITextSource[] rem = _documents.ToArray();
-			foreach(ITextSource source in rem)
+			ITextSource[] documents = _documents.ToArray();
+			foreach(ITextSource source in documents)
 			{
 				TextSources.Remove(source);
 			}
@@ -1153,9 +1152,9 @@ namespace Ralrilor.Classifier
 			{
 				return false;
 			}
-			bool bRet = _documents.Remove(item);
+			bool removed = _documents.Remove(item);
 			while (item.Categories.Remove(this)){}
-			return bRet;
+			return removed;
 		}
 		#endregion // ICollection<ITextSource> Members
 		#region IEnumerable<ITextSource> Members

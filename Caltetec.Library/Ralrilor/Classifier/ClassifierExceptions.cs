@@ -24,9 +24,9 @@ namespace Ralrilor.Classifier
 		/// Constructor with parameters.
 		/// </summary>
 		/// <param name="serializationInfo">Information of serialization.</param>
-		/// <param name="streamingContex">Context of streaming.</param>
-		public CouldNotBeParentException(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext streamingContex)
-			: base(serializationInfo, streamingContex)
+		/// <param name="streamingContext">Context of streaming.</param>
+		public CouldNotBeParentException(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext streamingContext)
+			: base(serializationInfo, streamingContext)
 		{
 		}
 		/// <summary>
@@ -69,9 +69,9 @@ namespace Ralrilor.Classifier
 		/// Constructor with parameters.
 		/// </summary>
 		/// <param name="serializationInfo">Information of serialization.</param>
-		/// <param name="streamingContex">Context of streaming.</param>
-		public CouldNotBeChildException(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext streamingContex)
-			: base(serializationInfo, streamingContex)
+		/// <param name="streamingContext">Context of streaming.</param>
+		public CouldNotBeChildException(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext streamingContext)
+			: base(serializationInfo, streamingContext)
 		{
 		}
 		/// <summary>

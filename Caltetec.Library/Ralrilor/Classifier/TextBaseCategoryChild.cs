@@ -32,7 +32,7 @@ namespace Ralrilor.Classifier
         /// <param name="child"></param>
         protected override void AddChildAsCopy(ICategory child)
         {
-            ((ICollection<ICategory>)this).Add(new TextBaseCategoryChild(child));
+            Add(new TextBaseCategoryChild(child));
         }
 
         protected TextBaseCategoryRoot RootTextBase
@@ -64,9 +64,9 @@ namespace Ralrilor.Classifier
 
         bool ICollection<ITextSource>.Remove(ITextSource item)
         {
-            bool masterRes = RemoveDocument(item);
+            bool removed = RemoveDocument(item);
             RemoveFromRoot(RootTextBase, item);
-            return masterRes;
+            return removed;
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Ralrilor.Classifier
         /// <param name="child"></param>
         protected override void AddChildAsCopy(ICategory child)
         {
-            ((ICollection<ICategory>)this).Add(new TextBaseCategoryChild(child));
+            Add(new TextBaseCategoryChild(child));
         }
 
 
@@ -66,18 +66,18 @@ namespace Ralrilor.Classifier
 
         void IList<ITextSource>.RemoveAt(int index)
         {
-            ((ICollection<ITextSource>)this).Remove(((IList<ITextSource>)_documents)[index]);
+            ((ICollection<ITextSource>)this).Remove(_documents[index]);
         }
 
         ITextSource IList<ITextSource>.this[int index]
         {
             get
             {
-                return ((IList<ITextSource>)_documents)[index];
+                return _documents[index];
             }
             set
             {
-                ((IList<ITextSource>)_documents)[index] = value;
+                _documents[index] = value;
             }
         }
         
@@ -114,13 +114,13 @@ namespace Ralrilor.Classifier
             {
                 return false;
             }
-            bool r = false;
+            bool removed = false;
             foreach (TextBaseCategory category in CategoryGeneral.Hierarchy(this))
             {
-                r = category.TextSources.Remove(item) || r;
+                removed = category.TextSources.Remove(item) || removed;
             }
 
-            return _documents.Remove(item) || r;
+            return _documents.Remove(item) || removed;
         }
 
         #endregion

@@ -58,8 +58,7 @@ namespace Ralrilor.Classifier
 		{ 
 			get 
 			{ 
-				string strText = LoadText();
-				return strText;
+				return LoadText();
 			} 
 		}
 		/// <summary>
