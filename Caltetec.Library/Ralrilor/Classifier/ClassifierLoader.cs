@@ -100,12 +100,8 @@ namespace Ralrilor.Classifier
 
         protected static IClassifier Create(Stream stream)
         {
-            IClassifier classifier = null;
-
             IFormatter formatter = new BinaryFormatter();
-            classifier = (IClassifier)formatter.Deserialize(stream);
-
-            return classifier;
+            return (IClassifier)formatter.Deserialize(stream);
         }
     }
 }

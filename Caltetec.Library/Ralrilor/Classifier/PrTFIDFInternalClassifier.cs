@@ -55,34 +55,34 @@ namespace Ralrilor.Classifier
 			double normDocument = 0;
 			#region select candidates to _current_branch_
 
-			CategoryDictionary cur_branch = new CategoryDictionary();
+			CategoryDictionary currentBranch = new CategoryDictionary();
 			foreach (ICategory category in candidates)
 			{
 				ICategory branch =_hierarchy[category];
 				if(branch != null)
-					cur_branch.Add(branch);
+					currentBranch.Add(branch);
 			}
 			#endregion
 
 			#region calculate scalar product 
-			foreach (PrTFIDFCategory category in cur_branch)
+			foreach (PrTFIDFCategory category in currentBranch)
 			{
-				double productCosin = 0;
+				double productCosine = 0;
 				foreach (int lexem in document.Keys)
 				{
 
 					if (category.Vector.ContainsKey(lexem))
 					{
-						productCosin += document[lexem] * category.Vector[lexem];
+						productCosine += document[lexem] * category.Vector[lexem];
 					}
 
 				}
-				normDocument += productCosin;
-				processedData.WeightedCategories.Add(new WeightedCategory(category, productCosin, true));
+				normDocument += productCosine;
+				processedData.WeightedCategories.Add(new WeightedCategory(category, productCosine, true));
 			} 
 			#endregion
 			
-			return cur_branch;
+			return currentBranch;
 		}
 		#endregion
 
@@ -107,21 +107,21 @@ namespace Ralrilor.Classifier
 		{
 			_isLearned = false;
             bool result = false;
-			CategoryDictionary cur_branch = new CategoryDictionary();
+			CategoryDictionary currentBranch = new CategoryDictionary();
 			foreach (ICategory category in textSource.Categories)
 			{
 				ICategory branch =_hierarchy[category];
 				foreach(ICategory tcat in CategoryGeneral.GetSubSet(_hierarchy, CategoryDictionary.GetSubTree(branch)))
 				{
 					if(tcat != null)
-						cur_branch.Add(tcat);
+						currentBranch.Add(tcat);
 				}
 			}
-			if (cur_branch.Count > 0)
+			if (currentBranch.Count > 0)
 			{
 				result = true;
 				_root.Harvester.Add(parseResult);
-				foreach (PrTFIDFCategory cat in cur_branch)
+				foreach (PrTFIDFCategory cat in currentBranch)
 				{
 					cat.Harvester.AddPositive(parseResult);
 				}
@@ -282,13 +282,13 @@ namespace Ralrilor.Classifier
                     result.AppendFormat("Vector count\t{0}\n", cat.Vector.Count);
                     result.AppendFormat("Probability\t{0}\n", cat.Probability);
                     result.AppendLine("index\tword\tvector\tcount documents\tcount occur\tfrequency\tmutual");
-                    IHarvester parent = this[(ICategory)cat.Parent];
+                    IHarvester parent = this[cat.Parent];
                     foreach (int index in cat.Vector.Keys)
                     {
-                        double frequncyInCategory = (double)cat.Harvester.GetCountDocuments(index) / parent.CountDocuments;
+                        double frequencyInCategory = (double)cat.Harvester.GetCountDocuments(index) / parent.CountDocuments;
                         double frequencyGeneral = (double)parent.GetCountDocuments(index) / parent.CountDocuments;
-                        double mutualLog = frequncyInCategory *
-                            Math.Log(frequncyInCategory / frequencyGeneral / cat.Probability);
+                        double mutualLog = frequencyInCategory *
+                            Math.Log(frequencyInCategory / frequencyGeneral / cat.Probability);
                         double idf = LogIdf.ContainsKey(index) ? LogIdf[index] : 0;
                         double mutual = Math.Min(mutualLog, mutualLog * idf);
 
