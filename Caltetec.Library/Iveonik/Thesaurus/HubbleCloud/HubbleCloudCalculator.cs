@@ -132,15 +132,15 @@ namespace Iveonik.Thesaurus.HubbleCloud
 		{
 			MultilingualLexemeCollection lexems = new MultilingualLexemeCollection();
 			List<FinderResults> finderResults = new List<FinderResults>();
-			IList<ILexeme> qlexems = new List<ILexeme>();
-			FinderResults.LexemeResult keyfind;
+			IList<ILexeme> queryLexems = new List<ILexeme>();
+			FinderResults.LexemeResult keywordResult;
 
 			if (query != null)
 			{
 				foreach (LexemeMeta lexeme in query)
 				{
 					lexems.Add(lexeme, lexeme.Info.Language);
-					qlexems.Add(lexeme);
+					queryLexems.Add(lexeme);
 				}
 			}
 
@@ -151,40 +151,40 @@ namespace Iveonik.Thesaurus.HubbleCloud
 				{
 					maxTime = Math.Max(item.Info.Time, maxTime);
 				}
-				foreach (var info in documents)
+				foreach (var document in documents)
 				{
 					var result = new FinderResults();
 					finderResults.Add(result);
-					foreach (ILexeme keyword in info.Keywords)
+					foreach (ILexeme keyword in document.Keywords)
 					{
 						if (keyword.StemIndex < 0)
-							keyword.StemIndex = lexems.GetStemIndex(keyword.Word, info.Info.Language);
+							keyword.StemIndex = lexems.GetStemIndex(keyword.Word, document.Info.Language);
 						if (keyword.CountParts > 1 && keyword.StemIndex >= 0)
 							foreach (ILexeme part in keyword.Parts)
-								part.StemIndex = lexems.GetStemIndex(part.Word, info.Info.Language);
-						result.Lexemes.TryGetValue(keyword.StemIndex, out keyfind);
-						if (keyfind == null)
+								part.StemIndex = lexems.GetStemIndex(part.Word, document.Info.Language);
+						result.Lexemes.TryGetValue(keyword.StemIndex, out keywordResult);
+						if (keywordResult == null)
 						{
-							var lexeme = new LexemeMeta.Information();
-							lexeme.Language = info.Info.Language;
-							keyfind = new FinderResults.LexemeResult(new LexemeMeta(keyword, lexeme), 1);
-							lexems.Add(keyfind.Word, lexeme.Language);
-							result.Lexemes[keyword.StemIndex] = keyfind;
+							var information = new LexemeMeta.Information();
+							information.Language = document.Info.Language;
+							keywordResult = new FinderResults.LexemeResult(new LexemeMeta(keyword, information), 1);
+							lexems.Add(keywordResult.Word, information.Language);
+							result.Lexemes[keyword.StemIndex] = keywordResult;
 						}
 						else
 						{
-							keyfind.Count++;
+							keywordResult.Count++;
 						}
 						if (maxTime > 0f)
 						{
-							(keyfind.Word as LexemeMeta).Info.Time.Add(info.Info.Time);
+							(keywordResult.Word as LexemeMeta).Info.Time.Add(document.Info.Time);
 						}
 					}
 				}
 			}
 
 			CloudCalculator.CloudCalculator calculator = new CloudCalculator.CloudCalculator(_options);
-			return calculator.Calculate(qlexems, finderResults, countWords, lexems);
+			return calculator.Calculate(queryLexems, finderResults, countWords, lexems);
 		}
 
 		public Result CalculateMeta(IList<LexemeMeta> query, IEnumerable<DocumentMeta> documents, int countWords)
@@ -206,14 +206,14 @@ namespace Iveonik.Thesaurus.HubbleCloud
 				result.Links = new List<CloudCalculator.CloudResult.LexemsLink>(calculated.Links);
 			}
 
-			List<string> visite = new List<string>();
-			List<int> visiteStems = new List<int>();
+			List<string> visited = new List<string>();
+			List<int> visitedStems = new List<int>();
 			if (query != null)
 			{
 				foreach (var item in query)
 				{
-					visite.Add(item.Word.ToUpperInvariant());
-					visiteStems.Add(item.StemIndex);
+					visited.Add(item.Word.ToUpperInvariant());
+					visitedStems.Add(item.StemIndex);
 				}
 			}
 
@@ -224,11 +224,11 @@ namespace Iveonik.Thesaurus.HubbleCloud
 				{
 					meta.Info.Weight = lexeme.Weight;
 					string key = meta.Word.ToUpperInvariant();
-					if (!visiteStems.Contains(meta.StemIndex) && !visite.Contains(key))
+					if (!visitedStems.Contains(meta.StemIndex) && !visited.Contains(key))
 					{
 						result.Related.Add(meta);
-						visite.Add(key);
-						visiteStems.Add(meta.StemIndex);
+						visited.Add(key);
+						visitedStems.Add(meta.StemIndex);
 					}
 				}
 			}
@@ -240,16 +240,14 @@ namespace Iveonik.Thesaurus.HubbleCloud
 		{
 			List<LexemeMeta> query = QueryToMeta(QueryLexems);
 
-			Result meta = CalculateMeta(query, documents, countWords);
-			return meta;
+			return CalculateMeta(query, documents, countWords);
 		}
 
 		public Result CalculateMeta(List<WebCloud.QueryLexeme> QueryLexems, IEnumerable<Hubble.AbstractDocumentAgregator> documents, int countWords)
 		{
 			List<LexemeMeta> query = QueryToMeta(QueryLexems);
 
-			Result meta = CalculateMeta(query, Convert(documents), countWords);
-			return meta;
+			return CalculateMeta(query, Convert(documents), countWords);
 		}
 
 		#endregion // Public Methods
