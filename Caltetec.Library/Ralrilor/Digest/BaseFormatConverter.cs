@@ -18,7 +18,7 @@ namespace Ralrilor.Digest
 
         public virtual List<TextEntity> GetTextEntities(string filename, Stream data)
         {
-            if (data.Length > 2147483647u)
+            if (data.Length > int.MaxValue)
             {
                 throw new ArgumentOutOfRangeException("Can not process files with length more then " + int.MaxValue + " bytes");
             }

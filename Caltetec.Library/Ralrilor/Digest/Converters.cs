@@ -15,7 +15,7 @@ namespace Ralrilor.Digest
         private static bool ocrEnable = false;
         private static string _OCRInput;
         private static string _OCROutput;
-        private static string _OCRErorr;
+        private static string _OCRError;
         private static int autoDeletingTime;
         private static int waitingForStartTime;
 
@@ -71,11 +71,11 @@ namespace Ralrilor.Digest
         {
             get
             {
-                return _OCRErorr;
+                return _OCRError;
             }
             set
             {
-                _OCRErorr = value;
+                _OCRError = value;
             }
         }
 

@@ -55,14 +55,14 @@ namespace Ralrilor.Digest
 			}
             catch(Exception e)
             {
-				AddExeptionInTextEntity("unknown", itemName, e.ToString());
+				AddExceptionInTextEntity("unknown", itemName, e.ToString());
 				return Isv738.ASCnvLib.ASCnvLibDll.ExtractActions.Skip;
             }
 		}
-		private void AddExeptionInTextEntity(string formatID, string itemName, string exception)
+		private void AddExceptionInTextEntity(string formatID, string itemName, string exception)
 		{
 			TextEntity textEntity = new TextEntity(formatID, itemName ,ConverterName, OCR) ;
-			textEntity.Errors.Add(new LogMessage(5 , exception )) ;
+			textEntity.Errors.Add(new LogMessage((int)ErrorCodes.ConverterError , exception )) ;
 			textEntities.Add(textEntity);
 			LogStream.AddString(MessageCategory.Error, converterErrorComment + itemName + " " + exception);
 		}
@@ -104,7 +104,7 @@ namespace Ralrilor.Digest
 			}
 			catch (Exception e)
 			{
-				AddExeptionInTextEntity(sourceInfo.FormatId, itemName, e.ToString());
+				AddExceptionInTextEntity(sourceInfo.FormatId, itemName, e.ToString());
                 return Isv738.ASCnvLib.ASCnvLibDll.ProcessActions.Skip;
 			}
         }
@@ -132,7 +132,7 @@ namespace Ralrilor.Digest
 			}
 			catch(Exception e)
 			{
-				AddExeptionInTextEntity(sourceInfo.FormatId, itemName, e.ToString());
+				AddExceptionInTextEntity(sourceInfo.FormatId, itemName, e.ToString());
                 return false;
 			}
 			return true;

@@ -9,8 +9,8 @@ namespace Ralrilor.Digest
         private static readonly string pdfID = "PDF";
         private static readonly string pdfExtention = (".pdf").ToLowerInvariant();
         private static readonly string tifExtention = (".tif").ToLowerInvariant();
-        private static readonly string digExtention = (".digest").ToLowerInvariant();
-        private static readonly string digestExtention = (".dig").ToLowerInvariant();
+        private static readonly string digestExtention = (".digest").ToLowerInvariant();
+        private static readonly string digExtention = (".dig").ToLowerInvariant();
 
         public static bool IsContainer(string filename, byte[] data)
         {

@@ -17,7 +17,7 @@ namespace Ralrilor.Digest
             long position = 0;
             Byte4Int(lzData, position);
             position += 4;
-            uint dataLeght = Byte4Int(lzData, position);
+            uint dataLength = Byte4Int(lzData, position);
             position += 4;
             Byte4Int(lzData, position);
             position += 4;
@@ -26,7 +26,7 @@ namespace Ralrilor.Digest
             byte[] data = new byte[lzData.Length - 16];
             Array.Copy(lzData, 16, data, 0, (lzData.Length - 16));
             position = 0;
-            byte[] output = new byte[dataLeght + 207];
+            byte[] output = new byte[dataLength + 207];
             long outOffset = 0;
             uint flags = 0;
             long flagCount = 0;
@@ -34,7 +34,7 @@ namespace Ralrilor.Digest
             Array.Copy(Encoding.ASCII.GetBytes(initS), output, 207);
             outOffset = 207;
 
-            while (outOffset < dataLeght + 207)
+            while (outOffset < dataLength + 207)
             {
                 flags = (flagCount++ % 8) == 0 ? data[position++] : flags >> 1;
 

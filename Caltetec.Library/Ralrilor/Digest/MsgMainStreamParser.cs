@@ -12,9 +12,9 @@ namespace Ralrilor.Digest
         private Dictionary<string, int> charSets = new Dictionary<string, int>();
         private Dictionary<int, int> codePages = new Dictionary<int, int>();
         private Dictionary<string, string> tagCompares = new Dictionary<string, string>();
-        private string separetors = @"\{}<>" + '\n' + '\r' + " \"";
-        private string wtitableSeparators = "<> \"";
-        private string nonWtitableSeparators = "{}" + '\n' + '\r';
+        private string separators = @"\{}<>" + '\n' + '\r' + " \"";
+        private string writableSeparators = "<> \"";
+        private string nonWritableSeparators = "{}" + '\n' + '\r';
         private string opentags = @"\htmlrtf0,\plain,\fldrslt";
         private string closetags = @"\htmlrtf,\pict,\bkmkstart,\field,\bkmkend,\webhidden,\fdecor";
 
@@ -59,13 +59,13 @@ namespace Ralrilor.Digest
         public byte[] GetSource(byte[] RtfData)
         {
             int processPosition = 208;
-            bool bisTagSuccessfull = true;
+            bool mayCopy = true;
 
             string data = Encoding.ASCII.GetString(RtfData);
             foreach (Match font in Regex.Matches(data, @"(\\f\d+)[^;{}]*\\fcharset(\d+)"))
                 charSets[font.Groups[1].Value] = int.Parse(font.Groups[2].Value);
 
-            processTags(ref data, ref processPosition, ref bisTagSuccessfull);
+            processTags(ref data, ref processPosition, ref mayCopy);
 
             return this.procOut.ToArray();
         }
@@ -83,14 +83,14 @@ namespace Ralrilor.Digest
 
             while (!bisClose)
             {
-                if (!separetors.Contains(data[position].ToString()) | (data[position] == '\\' & buffer.Length == 0))
+                if (!separators.Contains(data[position].ToString()) | (data[position] == '\\' & buffer.Length == 0))
                 {
                     do
                     {
                         buffer.Append(data[position]);
                         position++;
                     }
-                    while (!separetors.Contains(data[position].ToString()));
+                    while (!separators.Contains(data[position].ToString()));
                 }
                 if (buffer.Length != 0)
                 {
@@ -106,7 +106,7 @@ namespace Ralrilor.Digest
                     outCP = curCP;
                 }
 
-                if (wtitableSeparators.Contains(data[position].ToString()))
+                if (writableSeparators.Contains(data[position].ToString()))
                 {
                     byte[] buff = this.tagProcessor(data[position].ToString(), ref mayCopy, ref spaceCopy, ref curCP);
                     tagOut.Write(buff, 0, buff.Length);
@@ -134,7 +134,7 @@ namespace Ralrilor.Digest
                         bisClose = true;
                         break;
                     }
-                    else if (nonWtitableSeparators.Contains(data[position].ToString()))
+                    else if (nonWritableSeparators.Contains(data[position].ToString()))
                     {
                         position++;
                     }

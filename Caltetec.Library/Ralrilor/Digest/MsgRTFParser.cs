@@ -216,8 +216,7 @@ namespace Ralrilor.Digest
             }
             string txt = Encoding.Unicode.GetString(output);
             txt = Regex.Replace(txt, "alt=\\u0022[^\\u0022]+\\u0022", "");
-            byte[] retValue = Encoding.Unicode.GetBytes(txt);
-            return retValue;
+            return Encoding.Unicode.GetBytes(txt);
         }
     }
 }

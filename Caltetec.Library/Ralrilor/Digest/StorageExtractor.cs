@@ -35,11 +35,11 @@ namespace Ralrilor.Digest
             return dataEntities;
         }
 
-        private void AddArchivePath(string name, List<DataEntity> dataEnities)
+        private void AddArchivePath(string name, List<DataEntity> dataEntities)
         {
             if (name == null)
                 name = "";
-            foreach (DataEntity item in dataEnities)
+            foreach (DataEntity item in dataEntities)
             {
                 try
                 {
@@ -70,15 +70,15 @@ namespace Ralrilor.Digest
             }
             catch (Exception exc)
             {
-                AddExeptionInDataEntity(itemName, exc.ToString());
+                AddExceptionInDataEntity(itemName, exc.ToString());
                 return ASCnvLibDll.ExtractActions.Ignore;
             }
         }
 
-        void AddExeptionInDataEntity(string itemName, string exception)
+        void AddExceptionInDataEntity(string itemName, string exception)
         {
             DataEntity dtn = new DataEntity(itemName, null);
-            dtn.Errors.Add(new LogMessage(5, exception));
+            dtn.Errors.Add(new LogMessage((int)ErrorCodes.ConverterError, exception));
             dataEntities.Add(dtn);
             LogStream.AddString(MessageCategory.Error, converterErrorComment + itemName + " " + exception);
             return;
@@ -121,7 +121,7 @@ namespace Ralrilor.Digest
             }
             catch (Exception exc)
             {
-                AddExeptionInDataEntity(itemName, exc.ToString());
+                AddExceptionInDataEntity(itemName, exc.ToString());
                 return ASCnvLibDll.ProcessActions.Ignore;
             }
         }
