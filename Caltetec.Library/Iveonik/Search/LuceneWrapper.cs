@@ -87,13 +87,13 @@ namespace Iveonik.Search
 
         protected Analyzer GetAnalyzer()
         {
-            Analyzer LAnalyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
-            if (language == null) return LAnalyzer;
+            Analyzer analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
+            if (language == null) return analyzer;
 
             if (new List<string>(StemmerLanguages).Contains(language))
                 return new SnowballAnalyzer(LuceneVersion.LUCENE_48, language);
 
-            return LAnalyzer;
+            return analyzer;
         }
 
         public void AddDocumentToIndex(string URI, string DisplayUri, string content)
@@ -206,18 +206,18 @@ namespace Iveonik.Search
         public Hashtable ExtractTerms(string searchRequest)
         {
             QueryParser parser = new QueryParser(LuceneVersion.LUCENE_48, string.Empty, GetAnalyzer());
-            Hashtable language = new Hashtable();
+            Hashtable queryTerms = new Hashtable();
             try
             {
                 Query query = parser.Parse(searchRequest);
                 ISet<Term> terms = new HashSet<Term>();
                 query.ExtractTerms(terms);
                 foreach (Term term in terms)
-                    language[term] = term;
+                    queryTerms[term] = term;
             }
             catch { }
 
-            return language;
+            return queryTerms;
         }
 
         public static string TestStemmer(string language, string text)

@@ -80,7 +80,7 @@ namespace Iveonik.Search
             this.hits = hits;
             this.searchCulture = searchCulture;
             this.searchRequest = searchRequest;
-            Yahoo();
+            StartSearchThread();
         }
 
         public void Search(object sender, string searchRequest, int hits)
@@ -89,7 +89,7 @@ namespace Iveonik.Search
             this.hits = hits;
             this.searchCulture = null;
             this.searchRequest = searchRequest;
-            Yahoo();
+            StartSearchThread();
         }
 
         public void Search(object sender, string searchRequest, CultureInfo searchCulture)
@@ -98,7 +98,7 @@ namespace Iveonik.Search
             this.hits = 0;
             this.searchCulture = searchCulture;
             this.searchRequest = searchRequest;
-            Yahoo();
+            StartSearchThread();
         }
 
         public void Search(object sender, string searchRequest)
@@ -107,10 +107,10 @@ namespace Iveonik.Search
             this.hits = 0;
             this.searchCulture = null;
             this.searchRequest = searchRequest;
-            Yahoo();
+            StartSearchThread();
         }
 
-        private void Yahoo()
+        private void StartSearchThread()
         {
             KillThreadIfAlive();
             searchThread = new Thread(ThreadSearch);
