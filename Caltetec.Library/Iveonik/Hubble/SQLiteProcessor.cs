@@ -98,7 +98,7 @@ namespace Iveonik.Hubble
 
         public List<AbstractDocumentAgregator> GetDocumentAgregatorFromDB(IEnumerable<KeyValuePair<string, float>> uriList)
         {
-            List<AbstractDocumentAgregator> DocumentAgreagatorList = new List<AbstractDocumentAgregator>();
+            List<AbstractDocumentAgregator> documentAgregators = new List<AbstractDocumentAgregator>();
             DataTable documentDataTable = GetDocumentDataTable(GetHash2UriDict(uriList));
             foreach (DataRow row in documentDataTable.Rows)
             {
@@ -120,9 +120,9 @@ namespace Iveonik.Hubble
 
                 CultureInfo culture = (textResult == null || textResult.Documents.Count < 1) ? CultureInfo.InvariantCulture : new CultureInfo((string)row["Culture"]);
                 float score = (float)row["Score"];
-                DocumentAgreagatorList.Add(new SingleDocumentAgregator(textResult, categories, culture, metaInformation, score));
+                documentAgregators.Add(new SingleDocumentAgregator(textResult, categories, culture, metaInformation, score));
             }
-            return DocumentAgreagatorList;
+            return documentAgregators;
         }
 
         /// <summary>
@@ -226,27 +226,27 @@ namespace Iveonik.Hubble
             TryRememberCategory(document.MetaInformation.StorageUri, document.Categories);
         }
 
-        private string PreprocessValues(string[] values, string dopChar)
+        private string PreprocessValues(string[] values, string prefix)
         {
             StringBuilder returnValue = new StringBuilder();
             for (int i = 0; i < values.Length - 1; i++)
             {
-                returnValue.Append(string.Format("{0}{1},", dopChar, values[i]));
+                returnValue.Append(string.Format("{0}{1},", prefix, values[i]));
             }
-            returnValue.Append(string.Format("{0}{1}", dopChar, values[values.Length - 1]));
+            returnValue.Append(string.Format("{0}{1}", prefix, values[values.Length - 1]));
             return returnValue.ToString();
         }
 
-        private string PreprocessFieldsValues(string[] filelds, string[] values, string dopChar)
+        private string PreprocessFieldsValues(string[] fields, string[] values, string prefix)
         {
-            if (filelds.Length != values.Length)
+            if (fields.Length != values.Length)
                 throw new Exception("Count fields and values must be equal");
             StringBuilder returnValue = new StringBuilder();
-            for (int i = 0; i < filelds.Length - 1; i++)
+            for (int i = 0; i < fields.Length - 1; i++)
             {
-                returnValue.Append(string.Format("{0}={1}{2},", filelds[i], dopChar, values[i]));
+                returnValue.Append(string.Format("{0}={1}{2},", fields[i], prefix, values[i]));
             }
-            returnValue.Append(string.Format("{0}={1}{2}", filelds[filelds.Length - 1], dopChar, values[filelds.Length - 1]));
+            returnValue.Append(string.Format("{0}={1}{2}", fields[fields.Length - 1], prefix, values[fields.Length - 1]));
             return returnValue.ToString();
         }
 
@@ -372,10 +372,10 @@ namespace Iveonik.Hubble
 
         }
 
-        private void URIsFromDocIDList(string category, List<int> il, List<string> URIs)
+        private void URIsFromDocIDList(string category, List<int> docIds, List<string> URIs)
         {
             string sql;
-            foreach (int docId in il)
+            foreach (int docId in docIds)
             {
                 sql = SelectSql("Doc", new string[] { "Uri" }, string.Format("ID=\"{0}\"", docId));
 
@@ -535,15 +535,15 @@ namespace Iveonik.Hubble
                     hash2UriDict[hash].Add(valuePair);
                 else
                 {
-                    List<KeyValuePair<string, float>> keyValuePariList = new List<KeyValuePair<string, float>>();
-                    keyValuePariList.Add(valuePair);
-                    hash2UriDict.Add(hash, keyValuePariList);
+                    List<KeyValuePair<string, float>> keyValuePairList = new List<KeyValuePair<string, float>>();
+                    keyValuePairList.Add(valuePair);
+                    hash2UriDict.Add(hash, keyValuePairList);
                 }
             }
             return hash2UriDict;
         }
 
-        private string GetHashStringFormList(List<int> hashList)
+        private string GetHashStringFromList(List<int> hashList)
         {
             StringBuilder hashStringBuilder = new StringBuilder(hashList.Count);
             foreach (int hash in hashList)
@@ -575,7 +575,7 @@ namespace Iveonik.Hubble
             DataTable documents = CreateDocDataTable();
 
             // вызов SQL запроса с IN оператором при Count() > 1 000 может быть неэффективен, поэтому при необходимости, можно скорректировать алгоритм. 
-            string sql = string.Format("select ID, hash, uri, creationTime, lastWriteTime, size, culture, digest, DisplayUri from doc where hash in ({0})", GetHashStringFormList(hash2UriDict.Keys.ToList()));
+            string sql = string.Format("select ID, hash, uri, creationTime, lastWriteTime, size, culture, digest, DisplayUri from doc where hash in ({0})", GetHashStringFromList(hash2UriDict.Keys.ToList()));
 
             using (SQLiteDataReader reader = GetSqlReader(sql))
             {
@@ -587,17 +587,17 @@ namespace Iveonik.Hubble
                     {
                         if (valuePair.Key == uri)
                         {
-                            DataRow dateRow = documents.NewRow();
-                            dateRow["hash"] = hash;
-                            dateRow["uri"] = uri;
-                            dateRow["creationTime"] = reader.GetDateTime(3);
-                            dateRow["lastWriteTime"] = reader.GetDateTime(4);
-                            dateRow["size"] = reader.GetString(5);
-                            dateRow["culture"] = reader.GetString(6);
-                            dateRow["digest"] = System.Text.Encoding.UTF8.GetString((byte[])reader.GetValue(7));
-                            dateRow["DisplayUri"] = reader.GetString(8);
-                            dateRow["Score"] = valuePair.Value;
-                            documents.Rows.Add(dateRow);
+                            DataRow dataRow = documents.NewRow();
+                            dataRow["hash"] = hash;
+                            dataRow["uri"] = uri;
+                            dataRow["creationTime"] = reader.GetDateTime(3);
+                            dataRow["lastWriteTime"] = reader.GetDateTime(4);
+                            dataRow["size"] = reader.GetString(5);
+                            dataRow["culture"] = reader.GetString(6);
+                            dataRow["digest"] = System.Text.Encoding.UTF8.GetString((byte[])reader.GetValue(7));
+                            dataRow["DisplayUri"] = reader.GetString(8);
+                            dataRow["Score"] = valuePair.Value;
+                            documents.Rows.Add(dataRow);
                         }
 
                     }
