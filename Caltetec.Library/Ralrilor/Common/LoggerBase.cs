@@ -112,8 +112,7 @@ namespace Ralrilor.Common
         /// </summary>
         public void AddRecord(string message, params object[] args)
         {
-            string result = String.Format(message, args);
-            AddRecord(_messageFormat, new LoggerMessage(result));
+            AddRecord(_messageFormat, new LoggerMessage(String.Format(message, args)));
         }
 
         /// <summary>

@@ -157,15 +157,15 @@ namespace Ralrilor.Common
                 logData = File.ReadAllBytes(logFile);
                 if (logInfo.Length > maxLogSize)
                 {
-                    string[] logSeporator;
+                    string[] logSeparator;
                     string[] logName;
 
                     while (dataSize > maxLogSize)
                     {
                         byte[] preFile = new byte[maxLogSize];
                         Array.Copy(logData, headPointer, preFile, 0, maxLogSize);
-                        logSeporator = new string[] { logInfo.Extension };
-                        logName = logInfo.Name.Split(logSeporator, StringSplitOptions.RemoveEmptyEntries);
+                        logSeparator = new string[] { logInfo.Extension };
+                        logName = logInfo.Name.Split(logSeparator, StringSplitOptions.RemoveEmptyEntries);
                         CompressFile(logFile, headPointer, maxLogSize, preFile, logName[0]);
                         headPointer += maxLogSize;
                         dataSize -= maxLogSize;
@@ -176,7 +176,7 @@ namespace Ralrilor.Common
                 }
             }
 
-            private static void CompressFile(string path, long step, long size, byte[] archiveDate, string fileName)
+            private static void CompressFile(string path, long step, long size, byte[] archiveData, string fileName)
             {
                 FileInfo fl = new FileInfo(path);
                 string date = System.DateTime.Now.Hour.ToString() + "-" + System.DateTime.Now.Minute.ToString() + "-" + 
@@ -186,7 +186,7 @@ namespace Ralrilor.Common
 
                 using (compressionStream)
                 {
-                    compressionStream.Write(archiveDate, 0, archiveDate.Length);
+                    compressionStream.Write(archiveData, 0, archiveData.Length);
                 }
                 file.Close();
             }
