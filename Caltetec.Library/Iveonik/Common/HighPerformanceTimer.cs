@@ -76,7 +76,7 @@ namespace Iveonik.Common
             UnsafeNativeMethods.QueryPerformanceCounter(out _stopTime);
 
             // Calculate the elsapsed time in seconds.
-            _seconds = _isSupported ? (((double)(_stopTime - _startTime) / (double)_freq)) : 0.0;
+            _seconds = _isSupported ? (((double)(_stopTime - _startTime) / _freq)) : 0.0;
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace Ralrilor.Common
 
         private ProductsManager()
         {
-            _products = Getinstalledsoftware(RegKey);
+            _products = GetInstalledSoftware(RegKey);
         }
 
         private static ProductsManager _manager = null;
@@ -36,27 +36,24 @@ namespace Ralrilor.Common
 
         public Product WhoAmI(string productId)
         {
-            var product = WhoIam(productId, _products);
-            return product;
+            return FindProduct(productId, _products);
         }
 
-        private List<Product> Getinstalledsoftware(RegistryKey registryKey)
+        private List<Product> GetInstalledSoftware(RegistryKey registryKey)
         {
             List<Product> products = new List<Product>();
-            const string uninstallKey = "SOFTWARE\\RalriLor Technologies GmbH";
-            using (var rk = registryKey.OpenSubKey(uninstallKey))
+            const string productsKey = "SOFTWARE\\RalriLor Technologies GmbH";
+            using (var rk = registryKey.OpenSubKey(productsKey))
             {
                 foreach (string skName in rk.GetSubKeyNames())
                 {
-                    var name = skName;
-                    var p = new Product(name,rk);
-                    products.Add(p);
+                    products.Add(new Product(skName,rk));
                 }
             }
             return products;
         }
 
-        private Product WhoIam(string productId, List<Product> products)
+        private Product FindProduct(string productId, List<Product> products)
         {
             foreach (var product in products)
             {
