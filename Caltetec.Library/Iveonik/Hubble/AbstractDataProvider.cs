@@ -48,7 +48,7 @@ namespace Iveonik.Hubble
 
         public abstract void Remove(IntPtr hWnD, string StorageUri);
 
-        public abstract void Copy(IntPtr hWnD, string newStorageUri, string oldStorageUri);
+        public abstract void Copy(IntPtr hWnD, string oldStorageUri, string newStorageUri);
 
         public abstract void CreateShortcut(string StorageUri, string ShortcutStorageUri);
 

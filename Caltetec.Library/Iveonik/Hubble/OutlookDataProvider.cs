@@ -175,7 +175,7 @@ namespace Iveonik.Hubble
             throw new NotSupportedException();
         }
 
-        public override void Copy(IntPtr hWnD, string newStorageUri, string oldStorageUri)
+        public override void Copy(IntPtr hWnD, string oldStorageUri, string newStorageUri)
         {
             throw new NotSupportedException();
         }
