@@ -77,7 +77,7 @@ namespace Iveonik.Hubble
 
         string _connection;
 
-        SysImageList systemImages_48;
+        SysImageList systemImages;
 
         string tmpbody = Guid.NewGuid().ToString();
 
@@ -163,8 +163,7 @@ namespace Iveonik.Hubble
             {
                 FileSystemMetaInformation meta = new FileSystemMetaInformation(this, new FileInfo(path));
 
-                FileSystemRawDocument doc = new FileSystemRawDocument(meta);
-                return doc;
+                return new FileSystemRawDocument(meta);
             }
             return null;
         }
@@ -176,8 +175,7 @@ namespace Iveonik.Hubble
             {
                 FileSystemMetaInformation meta = new FileSystemMetaInformation(this, new FileInfo(path));
 
-                FileSystemRawDocument doc = new FileSystemRawDocument(meta);
-                return doc;
+                return new FileSystemRawDocument(meta);
             }
             return null;
         }
@@ -232,8 +230,7 @@ namespace Iveonik.Hubble
                 }
                 if (File.Exists(path))
                 {
-                    FileInfo file = new FileInfo(path);
-                    return file;
+                    return new FileInfo(path);
                 }
                 if (Directory.Exists(path))
                     return new DirectoryInfo(path);
@@ -309,20 +306,20 @@ namespace Iveonik.Hubble
 
         Bitmap GetIcon(FileSystemInfo file)
         {
-            if (systemImages_48 == null)
+            if (systemImages == null)
             {
-                systemImages_48 = new SysImageList(SysImageListSize.SHIL_SMALL);
+                systemImages = new SysImageList(SysImageListSize.SHIL_SMALL);
             }
             
             string extension_ = GetImageExtension(file);
             
                 if (!_extensions.ContainsKey(extension_))
                 {
-                    int index = systemImages_48.IconIndex(file.FullName, false);
+                    int index = systemImages.IconIndex(file.FullName, false);
                     Bitmap bmp;
                     try
                     {
-                        Icon icon = systemImages_48.Icon(index);
+                        Icon icon = systemImages.Icon(index);
                         bmp = icon.ToBitmap();
                     }
                     catch
@@ -385,13 +382,13 @@ namespace Iveonik.Hubble
 
         Bitmap GetBitmapByID(int id)
         {
-            if (systemImages_48 == null)
-                systemImages_48 = new SysImageList(SysImageListSize.SHIL_EXTRALARGE);
+            if (systemImages == null)
+                systemImages = new SysImageList(SysImageListSize.SHIL_EXTRALARGE);
 
             Bitmap icon = null;
             try
             {
-                icon = systemImages_48.Icon(id).ToBitmap();
+                icon = systemImages.Icon(id).ToBitmap();
             }
             catch
             { }
@@ -505,9 +502,7 @@ namespace Iveonik.Hubble
 
         string GetLocalPathFromDbUri(string dbUri)
         {
-            var encodedUri = GetEncodedUriFromDbUri(dbUri);
-
-            return GetLocalPathFromEncodedStorageUri(encodedUri);
+            return GetLocalPathFromEncodedStorageUri(GetEncodedUriFromDbUri(dbUri));
         }
 
         private string GetEncodedUriFromDbUri(string dbUri)
