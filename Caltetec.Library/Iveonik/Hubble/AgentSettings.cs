@@ -166,8 +166,7 @@ namespace Iveonik.Hubble
 
             foreach (string plainExt in plainExts)
             {
-                string currentExt = plainExt;
-                settings.ProcessedExt.Add(currentExt, currentExt);
+                settings.ProcessedExt.Add(plainExt, plainExt);
             }
             return settings;
         }

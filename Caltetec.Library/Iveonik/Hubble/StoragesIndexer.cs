@@ -96,7 +96,7 @@ namespace Iveonik.Hubble
 		List<string> _defaultKeywords = new List<string>();
 		double _sizeProceeded = 0;
 		string _currFile = searchingLabel;
-		Thread _coollectorThread;
+		Thread _collectorThread;
 		Thread _statusThread;
 		private object _localLock = new object();
 
@@ -188,13 +188,13 @@ namespace Iveonik.Hubble
 		}
 		void ActiveExtractor_RawDocumentDeleted(object sender, RawDocumentEventArgs args)
 		{
-			SendActiveExctratorTask(sender, args, StorageTaskAction.Remove);
+			SendActiveExtractorTask(sender, args, StorageTaskAction.Remove);
 		}
 		void ActiveExtractor_RawDocumentChanged(object sender, RawDocumentEventArgs args)
 		{
-			SendActiveExctratorTask(sender, args, StorageTaskAction.Update);
+			SendActiveExtractorTask(sender, args, StorageTaskAction.Update);
 		}
-		void SendActiveExctratorTask(object sender, RawDocumentEventArgs args, StorageTaskAction action)
+		void SendActiveExtractorTask(object sender, RawDocumentEventArgs args, StorageTaskAction action)
 		{
 			MetaInformation meta = args.RawDocument.MetaInformation;
 			AbstractHubbleConnector connector = Connectors.Values.FirstOrDefault(c => c.ActiveExtractor == sender);
@@ -215,8 +215,7 @@ namespace Iveonik.Hubble
 
 		void SendMessage(string currFile, uint processedFiles, uint skippedFiles, double averageSpeed, int averageTaskTime)
 		{
-			var tmp = new CollectorInformationMessage(currFile, processedFiles, skippedFiles, averageSpeed, averageTaskTime);
-			OnCollectorInformationChanges(this, tmp);
+			OnCollectorInformationChanges(this, new CollectorInformationMessage(currFile, processedFiles, skippedFiles, averageSpeed, averageTaskTime));
 		}
 		#region private methods
 		DateTime startTime = DateTime.Now;
@@ -257,7 +256,7 @@ namespace Iveonik.Hubble
 			}
 			while (!StorageTaskManager.Instance.TryAddTask(st))
 			{
-				if (NeedSwithOrExit(storageSettings)) break;
+				if (NeedSwitchOrExit(storageSettings)) break;
 				try
 				{
 					Thread.Sleep(5);
@@ -273,7 +272,7 @@ namespace Iveonik.Hubble
 		}
 		void st_TaskIndexed(object sender, TaskFinishedEventArgs e)
 		{
-			if (((TimeSpan)(DateTime.Now - _lastIndexedTime)).TotalSeconds > 0)	
+			if ((DateTime.Now - _lastIndexedTime).TotalSeconds > 0)	
 				if (_indexingState != IndexerState.Paused)
 				{
 					_lastIndexedTime = DateTime.Now;
@@ -282,7 +281,7 @@ namespace Iveonik.Hubble
 		}
 		void st_TaskIndexExists(object sender, EventArgs e)
 		{
-			 if (((TimeSpan)(DateTime.Now - _lastIndexedTime)).TotalMinutes > 5)
+			 if ((DateTime.Now - _lastIndexedTime).TotalMinutes > 5)
 			{
 				if (_indexingState != IndexerState.Paused)
 				{
@@ -317,7 +316,7 @@ namespace Iveonik.Hubble
 			LoggerBase.Instance.AddRecord("Starting documents collector");
 			#region InitThreads
 			SubmitActiveExtractors();
-			_coollectorThread = StartThread(_coollectorThread, StartIndexing, ThreadPriority.BelowNormal);
+			_collectorThread = StartThread(_collectorThread, StartIndexing, ThreadPriority.BelowNormal);
 			LoggerBase.Instance.AddRecord("Starting status information thread");
 			_statusThread = StartThread(_statusThread, ShowStatus, ThreadPriority.Lowest);
 			#endregion
@@ -362,7 +361,7 @@ namespace Iveonik.Hubble
 			}
 		}
 		DateTime _lastIndexedTime = DateTime.Now;
-		int locExtr = -1;
+		int connectorIndex = -1;
 		private AbstractHubbleConnector GetNextConnector()
 		{
 			if (RemovableConnectors.Count > 0)
@@ -375,10 +374,10 @@ namespace Iveonik.Hubble
 			{
 				if (Connectors.Count < 1)
 					return null;
-				if (locExtr >= Connectors.Count - 1 || locExtr < 0)
-					locExtr = -1;
-				locExtr++;
-				return Connectors.Values.ElementAt(locExtr);
+				if (connectorIndex >= Connectors.Count - 1 || connectorIndex < 0)
+					connectorIndex = -1;
+				connectorIndex++;
+				return Connectors.Values.ElementAt(connectorIndex);
 			}
 			catch (Exception ex)
 			{
@@ -393,13 +392,13 @@ namespace Iveonik.Hubble
 					Monitor.Wait(locker);
 			}
 		}
-		private bool NeedSwithOrExit(StorageSettings ag)
+		private bool NeedSwitchOrExit(StorageSettings storageSettings)
 		{
 			if (_need_exit)
 				return true;
 			if (_need_sync)
 			{
-				if (ag.Removable)
+				if (storageSettings.Removable)
 					return false;
 				else
 					return true;
@@ -411,8 +410,7 @@ namespace Iveonik.Hubble
 		{
 			try
 			{
-				string str = info.DisplayUri.Substring(0, info.DisplayUri.LastIndexOf('\\'));
-				return str;
+				return info.DisplayUri.Substring(0, info.DisplayUri.LastIndexOf('\\'));
 			}
 			catch
 			{
@@ -458,7 +456,7 @@ namespace Iveonik.Hubble
 				{
 					foreach (string dir in connector.PassiveExtractor.GetFolders(workingURI))
 					{
-						if (NeedSwithOrExit(storageSettings))
+						if (NeedSwitchOrExit(storageSettings))
 							break;
 						if (!IsInBlackList(dir))
 						{
@@ -474,12 +472,11 @@ namespace Iveonik.Hubble
 					{
 						if (_indexingState != IndexerState.AlreadyIndexed)
 						{
-							var changeFolderEventArgs = new ChangedFolder(document.MetaInformation.DisplayUri);
-							OnFolderChanged(this, changeFolderEventArgs);
+							OnFolderChanged(this, new ChangedFolder(document.MetaInformation.DisplayUri));
 						}
 
 						PauseProcessing();
-						if (NeedSwithOrExit(storageSettings))
+						if (NeedSwitchOrExit(storageSettings))
 							break;
 						try
 						{
@@ -495,7 +492,7 @@ namespace Iveonik.Hubble
 					}
 				}
 				catch (Exception ex) { if (!(ex is System.Threading.ThreadAbortException)) LoggerBase.Instance.AddRecord(ex); }
-				if (NeedSwithOrExit(storageSettings))
+				if (NeedSwitchOrExit(storageSettings))
 				{
 					dirStack.Clear();
 					break;
@@ -624,15 +621,15 @@ namespace Iveonik.Hubble
 
 		public void StopIndexer()
 		{
-			if (_coollectorThread != null && _coollectorThread.IsAlive)
+			if (_collectorThread != null && _collectorThread.IsAlive)
 			{
 				_need_exit = true;
 				StopProvidersWatching();
 				StorageTaskManager.Instance.Stop();
 				AviableExtratorsInformer.Instance.StopWatchingForStorages();
 				try { PowerStatusManager.Instance.StopWatching(); } catch { } // no power status on this machine
-				_coollectorThread.Join(new TimeSpan(0, 0, 1));
-				_coollectorThread.Abort();
+				_collectorThread.Join(new TimeSpan(0, 0, 1));
+				_collectorThread.Abort();
 			}
 		}
 		#endregion

@@ -26,7 +26,7 @@ namespace Iveonik.Hubble
 			_converter = new RecursiveConverter(TextProcessParams.OcrConverterSelectionParams.PreferVector, true);
 			XPDFConverter.SetApplicationExeDirectory(IOSync.ExeDirectory);
 		}
-		private IList<TextEntity> GetTextFromStrorage(byte[] data)
+		private IList<TextEntity> GetTextFromStorage(byte[] data)
 		{
 			IList<TextEntity> listTextEntities = null;
 			try
@@ -58,7 +58,7 @@ namespace Iveonik.Hubble
 
 		
 
-		private string GetTruncedText(string text)
+		private string GetTruncatedText(string text)
 		{
 			if (text.Length > ExtractMaxSymbols)
 				return text.Substring(0, ExtractMaxSymbols);
@@ -68,21 +68,21 @@ namespace Iveonik.Hubble
 		/// <summary>
 		/// Сделать Аггрегатор и отправить в базу
 		/// </summary>
-		/// <param name="enteties"></param>
+		/// <param name="entities"></param>
 		/// <param name="isContainer"></param>
 		/// <param name="action"></param>
-		private void PostToDBData(IList<TextEntity> enteties, bool isContainer, StorageTaskAction action)
+		private void PostToDBData(IList<TextEntity> entities, bool isContainer, StorageTaskAction action)
 		{
 			try
 			{
-				if (enteties != null)
+				if (entities != null)
 				{
 					string tmpStorageURI = new string(_rawDocument.MetaInformation.StorageUri.ToCharArray());
-					string tmpDiplayURI = new string(_rawDocument.MetaInformation.DisplayUri.ToCharArray());
+					string tmpDisplayURI = new string(_rawDocument.MetaInformation.DisplayUri.ToCharArray());
 					List<AbstractDocumentAgregator> addedDocuments = new List<AbstractDocumentAgregator>();
-					int entetiesCount = enteties.Count;
+					int entitiesCount = entities.Count;
 					string entityName = string.Empty;
-					foreach (TextEntity entity in enteties)
+					foreach (TextEntity entity in entities)
 					{
 						if (entity.Name.Contains(System.IO.Path.DirectorySeparatorChar + ":BODY:"))
 							entity.Name = entity.Name.Replace(System.IO.Path.DirectorySeparatorChar + ":BODY:", string.Empty);
@@ -92,12 +92,12 @@ namespace Iveonik.Hubble
 
 
 						string pStorageURI = tmpStorageURI;
-						string pDisplayURI = tmpDiplayURI;
+						string pDisplayURI = tmpDisplayURI;
 						string pSize = _rawDocument.MetaInformation.Size;
-						int fnp = entityName.LastIndexOf('.');
-						if (fnp >= 0)
+						int dotIndex = entityName.LastIndexOf('.');
+						if (dotIndex >= 0)
 						{
-							if (_ext.ContainsKey(entityName.Substring(fnp)))
+							if (_ext.ContainsKey(entityName.Substring(dotIndex)))
 							#endregion
 							{
 								if (!string.IsNullOrEmpty(entity.Text))
@@ -105,7 +105,7 @@ namespace Iveonik.Hubble
 									#region Sending text
 									try
 									{
-										string text = GetTruncedText(entity.Text);
+										string text = GetTruncatedText(entity.Text);
 										var cuc = new ContainerUriesComposer(entity, pStorageURI, pDisplayURI, isContainer);
 										if (isContainer)
 										{
@@ -183,7 +183,7 @@ namespace Iveonik.Hubble
 					string uri = _rawDocument.MetaInformation.DisplayUri;
 					byte[] data = _rawDocument.Data;
 					bool isContainer = Formats.IsContainer(uri, data);
-					PostToDBData(GetTextFromStrorage(data), isContainer, _action);
+					PostToDBData(GetTextFromStorage(data), isContainer, _action);
 				}
 				SuccessfulFinished();
 			}

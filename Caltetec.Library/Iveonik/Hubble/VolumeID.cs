@@ -80,11 +80,11 @@ namespace Iveonik.Hubble
 				}
 			}
 		}
-		private string GetVolumeLatter(ulong ID)
+		private string GetVolumeLetter(ulong ID)
 		{
-			string ret = null;
-			if (LogicalDrives.TryGetValue(ID, out ret))
-				return ret.Replace(":\\", string.Empty);
+			string letter = null;
+			if (LogicalDrives.TryGetValue(ID, out letter))
+				return letter.Replace(":\\", string.Empty);
 			return null;
 		}
 
@@ -121,10 +121,10 @@ namespace Iveonik.Hubble
 		public static string GetStorageUri(string fileName)
 		{
 			string key = fileName.Substring(0, Math.Min(3, fileName.Length));
-			string str = GetVolumeSerial(key).ToString();
-			if (str.Equals("0")) return fileName;
-			if (!string.IsNullOrEmpty(str))
-				return fileName.Replace(key, str + ":\\");
+			string serial = GetVolumeSerial(key).ToString();
+			if (serial.Equals("0")) return fileName;
+			if (!string.IsNullOrEmpty(serial))
+				return fileName.Replace(key, serial + ":\\");
 			return fileName;
 		}
 
@@ -141,7 +141,7 @@ namespace Iveonik.Hubble
 				ulong iserial;
 				if (!ulong.TryParse(serial, out iserial)) // a plain local path: its drive letter is no serial
 					return URI;
-				string letter = Instance.GetVolumeLatter(iserial);
+				string letter = Instance.GetVolumeLetter(iserial);
 				if (letter != null)
 					return URI.Replace(serial, letter);
 				return null;
