@@ -11,7 +11,7 @@ namespace Caltetec.Tests
         [Fact]
         public void BindingReadsFoldersMailsAndAttachments()
         {
-            Assert.Null(OutlookBindingApplication.GetAppThrowMarshal());
+            Assert.Null(OutlookBindingApplication.GetAppThroughMarshal());
 
             OutlookStandIn.Application outlook = new OutlookStandIn.Application();
             OutlookStandIn.Folder inbox = outlook["MAPI"].AddFolder("Inbox");

@@ -17,7 +17,7 @@ namespace Iveonik.Hubble
         /// </summary>
         /// <remarks>Be sure to call Marshal.ReleaseComObject before exiting the application to detach from the running Outlook instance </remarks> 
         /// <returns>An instance of the <see cref="LateBindingObject" /> class that represents running Outlook application object</returns>
-        public static LateBindingObject GetAppThrowMarshal()
+        public static LateBindingObject GetAppThroughMarshal()
         {
             LateBindingObject appObj;
             try

@@ -32,7 +32,7 @@ namespace Iveonik.Hubble
         {
             get
             {
-                return String.Format("{0}\\{1}.msg", _path, (string)GetSubject());
+                return String.Format("{0}\\{1}.msg", _path, GetSubject());
             }
         }
 
@@ -140,9 +140,9 @@ namespace Iveonik.Hubble
             LateBindingObject attach = new LateBindingObject(GetProperty("Attachments"));
             for (int i = 1; i <= (int)attach.GetProperty("Count"); i++)
             {
-                OutlookBindingAttachment obj =
+                OutlookBindingAttachment attachment =
                     new OutlookBindingAttachment(new LateBindingObject(attach.GetProperty("Item", i)));
-                att.Add(obj);
+                att.Add(attachment);
             }
             return att;
         }

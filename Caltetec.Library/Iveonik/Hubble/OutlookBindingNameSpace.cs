@@ -7,18 +7,18 @@ namespace Iveonik.Hubble
     /// </summary>
     public class OutlookBindingNameSpace
     {
-        private LateBindingObject _appNameSpase;
+        private LateBindingObject _appNameSpace;
         private bool _isConnected = false;
 
-        public OutlookBindingNameSpace(LateBindingObject _app)
+        public OutlookBindingNameSpace(LateBindingObject app)
         {
-            InitNameSpace(_app);
+            InitNameSpace(app);
         }
-        private void InitNameSpace(LateBindingObject _app)
+        private void InitNameSpace(LateBindingObject app)
         {
             try
             {
-                _appNameSpase = new LateBindingObject(_app.GetProperty("GetNamespace", "MAPI"));
+                _appNameSpace = new LateBindingObject(app.GetProperty("GetNamespace", "MAPI"));
                 _isConnected = true;
             }
             catch { _isConnected = false; }
@@ -38,7 +38,7 @@ namespace Iveonik.Hubble
         private IEnumerable<OutlookBindingFolder> GetRootFolders()
         {
             List<OutlookBindingFolder> folders = new List<OutlookBindingFolder>();
-            LateBindingObject coll = new LateBindingObject(_appNameSpase.GetProperty("Folders"));
+            LateBindingObject coll = new LateBindingObject(_appNameSpace.GetProperty("Folders"));
             for (int i = 1; i <= (int)coll.GetProperty("Count"); i++)
             {
                 OutlookBindingFolder folder =
@@ -57,9 +57,9 @@ namespace Iveonik.Hubble
         {
             try
             {
-                LateBindingObject app = new LateBindingObject(_appNameSpase.InvokeMethod
+                LateBindingObject folder = new LateBindingObject(_appNameSpace.InvokeMethod
                     ("GetFolderFromID", new object[] { entryIDFolder, entryIDStore }));
-                return new OutlookBindingFolder(app);
+                return new OutlookBindingFolder(folder);
             }
             catch { return null; }
         }
@@ -82,9 +82,9 @@ namespace Iveonik.Hubble
         {
             try
             {
-                LateBindingObject app = new LateBindingObject(_appNameSpase.InvokeMethod
+                LateBindingObject item = new LateBindingObject(_appNameSpace.InvokeMethod
                     ("GetItemFromID", new object[] { entryIDItem, entryIDStore }));
-                return new OutlookBindingMailItem(app);
+                return new OutlookBindingMailItem(item);
             }
             catch { return null; }
         }
@@ -100,7 +100,7 @@ namespace Iveonik.Hubble
 
         private string GetDefaultStoreId()
         {
-            LateBindingObject item = new LateBindingObject(_appNameSpase.GetProperty("DefaultStore"));
+            LateBindingObject item = new LateBindingObject(_appNameSpace.GetProperty("DefaultStore"));
             return (string)item.GetProperty("StoreID");
         }
     }

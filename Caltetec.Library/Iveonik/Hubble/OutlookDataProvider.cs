@@ -50,7 +50,7 @@ namespace Iveonik.Hubble
         /// </summary>
         public override void StartWatchingForStorage()
         {
-            LateBindingObject app = Application ?? OutlookBindingApplication.GetAppThrowMarshal();
+            LateBindingObject app = Application ?? OutlookBindingApplication.GetAppThroughMarshal();
             if (app != null)
             {
                 _nameSpace = new OutlookBindingNameSpace(app);
