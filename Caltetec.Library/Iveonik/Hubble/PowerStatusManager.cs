@@ -103,13 +103,13 @@ namespace Iveonik.Hubble
             {
                 lock (_refresh)
                 {
-                    PowerStatus _status = SystemInformation.PowerStatus;
-                    Ralrilor.Common.LoggerBase.Instance.AddRecord(new Exception(string.Format("Current battery charge status : {0} ", _status.BatteryChargeStatus.ToString())));
+                    PowerStatus status = SystemInformation.PowerStatus;
+                    Ralrilor.Common.LoggerBase.Instance.AddRecord(new Exception(string.Format("Current battery charge status : {0} ", status.BatteryChargeStatus.ToString())));
 
-                    if (_previousStatus.PowerLineStatus != _status.PowerLineStatus || _previousStatus.BatteryChargeStatus != _status.BatteryChargeStatus)
+                    if (_previousStatus.PowerLineStatus != status.PowerLineStatus || _previousStatus.BatteryChargeStatus != status.BatteryChargeStatus)
                     {
-                        _previousStatus = _status;
-                        OnPowerStatusChanged(this, new PowerEventArgs(_status));
+                        _previousStatus = status;
+                        OnPowerStatusChanged(this, new PowerEventArgs(status));
                     }
                 }
             }
