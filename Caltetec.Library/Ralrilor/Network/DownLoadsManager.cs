@@ -70,8 +70,7 @@ namespace Ralrilor.Network
 			if (LoggerBase.Instance != null)
 			{
 				
-				string mess = string.Format("{0} {1}", DateTime.Now.ToString(), message);
-				LoggerBase.Instance.AddRecord("{1}",mess);
+				LoggerBase.Instance.AddRecord("{1}",string.Format("{0} {1}", DateTime.Now.ToString(), message));
 			}
 		}
 
@@ -189,8 +188,7 @@ namespace Ralrilor.Network
 				}
 				else
 				{
-					Downloader d = new Downloader(location, null, pathTo, 5);
-					DownloadManager.Instance.Add(d, true);
+					DownloadManager.Instance.Add(new Downloader(location, null, pathTo, 5), true);
 				}
 
 			}
@@ -212,17 +210,16 @@ namespace Ralrilor.Network
 
 			while (_result == null)
 			{
-				string str = "";
+				string message = "";
 				if (DownloadManager.Instance.Downloads.Count > 0)
 				{
-					str = string.Format(processInfo, Path.GetFileName(DownloadManager.Instance.Downloads[0].LocalFile));
+					message = string.Format(processInfo, Path.GetFileName(DownloadManager.Instance.Downloads[0].LocalFile));
 				}
 				else
 				{
-					str = endingDownload;
+					message = endingDownload;
 				}
-				ProgressEventArgs e = new ProgressEventArgs(CreateLocMessage(str, str), DownloadManager.Instance.TotalProgress);
-				SendInfoMessage(e);
+				SendInfoMessage(new ProgressEventArgs(CreateLocMessage(message, message), DownloadManager.Instance.TotalProgress));
 				Thread.Sleep(500);
 			}
 			
