@@ -131,10 +131,10 @@ namespace Ralrilor.Update
 
         private void _ProcessJournalProducts(Product product)
         {
-            foreach (Product sProduct in product.SubProducts)
+            foreach (Product subProduct in product.SubProducts)
             {
-                sProduct.OldVersion = sProduct.CurrentVersion;
-                _ProcessJournalProducts(sProduct);
+                subProduct.OldVersion = subProduct.CurrentVersion;
+                _ProcessJournalProducts(subProduct);
             }
         }
     }

@@ -10,15 +10,15 @@ namespace Ralrilor.Update
 {
 	public class UpdaterEnvironment
 	{
-		private static UpdaterEnvironment _UpdaterEnvironment;
+		private static UpdaterEnvironment _instance;
 
 		public static UpdaterEnvironment Instance
 		{
 			get
 			{
-				if (_UpdaterEnvironment == null) 
-					_UpdaterEnvironment = new UpdaterEnvironment();
-				return _UpdaterEnvironment;
+				if (_instance == null) 
+					_instance = new UpdaterEnvironment();
+				return _instance;
 			}
 		}
 
@@ -28,10 +28,10 @@ namespace Ralrilor.Update
 
 		private UpdaterEnvironment()
 		{
-			string updaterExeFilePath = Path.Combine(startUpPath, Assembly.GetExecutingAssembly().GetName().Name) + ".config";
-			if(File.Exists(updaterExeFilePath) && ObjectSerializer.CanDeserialize(updaterExeFilePath, typeof(UpdaterSettings)))
+			string settingsFilePath = Path.Combine(startUpPath, Assembly.GetExecutingAssembly().GetName().Name) + ".config";
+			if(File.Exists(settingsFilePath) && ObjectSerializer.CanDeserialize(settingsFilePath, typeof(UpdaterSettings)))
 			{
-				Settings = ObjectSerializer.Deserilize(updaterExeFilePath, typeof(UpdaterSettings)) as UpdaterSettings;
+				Settings = ObjectSerializer.Deserilize(settingsFilePath, typeof(UpdaterSettings)) as UpdaterSettings;
 				LogMessage("Used settings: " + Environment.NewLine + ObjectSerializer.SerializeToString(Settings));
 			}
 			else

@@ -73,8 +73,7 @@ namespace Ralrilor.Update
 				_manager.NeedSelfUpdate += new CancelEventHandler(_manager_NeedSelfUpdate);
 				_manager.AdminRightsNeed += new EventHandler(_manager_AdminRightsNeed);
 				_processResult = _manager.Start();
-				ShowProgressInvoke endshowintInvoke = new ShowProgressInvoke(OnEndAsync);
-				GenerateEventWithControlInvoke(endshowintInvoke,
+				GenerateEventWithControlInvoke(new ShowProgressInvoke(OnEndAsync),
 					new ProgressEventArgs(_processResult.Message, (ushort)(_processResult.Sucessfully ? 100 : 0)));
 			}
 			catch(Exception e)
