@@ -428,10 +428,10 @@ namespace Iveonik.Hubble
 			dirStack.Clear();
 			if (storageSettings.LastPosition.Count > 0)
 			{
-				foreach (string str in storageSettings.LastPosition)
+				foreach (string dir in storageSettings.LastPosition)
 				{
-					if (!IsInBlackList(str))
-						dirStack.Push(str);
+					if (!IsInBlackList(dir))
+						dirStack.Push(dir);
 				}
 			}
 			else
