@@ -50,7 +50,7 @@ namespace Iveonik.Hubble
         /// </summary>
         public override void StartWatchingForStorage()
         {
-            LateBindingObject app = Application ?? OutlookBindingApplication.GetAppThrowMarshal();
+            LateBindingObject app = Application ?? OutlookBindingApplication.GetAppThroughMarshal();
             if (app != null)
             {
                 _nameSpace = new OutlookBindingNameSpace(app);
@@ -175,7 +175,7 @@ namespace Iveonik.Hubble
             throw new NotSupportedException();
         }
 
-        public override void Copy(IntPtr hWnD, string newStorageUri, string oldStorageUri)
+        public override void Copy(IntPtr hWnD, string oldStorageUri, string newStorageUri)
         {
             throw new NotSupportedException();
         }
