@@ -38,8 +38,7 @@ namespace Ralrilor.Digest
 
         public static List<object> GetPlugins(string folder)
         {
-            PluginFinder pf = new PluginFinder();
-            return pf.FindPlugins(folder);
+            return new PluginFinder().FindPlugins(folder);
         }
 
     }
