@@ -6,7 +6,7 @@ namespace Ralrilor.NaturalTextParsing
 		protected uint fMask;
 		protected string fName;
 		protected string fSymbols;
-		protected string fUnicalSymbols;
+		protected string fUniqueSymbols;
 		public LangData(int langID, string name)
 		{
 			this.fLangID = (byte)langID;
@@ -33,10 +33,10 @@ namespace Ralrilor.NaturalTextParsing
 			set { fSymbols = value; }
 		}
 
-		public string UnicalSymbols
+		public string UniqueSymbols
 		{
-			get { return fUnicalSymbols; }
-			set { fUnicalSymbols = value; }
+			get { return fUniqueSymbols; }
+			set { fUniqueSymbols = value; }
 		}
 	}
 }

@@ -98,13 +98,13 @@ namespace Ralrilor.NaturalTextParsing
 		{
 			/// <summary>true if language with this index contains this symbol</summary>
 			public readonly bool[] ContainedIn;
-			public bool UnicalFl;
+			public bool IsUnique;
 
 			public CharInfo(int languagesNumber) { ContainedIn = new bool[languagesNumber]; }
-			public void FillUnical()
+			public void FillUnique()
 			{
 				int cntTrue = 0;
-				UnicalFl = false;
+				IsUnique = false;
 				foreach (bool b in ContainedIn)
 				{
 					if (b)
@@ -114,7 +114,7 @@ namespace Ralrilor.NaturalTextParsing
 							return;
 					}
 				}
-				if (cntTrue == 1) UnicalFl = true;
+				if (cntTrue == 1) IsUnique = true;
 			}
 		}
 
@@ -168,7 +168,7 @@ namespace Ralrilor.NaturalTextParsing
 				}
 			}
 			foreach (CharInfo ci in charsHash.Values)
-				ci.FillUnical();
+				ci.FillUnique();
 		}
 
 		/// <summary>Return Weight of each holder by effective algoritm</summary>
@@ -186,7 +186,7 @@ namespace Ralrilor.NaturalTextParsing
 					if (!charsHash.TryGetValue(c, out ci))
 						continue;
 					for (int hldrIdx = 0; hldrIdx < weights.Length; hldrIdx++)
-						if (ci.UnicalFl)
+						if (ci.IsUnique)
 							if (ci.ContainedIn[hldrIdx])
 								weights[hldrIdx] += 20;
 							else
@@ -261,19 +261,19 @@ namespace Ralrilor.NaturalTextParsing
 				}
 				cs.Counter++;
 			}
-			List<CountedString> List = new List<CountedString>(cntStrs.Values);
-			List.Sort();
-			if (List.Count > count)
-				List.RemoveRange(count, List.Count - count);
-			while (List.Count > 0)
+			List<CountedString> sorted = new List<CountedString>(cntStrs.Values);
+			sorted.Sort();
+			if (sorted.Count > count)
+				sorted.RemoveRange(count, sorted.Count - count);
+			while (sorted.Count > 0)
 			{
-				if (List[List.Count - 1].Counter < 2)
-					List.RemoveAt(List.Count - 1);
+				if (sorted[sorted.Count - 1].Counter < 2)
+					sorted.RemoveAt(sorted.Count - 1);
 				else
 					break;
 			}
-			List<string> result = new List<string>(List.Count);
-			foreach (CountedString item in List)
+			List<string> result = new List<string>(sorted.Count);
+			foreach (CountedString item in sorted)
 				result.Add(item.Value);
 			return result;
 		}

@@ -100,58 +100,58 @@ namespace Ralrilor.NaturalTextParsing
 			if ((sentenceIndex < 0) || 
                 (sentenceIndex >= fMainSentencesLanguage.Length) ||
 				(fMainSentencesLanguage.Length < 2)) return;
-			int previousSentenceIndex, nextSentenceIndex;
+			int previousSentenceLanguage, nextSentenceLanguage;
 			if (sentenceIndex == 0)
 			{
-				previousSentenceIndex = -1;
-				nextSentenceIndex = fMainSentencesLanguage[sentenceIndex + 1];
+				previousSentenceLanguage = -1;
+				nextSentenceLanguage = fMainSentencesLanguage[sentenceIndex + 1];
 			}
 			else if (sentenceIndex == fMainSentencesLanguage.Length - 1)
 			{
-				previousSentenceIndex = fMainSentencesLanguage[sentenceIndex - 1];
-				nextSentenceIndex = -1;
+				previousSentenceLanguage = fMainSentencesLanguage[sentenceIndex - 1];
+				nextSentenceLanguage = -1;
 			}
 			else
 			{
-				previousSentenceIndex = fMainSentencesLanguage[sentenceIndex - 1];
-				nextSentenceIndex = fMainSentencesLanguage[sentenceIndex + 1];
+				previousSentenceLanguage = fMainSentencesLanguage[sentenceIndex - 1];
+				nextSentenceLanguage = fMainSentencesLanguage[sentenceIndex + 1];
 			}
 
-			if ((previousSentenceIndex == -1) && (nextSentenceIndex == -1)) return;
+			if ((previousSentenceLanguage == -1) && (nextSentenceLanguage == -1)) return;
 
 			if (inStrictCorrection || (fSentencesLanguages[sentenceIndex].Length == 0))
 			{
-				if (previousSentenceIndex == -1)
+				if (previousSentenceLanguage == -1)
 				{
-					fMainSentencesLanguage[sentenceIndex] = nextSentenceIndex;
+					fMainSentencesLanguage[sentenceIndex] = nextSentenceLanguage;
 					return;
 				}
-				if ((nextSentenceIndex == -1) || (previousSentenceIndex == nextSentenceIndex))
+				if ((nextSentenceLanguage == -1) || (previousSentenceLanguage == nextSentenceLanguage))
 				{
-					fMainSentencesLanguage[sentenceIndex] = previousSentenceIndex;
+					fMainSentencesLanguage[sentenceIndex] = previousSentenceLanguage;
 					return;
 				}
 			}
 			else
 			{
-				if ((previousSentenceIndex == -1) && 
-					(nextSentenceIndex == fSentencesLanguages[sentenceIndex][0].Language))
+				if ((previousSentenceLanguage == -1) && 
+					(nextSentenceLanguage == fSentencesLanguages[sentenceIndex][0].Language))
 				{
-					fMainSentencesLanguage[sentenceIndex] = nextSentenceIndex;
+					fMainSentencesLanguage[sentenceIndex] = nextSentenceLanguage;
 					return;
 				}
 
-				if ((nextSentenceIndex == -1) && 
-					(previousSentenceIndex == fSentencesLanguages[sentenceIndex][0].Language))
+				if ((nextSentenceLanguage == -1) && 
+					(previousSentenceLanguage == fSentencesLanguages[sentenceIndex][0].Language))
 				{
-					fMainSentencesLanguage[sentenceIndex] = previousSentenceIndex;
+					fMainSentencesLanguage[sentenceIndex] = previousSentenceLanguage;
 					return;
 				}
 
-				if ((previousSentenceIndex == nextSentenceIndex) && 
-					(previousSentenceIndex == fSentencesLanguages[sentenceIndex][0].Language))
+				if ((previousSentenceLanguage == nextSentenceLanguage) && 
+					(previousSentenceLanguage == fSentencesLanguages[sentenceIndex][0].Language))
 				{
-					fMainSentencesLanguage[sentenceIndex] = previousSentenceIndex;
+					fMainSentencesLanguage[sentenceIndex] = previousSentenceLanguage;
 					return;
 				}
 			}
