@@ -50,9 +50,9 @@ namespace Iveonik.Parsing
 
                 public int Compare(LexemeResult x, LexemeResult y)
                 {
-                    double test = y.Weight - x.Weight;
-                    if (!(test >= 0)) { return -1; }
-                    return test==0?0:1;
+                    double difference = y.Weight - x.Weight;
+                    if (!(difference >= 0)) { return -1; }
+                    return difference==0?0:1;
                 }
                 #endregion
             }

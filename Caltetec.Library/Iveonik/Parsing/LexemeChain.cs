@@ -118,7 +118,7 @@ namespace Iveonik.Parsing
         {
             foreach (string word in parts)
             {
-                this._parts.Add((ILexeme)new Lexeme(word));
+                this._parts.Add(new Lexeme(word));
             }
         }
         #endregion
@@ -153,7 +153,7 @@ namespace Iveonik.Parsing
         /// <param name="word">Added word.</param>
         public void AddPart(string word)
         {
-            this._parts.Add((ILexeme)new Lexeme(word));
+            this._parts.Add(new Lexeme(word));
         }
         /// <summary>
         /// The method add phrase part.
@@ -161,7 +161,7 @@ namespace Iveonik.Parsing
         /// <param name="part">Added word.</param>
         public void AddPart(Lexeme part)
         {
-            this._parts.Add((ILexeme)part);
+            this._parts.Add(part);
         }
         /// <summary>
         /// The method remove phrase part.
@@ -169,7 +169,7 @@ namespace Iveonik.Parsing
         /// <param name="part">Removed word.</param>
         public void RemovePart(Lexeme part)
         {
-            this._parts.Remove((ILexeme)part);
+            this._parts.Remove(part);
         }
         public override string ToString()
         {

@@ -203,14 +203,14 @@ namespace Iveonik.Parsing
             }
             else
             {
-                string baseWordFrom = this.MorphoEngine.GetBaseForm(word);
-                if (this._mainForm.ContainsKey(baseWordFrom) == true)
+                string baseForm = this.MorphoEngine.GetBaseForm(word);
+                if (this._mainForm.ContainsKey(baseForm) == true)
                 {
-                    result = this._mainForm[baseWordFrom];
+                    result = this._mainForm[baseForm];
                 }
                 else
                 {
-                    this._mainForm.Add(baseWordFrom, result);
+                    this._mainForm.Add(baseForm, result);
                     this._words.Add(result, new LexemeStatistics(new Lexeme(word, result)));
                     this._indexLast++;
                 }
@@ -370,9 +370,9 @@ namespace Iveonik.Parsing
             }
             else
             {
-                string baseWordFrom = this.MorphoEngine.GetBaseForm(word);
-                if (!this._mainForm.ContainsKey(baseWordFrom)) { return -1; }
-                return this._mainForm[baseWordFrom];
+                string baseForm = this.MorphoEngine.GetBaseForm(word);
+                if (!this._mainForm.ContainsKey(baseForm)) { return -1; }
+                return this._mainForm[baseForm];
             }
         }
 
@@ -395,7 +395,7 @@ namespace Iveonik.Parsing
                 List<ILexeme> stopWords = new List<ILexeme>();
                 foreach (int index in this._stopWords)
                 {
-                    stopWords.Add((ILexeme)(Lexeme)this.GetWord(index));
+                    stopWords.Add((Lexeme)this.GetWord(index));
                 }
                 return stopWords;
             }

@@ -174,8 +174,7 @@ namespace Iveonik.Parsing
             int length = 0;
             foreach (Entry e in entries) { length += e.Length; }
             length += (entries.Count - 1);
-            Entry result = new Entry(entries[0].Start, length);
-            return result;
+            return new Entry(entries[0].Start, length);
         }
         /// <summary>
         /// The method is union all DocEntrys into one.
@@ -186,12 +185,10 @@ namespace Iveonik.Parsing
         {
             if (entries == null || entries.Count == 0) { return null; }
             int length = 0;
-            int docIndex = -1;
-            docIndex = entries[0].DocIndex;
+            int docIndex = entries[0].DocIndex;
             foreach (DocEntry e in entries) { length += e.Length; }
             length += (entries.Count - 1);
-            DocEntry result = new DocEntry(entries[0].Start, length, docIndex);
-            return result;
+            return new DocEntry(entries[0].Start, length, docIndex);
         }
    }
     #endregion

@@ -179,13 +179,13 @@ namespace Iveonik.Parsing
 		#region Statistics
 		public void AddToStatistics(string text, int documentIndex)
 		{
-			bool shouldFilterByLength = true;
-			bool shouldFilterByLetters = true;
+			bool shouldExcludeNumbers = true;
+			bool shouldExcludeHyperlinks = true;
 
-			if (((short)FinderOptions.ExcludeNumbers & (short)_options) == 0)
-				shouldFilterByLength = false;
-			if (((short)FinderOptions.ExcludeHyperlinks & (short)_options) == 0)
-				shouldFilterByLetters = false;
+			if ((FinderOptions.ExcludeNumbers & _options) == 0)
+				shouldExcludeNumbers = false;
+			if ((FinderOptions.ExcludeHyperlinks & _options) == 0)
+				shouldExcludeHyperlinks = false;
 
 			// Минимальная длина коллокации
 			int shortest = this._collocationLength;
@@ -193,15 +193,15 @@ namespace Iveonik.Parsing
 			if ((FinderOptions.UseCollocations & _options) == 0)
 				shortest = 1;
 
-			TextDivider TD = new TextDivider();
-			TD.Parse(text);
+			TextDivider divider = new TextDivider();
+			divider.Parse(text);
 
-			for (int sentenceCounter = 0; sentenceCounter < TD.Sentences.Count; sentenceCounter++)
+			for (int sentenceCounter = 0; sentenceCounter < divider.Sentences.Count; sentenceCounter++)
 			{
 
 				int shift = 0; // смещение от начала слов предложения
 				List<IndexEntry> wordsIndexes = new List<IndexEntry>();
-				Sentence sentence = (Sentence)TD.Sentences[sentenceCounter];
+				Sentence sentence = (Sentence)divider.Sentences[sentenceCounter];
 
 				for (int wordCounter = 0; wordCounter < sentence.Words.Count; wordCounter++)
 				{
@@ -211,7 +211,7 @@ namespace Iveonik.Parsing
 					// Если между текущим словом и предыдущим есть знаки препинания, то разбиваем дерево
 					bool hasPunctuation = false;
 					for (int ch = sentence.Words[Math.Max(shift, wordCounter - 1)].TextEnd + 1; ch < (currentWord).TextStart; ch++)
-						if (TD.Text[ch].ToString().IndexOfAny(WordItem.Punctuation) > -1)
+						if (divider.Text[ch].ToString().IndexOfAny(WordItem.Punctuation) > -1)
 						{
 							hasPunctuation = true; break;
 						}
@@ -235,8 +235,8 @@ namespace Iveonik.Parsing
 
 						int stemIndex = _languageStatistics.Add(str);
 
-						if ((shouldFilterByLength && !WordItem.ContainsLetters(str)) ||
-							(shouldFilterByLetters && (currentWord.IsURL)))
+						if ((shouldExcludeNumbers && !WordItem.ContainsLetters(str)) ||
+							(shouldExcludeHyperlinks && (currentWord.IsURL)))
 						{
 							// составляем дерево
 							BuildSuffixTree(wordsIndexes, shortest);
@@ -354,11 +354,11 @@ namespace Iveonik.Parsing
 						SuffixTreeNode nextNode = null;
 
 						// если такая ветка уже есть, то расширяем ее
-						foreach (SuffixTreeNode brunch in lastNodes[j].Branches)
-							if (brunch.RootIndex == node.RootIndex)
+						foreach (SuffixTreeNode branch in lastNodes[j].Branches)
+							if (branch.RootIndex == node.RootIndex)
 							{
 								isNodeFound = true;
-								nextNode = brunch;
+								nextNode = branch;
 								break;
 							}
 
@@ -466,8 +466,8 @@ namespace Iveonik.Parsing
 			foreach (SuffixTreeNode node in _rootNodes)
 			{
 				LexemeChain collocation = new LexemeChain();
-				Lexeme collection = (Lexeme)_languageStatistics.GetWord(_reverseRoot[node.RootIndex]);
-				collocation.AddPart(collection);
+				Lexeme part = (Lexeme)_languageStatistics.GetWord(_reverseRoot[node.RootIndex]);
+				collocation.AddPart(part);
 
 				FormCollocation(node, collocation, result);
 			}
@@ -480,8 +480,8 @@ namespace Iveonik.Parsing
 			foreach (SuffixTreeNode node in parentNode.Branches)
 			{
 				LexemeChain newCollocation = new LexemeChain(collocation);
-				Lexeme lexem = (Lexeme)_languageStatistics.GetWord(_reverseRoot[node.RootIndex]);
-				newCollocation.AddPart(lexem);
+				Lexeme part = (Lexeme)_languageStatistics.GetWord(_reverseRoot[node.RootIndex]);
+				newCollocation.AddPart(part);
 
 				FormCollocation(node, newCollocation, result);
 			}

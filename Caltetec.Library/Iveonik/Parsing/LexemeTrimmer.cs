@@ -202,7 +202,7 @@ namespace Iveonik.Parsing
             while (position < source.CountParts && position >= 0)
             {
                 Lexeme lx = (Lexeme)((LexemeChain)source).AsList[position];
-                if (!lexemeCollection.IsInStopWords((ILexeme)lx) || this.ConstStems.Contains(source.StemIndex))
+                if (!lexemeCollection.IsInStopWords(lx) || this.ConstStems.Contains(source.StemIndex))
                 {
                     break;
                 }

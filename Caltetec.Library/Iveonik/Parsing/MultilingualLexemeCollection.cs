@@ -135,11 +135,11 @@ namespace Iveonik.Parsing
 					{
 						if (part.StemIndex >= 0)
 						{
-							CultureInfo cult2 = MultilingualStemIndexer.GetLanguage(part.StemIndex);
+							CultureInfo partCult = MultilingualStemIndexer.GetLanguage(part.StemIndex);
 							if (mainCult == null)
-								mainCult = cult2;
+								mainCult = partCult;
 							else
-								if (mainCult.Name != cult2.Name)
+								if (mainCult.Name != partCult.Name)
 								{
 									mainCult = null;
 									break;
@@ -154,8 +154,8 @@ namespace Iveonik.Parsing
 				{
 					if (part.StemIndex >= 0)
 					{
-						CultureInfo cult2 = MultilingualStemIndexer.GetLanguage(part.StemIndex);
-						if (cult2 != mainCult)
+						CultureInfo partCult = MultilingualStemIndexer.GetLanguage(part.StemIndex);
+						if (partCult != mainCult)
 						{
 							part.StemIndex = -1;
 							lexeme.StemIndex = -1;
@@ -296,8 +296,7 @@ namespace Iveonik.Parsing
 
 		public bool IsInStopWords(string word, CultureInfo language)
 		{
-			int stemIndex = GetStemIndex(word, language);
-			return IsInStopWords(stemIndex);
+			return IsInStopWords(GetStemIndex(word, language));
 		}
 
 		public bool IsInStopWords(string word)

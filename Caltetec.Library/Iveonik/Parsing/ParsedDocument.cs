@@ -23,16 +23,16 @@ namespace Iveonik.Parsing
 			public void AddEntry(int stemIndex,
 				LexemeEntries.Entry entry)
 			{
-				LexemeEntries lexemEntry;
-				Lexemes.TryGetValue(stemIndex, out lexemEntry);
+				LexemeEntries lexemeEntries;
+				Lexemes.TryGetValue(stemIndex, out lexemeEntries);
 
-				if (lexemEntry == null)
+				if (lexemeEntries == null)
 				{
-					lexemEntry = new LexemeEntries(stemIndex);
-					Lexemes.Add(stemIndex, lexemEntry);
+					lexemeEntries = new LexemeEntries(stemIndex);
+					Lexemes.Add(stemIndex, lexemeEntries);
 				}
 
-				lexemEntry.Entries.Add(entry);
+				lexemeEntries.Entries.Add(entry);
 				Length ++;
 			}
 		}

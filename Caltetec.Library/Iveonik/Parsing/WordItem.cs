@@ -82,13 +82,13 @@ namespace Iveonik.Parsing
             if (string.IsNullOrEmpty(text)) { return false; }
             // The point after which to stop reading a char from a text.
             int stopPoint = Math.Min(text.Length, start + length);
-            bool IsNumber = false;
+            bool isNumber = false;
             for (int index = start; index < stopPoint; index++)
             {
-                if (Char.IsNumber(text, index)) { IsNumber = true; }
+                if (Char.IsNumber(text, index)) { isNumber = true; }
                 else if ((text[index] != '.') && (text[index] != ',')) { return false; }
             }
-            return IsNumber;
+            return isNumber;
         }
         /// <summary>
         /// Check if string contains letters.
