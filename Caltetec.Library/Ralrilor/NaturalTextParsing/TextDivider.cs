@@ -118,10 +118,8 @@ namespace Ralrilor.NaturalTextParsing
 
 		private void FindSentences( Paragraph curPar)
 		{
-			int curSenStart = curPar.fFirstChar;
-            int curPos = curSenStart;
-			int NumChars = curPar.fLength;
-			int lastPos = curPos + NumChars;
+            int curPos = curPar.fFirstChar;
+			int lastPos = curPos + curPar.fLength;
 			int senStart = curPos;
 			
 			while(curPos<lastPos)

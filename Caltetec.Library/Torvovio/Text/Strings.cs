@@ -58,7 +58,7 @@ namespace Torvovio.Text {
 		}
 
 		public string this[int ind] { 
-			get {return (string)strings[ind];}
+			get {return strings[ind];}
 			set {
 				StringCollection nl=this.StringToCollection(value);
 				switch(nl.Count) {
@@ -77,8 +77,8 @@ namespace Torvovio.Text {
 			get {
 				StringBuilder res=new StringBuilder(4096);
 				for(int i=0; i<strings.Count; i++) {
-					if(i==0) res.Append((string)strings[i]);
-					else res.Append("\r\n"+(string)strings[i]);
+					if(i==0) res.Append(strings[i]);
+					else res.Append("\r\n"+strings[i]);
 				}
 				return res.ToString();
 			}
