@@ -24,10 +24,10 @@ namespace Ralrilor.Common
         }
         public bool Remove(int indexWord)
         {
-            int i = this.GetCountOccur(indexWord);
-            bool b = this._statistics.Remove(indexWord);
-            if (b) this._countTokens -= i;
-            return b;
+            int prevCount = this.GetCountOccur(indexWord);
+            bool result = this._statistics.Remove(indexWord);
+            if (result) this._countTokens -= prevCount;
+            return result;
         }
         public bool ContainsKey(int indexWord) { return this._statistics.ContainsKey(indexWord); }
         public ICollection<int> Keys { get { return this._statistics.Keys; } }
@@ -87,9 +87,9 @@ namespace Ralrilor.Common
             {
                 key = reader.ReadInt32();
                 int countDocuments = reader.ReadInt32();
-                int countOccure = reader.ReadInt32();
+                int countOccur = reader.ReadInt32();
 
-                data = new StatisticsData(countOccure, countDocuments);
+                data = new StatisticsData(countOccur, countDocuments);
                 this._statistics.Add(key, data);
             }
         }

@@ -20,7 +20,7 @@ namespace Ralrilor.Common
                 {
                     if (harvester.GetCountDocuments(key) > 0)
                     {
-                        value = Math.Log((double)harvester.CountDocuments / (double)harvester.GetCountDocuments(key));
+                        value = Math.Log((double)harvester.CountDocuments / harvester.GetCountDocuments(key));
                         result.Add(key, value);
 
                         if (value <= 0) listZeroIndeces.Add(key);
@@ -44,7 +44,7 @@ namespace Ralrilor.Common
                 {
                     if (harvester.GetCountDocuments(key) > 0)
                     {
-                        value = Math.Log((double)harvester.CountDocuments / (double)harvester.GetCountDocuments(key));
+                        value = Math.Log((double)harvester.CountDocuments / harvester.GetCountDocuments(key));
                         result.Add(key, value);
                     }
                 }

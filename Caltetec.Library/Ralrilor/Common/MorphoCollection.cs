@@ -84,7 +84,7 @@ namespace Ralrilor.Common
 		/// Maps each word to its index
 		/// </summary>
 		[NonSerialized]
-		private Dictionary<WordItem, WordItemStatistics> _indeces = new Dictionary<WordItem, WordItemStatistics>();
+		private Dictionary<WordItem, WordItemStatistics> _indices = new Dictionary<WordItem, WordItemStatistics>();
 
 		/// <summary>
 		/// Indeces of stop words
@@ -127,13 +127,13 @@ namespace Ralrilor.Common
 		{
 			if (WordItem.IsEmpty(word)) return -1;
 			int index = _indexLast;
-			if (_indeces != null && _indeces.ContainsKey(word))
+			if (_indices != null && _indices.ContainsKey(word))
 			{
-				index = _indeces[word].Index;
-				_indeces[word].Count++;
-				if (_words.ContainsKey(index) && _words[index].Count < _indeces[word].Count)
+				index = _indices[word].Index;
+				_indices[word].Count++;
+				if (_words.ContainsKey(index) && _words[index].Count < _indices[word].Count)
 				{
-					_words[index].Count = _indeces[word].Count;
+					_words[index].Count = _indices[word].Count;
 					_words[index].Word = word;
 				}
 			}
@@ -148,8 +148,8 @@ namespace Ralrilor.Common
 					_words.Add(index, new IndexStatistics(word));
 					_indexLast++;
 				}
-				if (_indeces != null)
-					_indeces.Add(word, new WordItemStatistics(index));
+				if (_indices != null)
+					_indices.Add(word, new WordItemStatistics(index));
 			}
 
 			return index;
@@ -161,9 +161,9 @@ namespace Ralrilor.Common
 		}
 		public int GetWordIndex(WordItem word)
 		{
-			if (_indeces != null && _indeces.ContainsKey(word))
+			if (_indices != null && _indices.ContainsKey(word))
 			{
-				return _indeces[word].Index;
+				return _indices[word].Index;
 			}
 			else
 			{
@@ -274,7 +274,7 @@ namespace Ralrilor.Common
 		public MorphoCollection(Stream stream)
 		{
 			BinaryReader br = new BinaryReader(stream);
-			_indeces = null;
+			_indices = null;
 			_indexLast = 0;
 			_language = new CultureInfo(br.ReadString());
 			int count = br.ReadInt32();

@@ -19,10 +19,10 @@ namespace Ralrilor.Common {
 			else return 0;
 		}
 		public bool Remove(int indexWord) {
-			int i = this.GetCountOccur(indexWord);
-			bool b = this._statisticsPositive.Remove(indexWord);
-			if (b) this._countTokens -= i;
-			return b;
+			int prevCount = this.GetCountOccur(indexWord);
+			bool result = this._statisticsPositive.Remove(indexWord);
+			if (result) this._countTokens -= prevCount;
+			return result;
 		}
 		public bool ContainsKey(int indexWord) { return this._statisticsPositive.ContainsKey(indexWord); }
 		public ICollection<int> Keys { get { return this._statisticsPositive.Keys; } }
@@ -82,9 +82,9 @@ namespace Ralrilor.Common {
 			for(int i = 0; i < count; i++) {
 				key = reader.ReadInt32();
                 int countDocuments= reader.ReadInt32();
-				int countOccure= reader.ReadInt32();
+				int countOccur= reader.ReadInt32();
             	double normed= reader.ReadDouble();
-				data = new StatisticsData(countOccure, countDocuments, normed);
+				data = new StatisticsData(countOccur, countDocuments, normed);
 				this._statisticsPositive.Add(key, data);
 			}
 		}

@@ -22,12 +22,12 @@ namespace Ralrilor.Common
             {
                 this._countDocumentsNegative += harvester.CountDocuments;
                 
-                double key;
+                double normed;
                 foreach (int indexWord in harvester.Keys)
                 {
-                    key = harvester.GetCountOccur(indexWord) / countTokens;
-                    if (this._statisticsNegative.ContainsKey(indexWord)) this._statisticsNegative[indexWord] += key;
-                    else this._statisticsNegative.Add(indexWord, key);
+                    normed = harvester.GetCountOccur(indexWord) / countTokens;
+                    if (this._statisticsNegative.ContainsKey(indexWord)) this._statisticsNegative[indexWord] += normed;
+                    else this._statisticsNegative.Add(indexWord, normed);
                 }
             }
         }

@@ -30,16 +30,16 @@ namespace Ralrilor.Common
 			if (rootNode.RootIndex == sequenceNode.RootIndex) result = true;
 			while (result && seqNNew.Branches.Count > 0)
 			{
-				bool rnew = false;
-				SuffixTreeNode t=null;
+				bool found = false;
+				SuffixTreeNode match=null;
 				seqNNew = seqNNew.Branches[0];
 				if (rootNNew != null)
 				{
-				foreach (SuffixTreeNode i in rootNNew.Branches)
-					if (i.RootIndex == seqNNew.RootIndex) { rnew = true; t = i; break; }
+				foreach (SuffixTreeNode branch in rootNNew.Branches)
+					if (branch.RootIndex == seqNNew.RootIndex) { found = true; match = branch; break; }
 				}
-				result = rnew;
-				rootNNew = t;
+				result = found;
+				rootNNew = match;
 			}
 			return result;
 		}
@@ -49,7 +49,7 @@ namespace Ralrilor.Common
 				sequenceRoot.AddBranch(new SuffixTreeNode(nextRoot.RootIndex));
 			else AddToSequence(sequenceRoot.Branches[0], nextRoot);
 		}
-		void IncOccurence(SuffixTreeNode rootNode, SuffixTreeNode sequenceNode)
+		void IncOccurrence(SuffixTreeNode rootNode, SuffixTreeNode sequenceNode)
 		{
 			SuffixTreeNode rootNNew = rootNode;
 			SuffixTreeNode seqNNew = sequenceNode;
@@ -58,14 +58,14 @@ namespace Ralrilor.Common
 				rootNode.Counter++;
 				while(seqNNew.Branches.Count > 0)
 				{
-					SuffixTreeNode t = null;
+					SuffixTreeNode match = null;
 					seqNNew = seqNNew.Branches[0];
 					if (rootNNew != null)
 					{
-					foreach (SuffixTreeNode i in rootNNew.Branches)
-						if (i.RootIndex == seqNNew.RootIndex) { i.Counter++; t = i; break; }
+					foreach (SuffixTreeNode branch in rootNNew.Branches)
+						if (branch.RootIndex == seqNNew.RootIndex) { branch.Counter++; match = branch; break; }
 					}
-					rootNNew = t;
+					rootNNew = match;
 				}
 			}
 		}
@@ -77,14 +77,14 @@ namespace Ralrilor.Common
 			{
 				while(seqNNew.Branches.Count > 0)
 				{
-					SuffixTreeNode t = null;
+					SuffixTreeNode match = null;
 					bool found = false;
 					seqNNew = seqNNew.Branches[0];
 					if (rootNNew != null)
-					foreach (SuffixTreeNode i in rootNNew.Branches)
-						if (i.RootIndex == seqNNew.RootIndex) { found = true; t = i; break; }
+					foreach (SuffixTreeNode branch in rootNNew.Branches)
+						if (branch.RootIndex == seqNNew.RootIndex) { found = true; match = branch; break; }
 					if (!found) { rootNNew.AddBranch(new SuffixTreeNode(seqNNew.RootIndex)); break; }
-					rootNNew = t;
+					rootNNew = match;
 				}
 			}
 		}
@@ -110,7 +110,7 @@ namespace Ralrilor.Common
 			        if (pos > 1)
 			        {
 			            if (found)
-			                IncOccurence(wordRootNode, currSequence);
+			                IncOccurrence(wordRootNode, currSequence);
 			            else
 			                AddToTree(wordRootNode, currSequence);
 			        }
@@ -124,25 +124,25 @@ namespace Ralrilor.Common
 				}
                 else
                 {
-                    SuffixTreeNode _sequenceRoot = null;
+                    SuffixTreeNode sequenceRoot = null;
                     if (!_root.ContainsKey(wordsIndexes[start + pos]))
                     {
                         lastPos = _root.Count;
                         _root.Add(wordsIndexes[start + pos], lastPos);
                         _reverseRoot.Add(lastPos, wordsIndexes[start + pos]);
-                        _sequenceRoot = new SuffixTreeNode(lastPos);
-                        _nodes.Add(_sequenceRoot);
-                        _rootNodes.Add(_sequenceRoot);
+                        sequenceRoot = new SuffixTreeNode(lastPos);
+                        _nodes.Add(sequenceRoot);
+                        _rootNodes.Add(sequenceRoot);
                     }
                     else
                     {
                         lastPos = _root[wordsIndexes[start + pos]];
-                        _sequenceRoot = new SuffixTreeNode(lastPos);
+                        sequenceRoot = new SuffixTreeNode(lastPos);
                     }
                     if (currSequence == null)
-                        currSequence = new SuffixTreeNode(_sequenceRoot.RootIndex);
+                        currSequence = new SuffixTreeNode(sequenceRoot.RootIndex);
                     else
-                        AddToSequence(currSequence, _sequenceRoot);
+                        AddToSequence(currSequence, sequenceRoot);
                     pos++;
                 }
 			}
@@ -177,7 +177,6 @@ namespace Ralrilor.Common
 			char[] punctuations = new char[] {',', '+', '-', '.', ';', '?', ':', '@', '&', '|', '=', '+', '\'', '"', '%', '/', '\\', '(', ')', '$', '_', '!', '<', '>', '[', ']' };
 			
 			_combinationSize = combinationSize;
-			TextHarvester thServiceTH = new TextHarvester();
 			TextDivider divider = new TextDivider();
 			
 			divider.Parse(text);

@@ -61,14 +61,12 @@ namespace Ralrilor.Common
         /// <returns></returns>
         public static List<CultureInfo> GetMorphologyLanguages()
         {
-            List<CultureInfo> susp;
-            susp = new List<CultureInfo>();
+            List<CultureInfo> result = new List<CultureInfo>();
             for (int i = 0; i < MorphoLoader.Instance.Count; i++)
                 {
-                    CultureInfo a = MorphoLoader.Instance[i].Language;
-                    susp.Add(a);
+                    result.Add(MorphoLoader.Instance[i].Language);
                 }
-            return susp;
+            return result;
         }
 
     }
