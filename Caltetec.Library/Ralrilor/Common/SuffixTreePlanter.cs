@@ -25,21 +25,21 @@ namespace Ralrilor.Common
 		private bool IsTestedSequence(SuffixTreeNode rootNode, SuffixTreeNode sequenceNode)
 		{
 			bool result = false;
-			SuffixTreeNode rootNNew = rootNode;
-			SuffixTreeNode seqNNew = sequenceNode;
+			SuffixTreeNode treeNode = rootNode;
+			SuffixTreeNode seqNode = sequenceNode;
 			if (rootNode.RootIndex == sequenceNode.RootIndex) result = true;
-			while (result && seqNNew.Branches.Count > 0)
+			while (result && seqNode.Branches.Count > 0)
 			{
 				bool found = false;
 				SuffixTreeNode match=null;
-				seqNNew = seqNNew.Branches[0];
-				if (rootNNew != null)
+				seqNode = seqNode.Branches[0];
+				if (treeNode != null)
 				{
-				foreach (SuffixTreeNode branch in rootNNew.Branches)
-					if (branch.RootIndex == seqNNew.RootIndex) { found = true; match = branch; break; }
+				foreach (SuffixTreeNode branch in treeNode.Branches)
+					if (branch.RootIndex == seqNode.RootIndex) { found = true; match = branch; break; }
 				}
 				result = found;
-				rootNNew = match;
+				treeNode = match;
 			}
 			return result;
 		}
@@ -51,40 +51,40 @@ namespace Ralrilor.Common
 		}
 		void IncOccurrence(SuffixTreeNode rootNode, SuffixTreeNode sequenceNode)
 		{
-			SuffixTreeNode rootNNew = rootNode;
-			SuffixTreeNode seqNNew = sequenceNode;
+			SuffixTreeNode treeNode = rootNode;
+			SuffixTreeNode seqNode = sequenceNode;
 			if (rootNode.RootIndex == sequenceNode.RootIndex)
 			{
 				rootNode.Counter++;
-				while(seqNNew.Branches.Count > 0)
+				while(seqNode.Branches.Count > 0)
 				{
 					SuffixTreeNode match = null;
-					seqNNew = seqNNew.Branches[0];
-					if (rootNNew != null)
+					seqNode = seqNode.Branches[0];
+					if (treeNode != null)
 					{
-					foreach (SuffixTreeNode branch in rootNNew.Branches)
-						if (branch.RootIndex == seqNNew.RootIndex) { branch.Counter++; match = branch; break; }
+					foreach (SuffixTreeNode branch in treeNode.Branches)
+						if (branch.RootIndex == seqNode.RootIndex) { branch.Counter++; match = branch; break; }
 					}
-					rootNNew = match;
+					treeNode = match;
 				}
 			}
 		}
 		void AddToTree(SuffixTreeNode treeRoot, SuffixTreeNode sequence)
 		{
-			SuffixTreeNode rootNNew = treeRoot;
-			SuffixTreeNode seqNNew = sequence;
+			SuffixTreeNode treeNode = treeRoot;
+			SuffixTreeNode seqNode = sequence;
 			if (treeRoot.RootIndex == sequence.RootIndex)
 			{
-				while(seqNNew.Branches.Count > 0)
+				while(seqNode.Branches.Count > 0)
 				{
 					SuffixTreeNode match = null;
 					bool found = false;
-					seqNNew = seqNNew.Branches[0];
-					if (rootNNew != null)
-					foreach (SuffixTreeNode branch in rootNNew.Branches)
-						if (branch.RootIndex == seqNNew.RootIndex) { found = true; match = branch; break; }
-					if (!found) { rootNNew.AddBranch(new SuffixTreeNode(seqNNew.RootIndex)); break; }
-					rootNNew = match;
+					seqNode = seqNode.Branches[0];
+					if (treeNode != null)
+					foreach (SuffixTreeNode branch in treeNode.Branches)
+						if (branch.RootIndex == seqNode.RootIndex) { found = true; match = branch; break; }
+					if (!found) { treeNode.AddBranch(new SuffixTreeNode(seqNode.RootIndex)); break; }
+					treeNode = match;
 				}
 			}
 		}
