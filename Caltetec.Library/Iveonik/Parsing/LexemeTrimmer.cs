@@ -66,19 +66,19 @@ namespace Iveonik.Parsing
             {
                 if (lexeme.CountParts == 1)
                 {
-                    ILexeme tmpLexeme = this.Trim(lexeme, lexemeCollection);
-                    if (tmpLexeme != null)
+                    ILexeme trimmedLexeme = this.Trim(lexeme, lexemeCollection);
+                    if (trimmedLexeme != null)
                     {
                         return new Lexeme(lexeme.Word, ((LexemeChain)lexeme).AsList[0].StemIndex);
                     }
                 }
                 else if (lexeme.CountParts > 1)
                 {
-                    ILexeme tmpLexeme = this.Trim(lexeme, lexemeCollection);
-                    if (tmpLexeme != null)
+                    ILexeme trimmedLexeme = this.Trim(lexeme, lexemeCollection);
+                    if (trimmedLexeme != null)
                     {
-                        lexemeCollection.Add(tmpLexeme);
-                        return new LexemeChain(tmpLexeme.Parts, tmpLexeme.StemIndex);
+                        lexemeCollection.Add(trimmedLexeme);
+                        return new LexemeChain(trimmedLexeme.Parts, trimmedLexeme.StemIndex);
                     }
                 }
             }
