@@ -34,7 +34,7 @@ namespace Ralrilor.Digest
         static public bool Enable = true;
 
         static StreamWriter logWriter;
-        static string recievedDir;
+        static string receivedDir;
         static string sendDir;
 
         static bool createdLog = false;
@@ -54,10 +54,10 @@ namespace Ralrilor.Digest
                     Directory.CreateDirectory(directoryName);
                 }
 
-                recievedDir = Path.Combine(directoryName, RecievedDataDirectory);
-                if (!Directory.Exists(recievedDir))
+                receivedDir = Path.Combine(directoryName, RecievedDataDirectory);
+                if (!Directory.Exists(receivedDir))
                 {
-                    Directory.CreateDirectory(recievedDir);
+                    Directory.CreateDirectory(receivedDir);
                 }
 
                 sendDir = Path.Combine(directoryName, SendDataDirectory);
@@ -163,7 +163,7 @@ namespace Ralrilor.Digest
             if (LogDetailization == LogDetailization.FullLevel)
             {
                 CreateNeedFolders();
-                AddStringWithBinaryData(category, st, data, "From client recieved data in file :", recievedDir);
+                AddStringWithBinaryData(category, st, data, "From client recieved data in file :", receivedDir);
             }
         }
 
@@ -187,8 +187,7 @@ namespace Ralrilor.Digest
 
                 string name, path;
 
-                Guid g = Guid.NewGuid();
-                name = g.ToString() + ".tmp";
+                name = Guid.NewGuid().ToString() + ".tmp";
                 path = Path.Combine(dirPath, name);
 
                 WriteData(path, data);
