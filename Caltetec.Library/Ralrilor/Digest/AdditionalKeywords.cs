@@ -35,11 +35,11 @@ namespace Ralrilor.Digest
 
             int counter = 0;
             Entity entity;
-            foreach (AdditionalKeyword word2 in words.Values)
+            foreach (AdditionalKeyword keyword in words.Values)
             {
-                entity = new Entity(EntityType.Keyword, doc, "addkw_" + counter, word2.Lemma);
+                entity = new Entity(EntityType.Keyword, doc, "addkw_" + counter, keyword.Lemma);
 
-                entity.Entries.AddRange(word2.Entries);
+                entity.Entries.AddRange(keyword.Entries);
 
                 doc.Entities.Add(entity.Key, entity);
 

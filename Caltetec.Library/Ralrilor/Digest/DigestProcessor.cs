@@ -265,9 +265,7 @@ namespace Ralrilor.Digest{
 					// For each additional keyword
 					foreach (string baseForm in me.GetBaseForms(word)){
 						if (!result.Words[LangIndex].ContainsKey(baseForm)){
-							AdditionalKeywords.AdditionalKeyword kw;
-							kw = new AdditionalKeywords.AdditionalKeyword(baseForm, item.Weight);
-							result.Words[LangIndex].Add(baseForm, kw);
+							result.Words[LangIndex].Add(baseForm, new AdditionalKeywords.AdditionalKeyword(baseForm, item.Weight));
 						}
 					}
 				}
@@ -479,9 +477,7 @@ namespace Ralrilor.Digest{
 					// For each additional keyword
 					foreach (string baseForm in me.GetBaseForms(word)){
 						if (!dic.ContainsKey(baseForm)){
-							WeightedWordItem kw;
-							kw = new WeightedWordItem(baseForm, keyword.Weight, ci);
-							dic.Add(baseForm, kw);
+							dic.Add(baseForm, new WeightedWordItem(baseForm, keyword.Weight, ci));
 						}
 					}
 				}
@@ -510,7 +506,7 @@ namespace Ralrilor.Digest{
 			}
 			if (result.Count < FilledKeywordsNumber){
 				doc.Warnings.Add(new LogMessage(
-					5,
+					(int)WarningCodes.InsufficientKeywords,
 					"Insufficient words to fill keywords list. It may be text is too short.")
 				);
 			}
@@ -573,7 +569,7 @@ namespace Ralrilor.Digest{
 		}
 
 		private Document FillUserCancel(Document doc){
-			doc.Errors.Add(new LogMessage(0, "Processing aborted by user"));
+			doc.Errors.Add(new LogMessage((int)ErrorCodes.UserAbort, "Processing aborted by user"));
 			return doc;
 		}
 
@@ -616,11 +612,11 @@ namespace Ralrilor.Digest{
 						sWeights[i] += (float)(rnd.NextDouble() * .001);
 					}
 
-					SuppressContentSentenses(sWeights);
+					SuppressContentSentences(sWeights);
 
-					SupressNumberSentences(sWeights);
+					SuppressNumberSentences(sWeights);
 
-					SupressListSentences(sWeights);
+					SuppressListSentences(sWeights);
 
 					int[] startWordIndices = GetStartWordsIndices();
 					Dictionary<string, int> hashSentences = new Dictionary<string, int>();
@@ -635,22 +631,21 @@ namespace Ralrilor.Digest{
 
 					float[] sortedWeights = (float[])sWeights.Clone();
 					Array.Sort<float>(sortedWeights);
-					float rerWeight = sortedWeights[sortedWeights.Length - digestSentences];
+					float thresholdWeight = sortedWeights[sortedWeights.Length - digestSentences];
 
 					List<ITextSource> digestSentenceList = doc.Digest.Sentences;
 					for (int i = 0; i < doc.Sentences.Count; i++){
 						if (digestSentenceList.Count >= digestSentences)
 							break;
-						if (sWeights[i] >= rerWeight){
-							TextContainer tc = new TextContainer(doc.Sentences[i].Text);
-							digestSentenceList.Add(tc);
+						if (sWeights[i] >= thresholdWeight){
+							digestSentenceList.Add(new TextContainer(doc.Sentences[i].Text));
 						}
 					}
 				}
 				adkw.AddFoundEntries(doc);
 				if (textProcessParams.DigestSize > 0 && doc.Digest.Sentences.Count < textProcessParams.DigestSize){
 					doc.Warnings.Add(new LogMessage(
-						6,
+						(int)WarningCodes.InsufficientSentences,
 						"Insufficient sentences to fill digest. It may be text is too short.")
 					);
 				}
@@ -658,7 +653,7 @@ namespace Ralrilor.Digest{
 		}
 
 		// Decrease weight of list items
-		void SupressListSentences(float[] sWeights){
+		void SuppressListSentences(float[] sWeights){
 			for (int i = 0; i < sWeights.Length; i++){
 				string t = doc.Sentences[i].Text.TrimStart(new char[] { ' ', '\t' });
 				if (t.Length > 2){
@@ -671,26 +666,26 @@ namespace Ralrilor.Digest{
 			}
 		}
 
-		void SupressNumberSentences(float[] sWeights){
+		void SuppressNumberSentences(float[] sWeights){
 			for (int i = 0; i < sWeights.Length; i++){
 				string line = doc.Sentences[i].Text;
-				int index = 0, markDigestCount = 0;
+				int index = 0, markDigitsCount = 0;
 				while (index < line.Length){
 					index = line.IndexOfAny("1234567890/\\*+|".ToCharArray(), index);
 					if (index < 0)
 						break;
-					if (++markDigestCount > 2)
+					if (++markDigitsCount > 2)
 						break;
 					index++;
 				}
-				if (markDigestCount > 2){
+				if (markDigitsCount > 2){
 					sWeights[i] /= 2F;
 				}
 			}
 		}
 
 		// Supress sentences that looks like page content information (title, page number)
-		private void SuppressContentSentenses(float[] sWeights){
+		private void SuppressContentSentences(float[] sWeights){
 			bool[] content_flags = new bool[sWeights.Length];
 			int l = sWeights.Length;
 			for (int j = 0; j < sWeights.Length; j++){
@@ -742,13 +737,13 @@ namespace Ralrilor.Digest{
 		}
 
 		void FillKeywordsWithoutSetexpressionDetection(List<KeywordCandidate> keywords){
-			foreach (KeywordCandidate candidat in keywords){
-				ProcessedWord pw = processedWords[candidat.Entries[0]];
+			foreach (KeywordCandidate candidate in keywords){
+				ProcessedWord pw = processedWords[candidate.Entries[0]];
 				string formText = (pw.FoundInVocabulary) ?
-					candidat.BaseForm :
-					SetExpressionsDetector.SearchMostPopularForm(doc, candidat);
+					candidate.BaseForm :
+					SetExpressionsDetector.SearchMostPopularForm(doc, candidate);
 				Entity e = AddKeywordEntity(doc, formText);
-				foreach (int j in candidat.Entries){
+				foreach (int j in candidate.Entries){
 					Word w = doc.Words[j];
 					e.Entries.Add(new Fragment(doc, w.Start, w.Length));
 				}
@@ -797,26 +792,26 @@ namespace Ralrilor.Digest{
 
 		void CreateParagraphs(bool addLinks){
 			doc.Paragraphs.Clear();
-			TextDivider deviceDP = new TextDivider();
+			TextDivider textDivider = new TextDivider();
 			QwaLangDetector qwaLD = new QwaLangDetector(qwaHolders);
-			deviceDP.Parse(doc.Text, qwaLD);
+			textDivider.Parse(doc.Text, qwaLD);
 			int sent_num = 0;
-			ContainersList paragrapsListAdapter = deviceDP.Paragraphs;
+			ContainersList paragraphsListAdapter = textDivider.Paragraphs;
 			int[] langCounter = new int[MorphoLoader.Instance.Count];
 			// Also fills doc.Sentences and doc.Words
-			for (int i = 0; i < paragrapsListAdapter.Count; i++){
+			for (int i = 0; i < paragraphsListAdapter.Count; i++){
 				if (OnProcessingProgress(requestID, .2F, "Parsing.")){
 					return;
 				}
-				// paragrapsListAdapter is another view to subelements of deviceDP.Paragraphs.
+				// paragraphsListAdapter is another view to subelements of textDivider.Paragraphs.
 				// Restore types of such elements.
-				NaturalTextParsing.Paragraph para = (NaturalTextParsing.Paragraph)paragrapsListAdapter[i];
+				NaturalTextParsing.Paragraph para = (NaturalTextParsing.Paragraph)paragraphsListAdapter[i];
 
 				// Fill DigestCore's paragraph
 				Paragraph docPara = new Paragraph(doc, para.TextStart, para.TextLength);
 				doc.Paragraphs.Add(docPara);
 
-				// paragrapsListAdapter elements are ITextContainer. Prepare to iterate.
+				// paragraphsListAdapter elements are ITextContainer. Prepare to iterate.
 				ContainersList sentencesListAdapter = para.Sentences;
 
 				for (int j = 0; j < sentencesListAdapter.Count; j++){
@@ -836,35 +831,34 @@ namespace Ralrilor.Digest{
 						newSen.Words.Add(newWord);
 						doc.Words.Add(newWord);
 						if (addLinks && wrd.IsURL){
-							string text = wrd.Text;
-							RequestEntity(EntityType.Uri, text.ToLowerInvariant()).Entries.Add(newWord);
+							RequestEntity(EntityType.Uri, wrd.Text.ToLowerInvariant()).Entries.Add(newWord);
 						}
 					}
 					sent_num++;
 				}
 			}
 
-			isLink = new List<bool>(deviceDP.Words.Count);
-			for (int i = 0; i < deviceDP.Words.Count; i++){
-				isLink.Add(((NaturalTextParsing.Word)deviceDP.Words[i]).IsURL);
+			isLink = new List<bool>(textDivider.Words.Count);
+			for (int i = 0; i < textDivider.Words.Count; i++){
+				isLink.Add(((NaturalTextParsing.Word)textDivider.Words[i]).IsURL);
 			}
 
 			int n = -1, lang;
-			int w = -1;
+			int dominantLang = -1;
 			for (lang = 0; lang < langCounter.Length; lang++){
 				if (langCounter[lang] > n){
 					n = langCounter[lang];
-					w = lang;
+					dominantLang = lang;
 				}
 			}
-			if (w == 0){
+			if (dominantLang == 0){
 				doc.Warnings.Add(new LogMessage(
-					2,
+					(int)WarningCodes.TextInUnknownOrUnsupportedLanguage,
 					"Digest Core can not confidently detect language of text or detected language is not supported. Used language-independent algorithm.")
 				);
 				return;
 			}
-			MarkAllSentencesWithDominatedLanguage(MorphoLoader.Instance[w].Language, doc.Sentences);
+			MarkAllSentencesWithDominatedLanguage(MorphoLoader.Instance[dominantLang].Language, doc.Sentences);
 		}
 
 		void MarkAllSentencesWithDominatedLanguage(CultureInfo dominatedLang, List<Sentence> sentences){
@@ -887,8 +881,7 @@ namespace Ralrilor.Digest{
 			internal override void AddEntities(DigestProcessor processor){
 				string txt = processor.doc.Text;
 				foreach(Match m in regex.Matches(txt)){
-					string text = m.Value;
-					processor.RequestEntity(EntityType.Uri, text).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
+					processor.RequestEntity(EntityType.Uri, m.Value).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
 					if (processor.OnProcessingProgress(processor.requestID, NecnerStageValue, NecnerStageText)){
 						break;
 					}
@@ -957,37 +950,37 @@ namespace Ralrilor.Digest{
 				new Regex(@"(?<=\s|^)(?<Month>\d{1,2})/(?<Day>\d{1,2})/(?<Year>(?:\d{4}|\d{2}))(?=\b)",
 				RegexOptions.CultureInvariant | RegexOptions.Compiled | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
 			// x.y.z
-			static private Regex regexEuropianDate =
+			static private Regex regexEuropeanDate =
 				new Regex(@"(?<=\s|^)(?<Day>\d{1,2})\.(?<Month>\d{1,2})\.(?<Year>(?:\d{4}|\d{2}))(?=\b)",
 				RegexOptions.CultureInvariant | RegexOptions.Compiled | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
-			static private Regex regexEuropianDate2 =
+			static private Regex regexEuropeanDate2 =
 				new Regex(@"(?<=\s|^)(?<Day>\d{1,2})\-(?<Month>\d{1,2})\-(?<Year>(?:\d{4}|\d{2}))(?=\b)",
 				RegexOptions.CultureInvariant | RegexOptions.Compiled | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace);
 			// Interesting: such strings as "15-12-2080" (enshured invalid year) passes this regexp.
 			// So needed next validation stage.
 			static private bool IsValidDate(Match m){
-				int mon, dav;
-				if (!Int32.TryParse(m.Groups["Day"].Value, out dav))
+				int month, day;
+				if (!Int32.TryParse(m.Groups["Day"].Value, out day))
 					return false;
-				if (!Int32.TryParse(m.Groups["Month"].Value, out mon))
+				if (!Int32.TryParse(m.Groups["Month"].Value, out month))
 					return false;
-				int yer;
-				if (!Int32.TryParse(m.Groups["Year"].Value, out yer))
+				int year;
+				if (!Int32.TryParse(m.Groups["Year"].Value, out year))
 					return false;
-				if (dav < mon){
-					int t = mon;
-					mon = dav;
-					dav = t;
+				if (day < month){
+					int t = month;
+					month = day;
+					day = t;
 				}
-				if (dav < 1)
+				if (day < 1)
 					return false;
-				if (mon < 1)
+				if (month < 1)
 					return false;
-				if (mon > 12)
+				if (month > 12)
 					return false;
-				if (dav > 31)
+				if (day > 31)
 					return false;
-				if (yer > 2999)
+				if (year > 2999)
 					return false;
 				return true;
 			}
@@ -998,11 +991,10 @@ namespace Ralrilor.Digest{
 
 			internal override void AddEntities(DigestProcessor processor){
 				string txt = processor.doc.Text;
-				foreach (Regex regex in new Regex[]{regexAmericanDate, regexEuropianDate, regexEuropianDate2}){
+				foreach (Regex regex in new Regex[]{regexAmericanDate, regexEuropeanDate, regexEuropeanDate2}){
 					foreach (Match m in regex.Matches(txt)){
 						if (IsValidDate(m)){
-							string text = m.Value;
-							processor.RequestEntity(EntityType.DateTime, text).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
+							processor.RequestEntity(EntityType.DateTime, m.Value).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
 							if (processor.OnProcessingProgress(processor.requestID, NecnerStageValue, NecnerStageText)){
 								return;
 							}
@@ -1011,8 +1003,7 @@ namespace Ralrilor.Digest{
 				}
 				foreach (Regex regex in new Regex[]{regexTime}){
 					foreach (Match m in regex.Matches(txt)){
-						string text = m.Value;
-						processor.RequestEntity(EntityType.DateTime, text).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
+						processor.RequestEntity(EntityType.DateTime, m.Value).Entries.Add(new Fragment(processor.doc, m.Index, m.Length));
 						if (processor.OnProcessingProgress(processor.requestID, NecnerStageValue, NecnerStageText)){
 							return;
 						}
@@ -1424,7 +1415,7 @@ namespace Ralrilor.Digest{
 					return doc;
 				}catch (Exception ex){
 					doc.Errors.Add(new LogMessage(
-						1,
+						(int)ErrorCodes.InternalException,
 						ex.ToString()));
 				}
 				return doc;

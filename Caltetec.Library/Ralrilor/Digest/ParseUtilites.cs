@@ -28,8 +28,8 @@ namespace Ralrilor.Digest
 
             if (!String.IsNullOrEmpty(rawText))
             {
-                MatchCollection theMatch = WordsRegex.Matches(rawText);
-                foreach (Match item in theMatch)
+                MatchCollection matches = WordsRegex.Matches(rawText);
+                foreach (Match item in matches)
                 {
                     words.Add(item.Value);
                 }
