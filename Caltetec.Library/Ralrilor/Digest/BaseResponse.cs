@@ -141,8 +141,7 @@ namespace Ralrilor.Digest
 					if(codeAttr != null && !Int32.TryParse(codeAttr.Value, out code)) {
 						throw new Exception("Invalide integer data :" + codeAttr.Value);
 					}
-					LogMessage item = new LogMessage(code, messageElem.InnerText);
-					items.Add(item);
+					items.Add(new LogMessage(code, messageElem.InnerText));
 				}
 			}
 			return items;

@@ -95,7 +95,7 @@ namespace Ralrilor.Digest {
 
     double weight;
     public double Weight {
-      get { return (double)Entries.Count; }
+      get { return Entries.Count; }
       set { weight=value; }
     }
     

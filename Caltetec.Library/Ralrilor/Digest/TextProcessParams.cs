@@ -120,13 +120,13 @@ namespace Ralrilor.Digest {
         XmlElement nodeDosRemove=node[NameElementDosFormatRemoves];
         if (nodeDosRemove!=null) {
           XmlAttribute attrib=nodeDosRemove.Attributes[NameAttributeNeed];
-          PreprocessDosFormatting=(attrib==null || attrib.Value.ToUpper()!=ValueAttribyteNo);
+          PreprocessDosFormatting=(attrib==null || attrib.Value.ToUpper()!=ValueAttributeNo);
         }
 
         XmlElement nnorm=node[NameElementUnicodeNormalization];
         if (nnorm!=null) {
           XmlAttribute attrib=nnorm.Attributes[NameAttributeNeed];
-          PreprocessUnicodeNormalize=(attrib==null || attrib.Value.ToUpper()!=ValueAttribyteNo);
+          PreprocessUnicodeNormalize=(attrib==null || attrib.Value.ToUpper()!=ValueAttributeNo);
         }
       }
       XmlElement ocrNode=root[NameElementOCR];
@@ -201,14 +201,14 @@ namespace Ralrilor.Digest {
       XmlElement reqElem=reqRoot[reqElementName];
       if (reqElem!=null) {
         Requisitions|=requisition;
-        XmlAttribute reqAttib=reqElem.Attributes[NameAttributeNeed];
-        if (reqAttib!=null) {
-          string value=reqAttib.Value.ToUpper();
-          if (value==ValueAttribyteNo) {
+        XmlAttribute reqAttrib=reqElem.Attributes[NameAttributeNeed];
+        if (reqAttrib!=null) {
+          string value=reqAttrib.Value.ToUpper();
+          if (value==ValueAttributeNo) {
             Requisitions&=~requisition;
           }
-          else if (value!=ValueAttribyteYes) {
-            throw new IOException("Invalid attribute "+reqElementName+" value: \""+reqAttib.Value+"\" - must be \"YES\" or \"NO\"");
+          else if (value!=ValueAttributeYes) {
+            throw new IOException("Invalid attribute "+reqElementName+" value: \""+reqAttrib.Value+"\" - must be \"YES\" or \"NO\"");
           }
           //else do nothing
         }
@@ -229,12 +229,12 @@ namespace Ralrilor.Digest {
           }
           XmlAttribute setAttrib=keywordsRoot.Attributes[NameAttributeSetExpressions];
           if (setAttrib != null) {
-            if (setAttrib.Value.ToUpper() == ValueAttribyteYes) {
+            if (setAttrib.Value.ToUpper() == ValueAttributeYes) {
               DetectSetExpression = true;
-            } else if (setAttrib.Value.ToUpper() == ValueAttribyteNo) {
+            } else if (setAttrib.Value.ToUpper() == ValueAttributeNo) {
               DetectSetExpression = false;
             } else {
-              throw new IOException("Attribute "+NameAttributeSetExpressions+" must have value \""+ValueAttribyteYes+"\" or \""+ValueAttribyteNo+"\"");
+              throw new IOException("Attribute "+NameAttributeSetExpressions+" must have value \""+ValueAttributeYes+"\" or \""+ValueAttributeNo+"\"");
             }
           }
         }
@@ -332,7 +332,7 @@ namespace Ralrilor.Digest {
       XmlElement digestRoot=AppendRequisitionElement(reqNode,NameElementSummary,(Requisitions&Requisitions.Digest)!=Requisitions.None);
 
       if (DigestSize<0) {
-        XmlHelper.AppendAttribute(digestRoot,NameAttributeNumber,((float)(-DigestSize)/100.0f).ToString(NumberFormatInfo.InvariantInfo)+"%");
+        XmlHelper.AppendAttribute(digestRoot,NameAttributeNumber,(-DigestSize/100.0f).ToString(NumberFormatInfo.InvariantInfo)+"%");
       }
       else {
         XmlHelper.AppendAttribute(digestRoot,NameAttributeNumber,DigestSize.ToString());
@@ -346,8 +346,8 @@ namespace Ralrilor.Digest {
     private const string NameElementStructure="Structure";
     private const string NameElementKeywords="Keywords";
     private const string NameAttributeNeed="Need";
-    private const string ValueAttribyteYes="YES";
-    private const string ValueAttribyteNo="NO";
+    private const string ValueAttributeYes="YES";
+    private const string ValueAttributeNo="NO";
     private const string NameAttributeNumber="Number";
     private const string NameAttributeSetExpressions="SetExpressions";
     private const string NameElementSummary="Summary";
@@ -380,8 +380,8 @@ namespace Ralrilor.Digest {
     }
     private static string BoolToYesNo(bool value) {
       if (!value)
-        return ValueAttribyteNo;
-      return ValueAttribyteYes;
+        return ValueAttributeNo;
+      return ValueAttributeYes;
     }
     
     #endregion

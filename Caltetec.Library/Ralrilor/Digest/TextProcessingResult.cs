@@ -123,8 +123,7 @@ namespace Ralrilor.Digest {
       XmlElement documentsNode=root[NameElementDocuments];
       if (documentsNode!=null) {
         foreach (XmlElement element in documentsNode.GetElementsByTagName(NameElementDocument)) {
-          Document doc=new Document(element);
-          documents.Add(doc);
+          documents.Add(new Document(element));
         }
       }
       LoadFiles(root);
