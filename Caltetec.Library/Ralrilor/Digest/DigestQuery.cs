@@ -38,8 +38,7 @@ namespace Ralrilor.Digest
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            MemoryStream temp = new MemoryStream(xmlData);
-            doc.Load(temp);
+            doc.Load(new MemoryStream(xmlData));
             queryType = GetTypeFromString(doc.DocumentElement.Attributes[NameAttributeType].Value);
             queryParams = doc.DocumentElement;
         }
@@ -90,9 +89,9 @@ namespace Ralrilor.Digest
 
         public byte[] ToArray()
         {
-            MemoryStream temp = new MemoryStream();
-            ToXMLDocument().Save(temp);
-            return temp.ToArray();
+            MemoryStream stream = new MemoryStream();
+            ToXMLDocument().Save(stream);
+            return stream.ToArray();
         }
         #endregion
 

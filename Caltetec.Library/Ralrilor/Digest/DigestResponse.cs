@@ -90,17 +90,17 @@ namespace Ralrilor.Digest
             CreateResponse(type, new List<LogMessage>(), new List<LogMessage>());
         }
 
-        public DigestResponse(DigestResponseType type, List<LogMessage> ers, List<LogMessage> wars)
+        public DigestResponse(DigestResponseType type, List<LogMessage> errors, List<LogMessage> warnings)
         {                        
-            CreateResponse(type, ers, wars);            
+            CreateResponse(type, errors, warnings);            
         }
 
-        void CreateResponse(DigestResponseType type, List<LogMessage> ers, List<LogMessage> wars)
+        void CreateResponse(DigestResponseType type, List<LogMessage> errors, List<LogMessage> warnings)
         {
             this.responseType = type;
             Errors.Clear();
             Warnings.Clear();
-            AddRangeErrorsAndWarnings(ers, wars);                                         
+            AddRangeErrorsAndWarnings(errors, warnings);                                         
             
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<" + NameElementRoot + "/>");

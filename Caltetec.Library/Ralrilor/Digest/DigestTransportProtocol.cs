@@ -210,8 +210,8 @@ namespace Ralrilor.Digest
                 throw new Exception("This format is not supported");
             }
 
-            UInt64 aDS = reader.ReadUInt64();
-            UInt64 readBorder = aDS + (UInt64)Marshal.SizeOf(aDS) + (UInt64)Marshal.SizeOf(fl);
+            UInt64 allDataSize = reader.ReadUInt64();
+            UInt64 readBorder = allDataSize + (UInt64)Marshal.SizeOf(allDataSize) + (UInt64)Marshal.SizeOf(fl);
 
             UInt16 type = reader.ReadUInt16();
             if (type == (UInt16)SegmentType.Autentification)

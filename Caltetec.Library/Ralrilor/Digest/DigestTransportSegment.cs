@@ -53,9 +53,7 @@ namespace Ralrilor.Digest
                 case(SegmentType.Data):
                 {
                     TextSegment segment = new TextSegment(br);
-                    TextSegment returnSegment;
-                    returnSegment = segment.ConvertTextSegment();
-                    return returnSegment;
+                    return segment.ConvertTextSegment();
                 }
                 default:
                     return null;

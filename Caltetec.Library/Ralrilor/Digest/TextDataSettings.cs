@@ -40,14 +40,14 @@ namespace Ralrilor.Digest
 
         public byte[] AsBinaryArray()
         {
-            System.Xml.XmlDocument temp = new System.Xml.XmlDocument();
-            temp.LoadXml("<" + NameElementRoot + "/>");
-            XmlHelper.AppendAttribute(temp.DocumentElement, NameAttributeTextType, TypeOfText.ToString());
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<" + NameElementRoot + "/>");
+            XmlHelper.AppendAttribute(doc.DocumentElement, NameAttributeTextType, TypeOfText.ToString());
             if (Name != null)
             {
-                XmlHelper.AppendAttribute(temp.DocumentElement, NameAttributeName, Name);
+                XmlHelper.AppendAttribute(doc.DocumentElement, NameAttributeName, Name);
             }
-            return Encoding.UTF8.GetBytes(temp.OuterXml);
+            return Encoding.UTF8.GetBytes(doc.OuterXml);
         }
         public TextDataSettings(byte[] data)
         {
@@ -55,10 +55,9 @@ namespace Ralrilor.Digest
         }
         private void LoadFromBinaryArray(byte[] data)
         {
-            String temp = Encoding.UTF8.GetString(data);
             System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
             xDoc.XmlResolver = null;
-            xDoc.LoadXml(temp);
+            xDoc.LoadXml(Encoding.UTF8.GetString(data));
             LoadSettings(xDoc.DocumentElement);
         }
         private void LoadSettings(System.Xml.XmlElement element)
@@ -67,12 +66,12 @@ namespace Ralrilor.Digest
             typeOfText = TextType.BINARY;
             if (!String.IsNullOrEmpty(textType))
             {
-                typeOfText = TextTypeFormString(textType);
+                typeOfText = TextTypeFromString(textType);
             }
 
             name = element.GetAttribute(NameAttributeName);
         }
-        private TextType TextTypeFormString(String value)
+        private TextType TextTypeFromString(String value)
         {
             if (value.ToUpper() == TextType.BINARY.ToString().ToUpper())
                 return TextType.BINARY;

@@ -66,7 +66,7 @@ namespace Ralrilor.Digest
             this.textSettingsAsBinary = br.ReadBytes((int)sizeOfSettings);
             this.textSettings = new TextDataSettings(this.textSettingsAsBinary);
 
-            UInt64 helpBlockSize = dataSize - (UInt64)4 - sizeOfSettings;
+            UInt64 helpBlockSize = dataSize - 4 - sizeOfSettings;
             
             // for text 
             if (helpBlockSize > Int32.MaxValue)
