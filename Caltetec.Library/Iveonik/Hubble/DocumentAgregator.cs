@@ -27,7 +27,7 @@ namespace Iveonik.Hubble
 			}
 		}
 
-		private IEnumerable<string> GetEntetiesFromFileName(MetaInformation info)
+		private IEnumerable<string> GetEntitiesFromFileName(MetaInformation info)
 		{
 			List<string> result = new List<string>();
 
@@ -57,7 +57,7 @@ namespace Iveonik.Hubble
 
 			int count = 0;
 			List<string> entities = new List<string>();
-			entities.AddRange(this.GetEntetiesFromFileName(metaInformation));
+			entities.AddRange(this.GetEntitiesFromFileName(metaInformation));
 
 			double forOneEnt = 0.5;
 
@@ -99,12 +99,12 @@ namespace Iveonik.Hubble
 		{
 			this.InitializeForBasicFiles(information);
 
-			double fraq = 0.5;
+			double weight = 0.5;
 
 			foreach (string str in keywords)
 			{
 				this._document.Documents[0].Entities.Add(Guid.NewGuid().ToString(),
-					this.CreateEntity(this._document.Documents[0], Guid.NewGuid().ToString(), str, fraq));
+					this.CreateEntity(this._document.Documents[0], Guid.NewGuid().ToString(), str, weight));
 			}
 
 			StringBuilder builder = new StringBuilder(this._sourceText);
@@ -127,16 +127,16 @@ namespace Iveonik.Hubble
 
 			if (this._document.Documents.Count > 0 && this._document.Documents[0].Entities.Count < this._document.QueryParams.KeywordsNumber)
 			{
-				this.AddAdditionaKeywords(this._document.QueryParams.KeywordsNumber - this._document.Documents[0].Entities.Count);
+				this.AddAdditionalKeywords(this._document.QueryParams.KeywordsNumber - this._document.Documents[0].Entities.Count);
 			}
 		}
 
-		private void AddAdditionaKeywords(int count)
+		private void AddAdditionalKeywords(int count)
 		{
 			int counter = 0;
 
 			List<string> entities = new List<string>();
-			entities.AddRange(this.GetEntetiesFromFileName(this._metaInformation));
+			entities.AddRange(this.GetEntitiesFromFileName(this._metaInformation));
 
 			double forOneEnt = 0.5;
 
@@ -168,8 +168,8 @@ namespace Iveonik.Hubble
 		{
 			try
 			{
-				List<TextSegment> lstText = new List<TextSegment>();
-				lstText.Add(new PlaneTextSegment(string.Empty, text));
+				List<TextSegment> textSegments = new List<TextSegment>();
+				textSegments.Add(new PlaneTextSegment(string.Empty, text));
 
 				SingleProcessor singleProcessor = new SingleProcessor(string.Empty);
 
@@ -177,7 +177,7 @@ namespace Iveonik.Hubble
 				textParams.DigestSize = DocumentAgregator.digestSentences;
 				textParams.KeywordsNumber = DocumentAgregator.keywordsCount;
 				textParams.Requisitions = Requisitions.Digest | Requisitions.KeywordsOnly;
-				this._document = singleProcessor.ProcessText(string.Empty, lstText, textParams);
+				this._document = singleProcessor.ProcessText(string.Empty, textSegments, textParams);
 				if (this._document.Documents.Count > 0)
 				{
 					this._culture = this._document.Documents[0].MostPopularLanguage;
@@ -208,9 +208,9 @@ namespace Iveonik.Hubble
 				if (!wasCaptured && result.WeightedCategories.Count > 0)
 				{
 
-					var li = new List<Ralrilor.Classifier.IWeightedCategory>(result.WeightedCategories);
-					li.Sort(new Ralrilor.Classifier.WeightedCategoryComparerDes());
-					Ralrilor.Classifier.ICategory cat = li[0].Category;
+					var weightedCategories = new List<Ralrilor.Classifier.IWeightedCategory>(result.WeightedCategories);
+					weightedCategories.Sort(new Ralrilor.Classifier.WeightedCategoryComparerDes());
+					Ralrilor.Classifier.ICategory cat = weightedCategories[0].Category;
 
 					FillCategoriesList(cat.GetCaption(), cat);
 				}
@@ -223,11 +223,11 @@ namespace Iveonik.Hubble
 
 		}
 
-		private void FillCategoriesList(string FullName, Ralrilor.Classifier.ICategory ic)
+		private void FillCategoriesList(string FullName, Ralrilor.Classifier.ICategory category)
 		{
-			if (ic.Owner != null && ic.Owner.Owner != null)
+			if (category.Owner != null && category.Owner.Owner != null)
 			{
-				FillCategoriesList(ic.Owner.GetCaption() + "\\" + FullName, ic.Owner);
+				FillCategoriesList(category.Owner.GetCaption() + "\\" + FullName, category.Owner);
 				return;
 			}
 			this._categories.Add(FullName);
