@@ -55,13 +55,11 @@ namespace Ralrilor.Digest
 			RemoveSameErrors(result.Errors);
 			if (HaveDocsErrors(result))
 			{
-				var docErrorDescr = new LogMessage((int)WarningCodes.CommonError, "Some documents have errors.");
-				result.Warnings.Add(docErrorDescr);
+				result.Warnings.Add(new LogMessage((int)WarningCodes.CommonError, "Some documents have errors."));
 			}
 			if (HaveDocsWarnings(result))
 			{
-				var docWarningDescr = new LogMessage((int)WarningCodes.CommonWarning, "Some documents have warnings.");
-				result.Warnings.Add(docWarningDescr);
+				result.Warnings.Add(new LogMessage((int)WarningCodes.CommonWarning, "Some documents have warnings."));
 			}
 			return result;
 		}

@@ -97,7 +97,7 @@ namespace Ralrilor.Digest
 				terminationRequired = false;
 			    textProcessingResult = null;
 				digestProcessor = new SingleProcessor(requestID);
-				digestProcessor.ProcessingProgress += proxyProcessor_ProcessingProgress;
+				digestProcessor.ProcessingProgress += digestProcessor_ProcessingProgress;
                 processThread = new Thread(ProcessText) { IsBackground = true };
 			    processStarted = true;
 				processThread.Start(new BeginningTextProcessingParams(requestID, textSources, textProcessParams));
@@ -117,7 +117,7 @@ namespace Ralrilor.Digest
 
         #region Methods
 
-        private void proxyProcessor_ProcessingProgress(object sender, DigestProgressArgs args)
+        private void digestProcessor_ProcessingProgress(object sender, DigestProgressArgs args)
 		{
             GenerateEventWithControlInvoke(new ShowProgress(OnProcessingProgressAsync), args);
 		}

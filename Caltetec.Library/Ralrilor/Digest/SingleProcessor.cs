@@ -14,7 +14,7 @@ namespace Ralrilor.Digest
 		protected string descriptionDone = "Waiting for proccess starting...";
 		private object descriptionSync = new object();
 
-		private string currentProccessingFile = "";
+		private string currentProcessingFile = "";
 
 		private TextProcessParams textProcessParams;
 		private List<TextSegment> textSegments;
@@ -70,8 +70,7 @@ namespace Ralrilor.Digest
 			}
 			catch(Exception ex)
 			{
-				var mes = new LogMessage((int)ErrorCodes.InternalException, ex.ToString());
-				commonErrors.Add(mes);
+				commonErrors.Add(new LogMessage((int)ErrorCodes.InternalException, ex.ToString()));
 				try
 				{
 					textProcessingResult = FormResult(commonErrors, commonWarnings);
@@ -144,9 +143,9 @@ namespace Ralrilor.Digest
 			{
 				case TextType.PLAIN:
 				{
-					var planeSegment = (PlaneTextSegment)segment;
-					var planeEntity = new TextEntity(plainFormatID, planeSegment.TextSettings.Name, planeSegment.Text, "Plane", false, -1, planeSegment.TextAsBinary.Length);
-					documents.Add(AddProcessedText(planeEntity, TextProcessParams));
+					var plainSegment = (PlaneTextSegment)segment;
+					var plainEntity = new TextEntity(plainFormatID, plainSegment.TextSettings.Name, plainSegment.Text, "Plane", false, -1, plainSegment.TextAsBinary.Length);
+					documents.Add(AddProcessedText(plainEntity, TextProcessParams));
 					break;
 				}
 				case TextType.URL:
@@ -160,7 +159,7 @@ namespace Ralrilor.Digest
 
 					foreach (TextEntity entity in entities)
 					{
-						currentProccessingFile = entity.Name;
+						currentProcessingFile = entity.Name;
 						if (!entity.HaveErrors())
 							documents.Add(AddProcessedText(entity, TextProcessParams));
 						else
@@ -203,7 +202,7 @@ namespace Ralrilor.Digest
 
 		private void digestProcessor_ProcessingProgress(object sender, DigestProgressArgs args)
 		{
-			descriptionDone = currentProccessingFile + " " + args.Stage;
+			descriptionDone = currentProcessingFile + " " + args.Stage;
 			textProcessingDone = args.Done;
 			OnProcessingProgressHandler();
 		}
@@ -221,8 +220,7 @@ namespace Ralrilor.Digest
 			result.AddRangeErrorsAndWarnings(commonErrors, commonWarnings);
 			result.Documents.AddRange(documents);
 			
-			result = PostProcessing.FormPostProcessResult(result);
-			return result;
+			return PostProcessing.FormPostProcessResult(result);
 		}
 		
 		private void Stop(string description)
