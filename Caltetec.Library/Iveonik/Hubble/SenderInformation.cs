@@ -44,7 +44,7 @@ namespace Iveonik.Hubble
         private SendingProceedStage _stage;
         private string _displayExpandedPath;
 
-        private string _displPath;
+        private string _historyDisplayPath;
 
         private object _sender;
 
@@ -76,7 +76,7 @@ namespace Iveonik.Hubble
         /// </summary>
         public string HistoryDisplayPath
         {
-            get { return _displPath; }
+            get { return _historyDisplayPath; }
         }
 
 
@@ -114,7 +114,7 @@ namespace Iveonik.Hubble
             _sender = sender;
             _senderId = senderId;
 
-            _displPath = historyDisplayPath;
+            _historyDisplayPath = historyDisplayPath;
             _displayExpandedPath = internalExpandedPath;
             _expandedPath = internalExpandedPath;
         }
