@@ -23,7 +23,7 @@ namespace QuaraRel
         public const Int32 SC_CLOSE = 0xF060;
 
         private delegate int EnumWindowsProc(IntPtr hwnd, int lParam);
-        private static bool _isSequrityWindowShown;
+        private static bool _isSecurityWindowShown;
 
         #region P/Invoke Functions
 
@@ -46,7 +46,7 @@ namespace QuaraRel
             IntPtr hWndGadgetLink = FindWindowEx(hWnd, IntPtr.Zero, @"SysLink", _shortGadget);
             if (hWndGadgetLink != IntPtr.Zero)
             {
-                _isSequrityWindowShown = true;
+                _isSecurityWindowShown = true;
                 return 0;
             }
             return 1;
@@ -57,17 +57,17 @@ namespace QuaraRel
             Int32 hWnd = FindWindow(null, lpWindowName);
             if (hWnd > 0)
             {
-                SendMessage(hWnd, (uint)WM_SYSCOMMAND, SC_CLOSE, 0);
+                SendMessage(hWnd, WM_SYSCOMMAND, SC_CLOSE, 0);
             }
         }
 
-        private static bool IsSequrityWindowShown
+        private static bool IsSecurityWindowShown
         {
             get
             {
-                _isSequrityWindowShown = false;
+                _isSecurityWindowShown = false;
                 EnumWindows(new EnumWindowsProc(WindowEnum), 0);
-                return _isSequrityWindowShown;
+                return _isSecurityWindowShown;
             }
         }
 
@@ -81,7 +81,7 @@ namespace QuaraRel
                 DeleteGadgetFolder();
                 ClearSidebarSettings();
                 string localAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                DeleteCashDirectory(Path.Combine(localAppDataFolder, "Apps"));
+                DeleteCacheDirectory(Path.Combine(localAppDataFolder, "Apps"));
                 MageClearCache();
 
                 if (args.Count() > 0 && args[0].ToLower() == "-u")
@@ -95,7 +95,7 @@ namespace QuaraRel
                     for (int j = 0; j < 15; j++)
                     {
                         Thread.Sleep(250);
-                        if (IsSequrityWindowShown)
+                        if (IsSecurityWindowShown)
                         {
                             return;
                         }
@@ -144,7 +144,7 @@ namespace QuaraRel
             }
         }
 
-        private static void DeleteCashDirectory(string dirPath)
+        private static void DeleteCacheDirectory(string dirPath)
         {
             bool deleted = false;
             if (File.Exists(Path.Combine(dirPath, _shortGadgetExe)))
@@ -164,7 +164,7 @@ namespace QuaraRel
                 string[] subDirs = Directory.GetDirectories(dirPath);
                 foreach(string subDir in subDirs)
                 {
-                    DeleteCashDirectory(subDir);
+                    DeleteCacheDirectory(subDir);
                 }
             }
         }
@@ -172,7 +172,7 @@ namespace QuaraRel
         private static void ClearSidebarSettings()
         {
             Regex regex = new Regex(@"(?<head>[\[][^\[\]]+[\]])(?:[\r\n]+[^\[\r\n][^\r\n]*)*");
-            Regex gadgetRegex1 = new Regex(@"[\[]\s*[^\[\]]+\d+\s*[\]]");
+            Regex gadgetHeadRegex = new Regex(@"[\[]\s*[^\[\]]+\d+\s*[\]]");
 
             try
             {
@@ -182,7 +182,7 @@ namespace QuaraRel
                 StringBuilder sb = new StringBuilder();
                 foreach (Match gadgetMatch in regex.Matches(settingsText))
                 {
-                    if (gadgetRegex1.IsMatch(gadgetMatch.Groups["head"].Value))
+                    if (gadgetHeadRegex.IsMatch(gadgetMatch.Groups["head"].Value))
                     {
                         if (!gadgetMatch.Value.Contains(_shortGadget))
                         {
