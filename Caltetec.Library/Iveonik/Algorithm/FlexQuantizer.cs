@@ -219,9 +219,9 @@ namespace Iveonik.Algorithm
             }
             else
             {
-                int index1 = interval.Start > 0 ? interval.Start - 1 : 0;
-                int index2 = interval.Start < _data.Length ? interval.Start : _data.Length - 1;
-                interval.Mx = 0.5 * (_data[index1] + _data[index2]);
+                int leftIndex = interval.Start > 0 ? interval.Start - 1 : 0;
+                int rightIndex = interval.Start < _data.Length ? interval.Start : _data.Length - 1;
+                interval.Mx = 0.5 * (_data[leftIndex] + _data[rightIndex]);
             }
         }
     }

@@ -75,10 +75,10 @@ namespace Iveonik.Algorithm
 
         private void ClearMx()
         {
-            foreach (QuantInterval<double> i in _intervals)
+            foreach (QuantInterval<double> interval in _intervals)
             {
-                i.Count = 0;
-                i.Mx = 0;
+                interval.Count = 0;
+                interval.Mx = 0;
             }
         }
 
