@@ -16,7 +16,7 @@ namespace Iveonik.AnimatedText
         private System.Windows.Forms.Timer _timer;
         private Queue<AnimatedTextBlock> _textBlockQueue;
         private Queue<string> _wordQueue;
-        private uint _wordCount = 0;
+        private uint _maxWordCount = 0;
         private TimeSpan _duration = TimeSpan.FromSeconds(1);
         private double _maxFontSize = 10;
         private double _minFontSize = 10;
@@ -190,13 +190,13 @@ namespace Iveonik.AnimatedText
         {
             get
             {
-                return _wordCount;
+                return _maxWordCount;
             }
             set
             {
                 if (value >= 0)
                 {
-                    _wordCount = value;
+                    _maxWordCount = value;
                 }
             }
         }
