@@ -49,8 +49,6 @@ namespace Iveonik.AnimatedText
         {
             RenderTransform = new TranslateTransform();
             MoveAnimation = new DoubleAnimation();
-
-            MoveAnimation = new DoubleAnimation();
             MoveAnimation.From = 1;
             MoveAnimation.To = _containerForTextBlock.ActualWidth;
 
