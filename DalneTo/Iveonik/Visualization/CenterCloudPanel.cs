@@ -39,21 +39,21 @@ namespace Iveonik.Visualization
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            Size size2 = new Size();
-            size2.Width = 0;
-            size2.Height = 0;
+            Size size = new Size();
+            size.Width = 0;
+            size.Height = 0;
             foreach (UIElement child in this.Children)
             {
                 child.Measure(availableSize);
-                size2.Width += child.DesiredSize.Width;
-                size2.Height += child.DesiredSize.Height;
+                size.Width += child.DesiredSize.Width;
+                size.Height += child.DesiredSize.Height;
             }
 
-            size2.Width = Math.Min(availableSize.Width, size2.Width * 1.2);
-            size2.Height = Math.Min(availableSize.Height, size2.Height * 1.2);
-            size2 = EstimateLayout(size2, out _elements, out _rects, HideSmallChildren, !AllowChildrenResize);
-            _sizeEstimated = size2;
-            return size2;
+            size.Width = Math.Min(availableSize.Width, size.Width * 1.2);
+            size.Height = Math.Min(availableSize.Height, size.Height * 1.2);
+            size = EstimateLayout(size, out _elements, out _rects, HideSmallChildren, !AllowChildrenResize);
+            _sizeEstimated = size;
+            return size;
         }
         protected override Size ArrangeOverride(Size finalSize)
         {
@@ -80,15 +80,15 @@ namespace Iveonik.Visualization
 
             Ralrilor.Algorithm.NonuniformGridDouble grid = new Ralrilor.Algorithm.NonuniformGridDouble(
             this.Children.Count, 0, finalSize.Width, 0, finalSize.Height);
-            Point center = new Point(finalSize.Width * (double)0.5, finalSize.Height * (double)0.5);
-            Ralrilor.Algorithm.NonuniformGridDouble.GridSize size0 = new Ralrilor.Algorithm.NonuniformGridDouble.GridSize();
+            Point center = new Point(finalSize.Width * 0.5, finalSize.Height * 0.5);
+            Ralrilor.Algorithm.NonuniformGridDouble.GridSize noMinSize = new Ralrilor.Algorithm.NonuniformGridDouble.GridSize();
             foreach (UIElement child in this.Children)
             {
                 if (child.Visibility == Visibility.Collapsed)
                     continue;
                 Size desiredSize = child.DesiredSize;
                 Ralrilor.Algorithm.NonuniformGridDouble.GridSize size = new Ralrilor.Algorithm.NonuniformGridDouble.GridSize(desiredSize.Width, desiredSize.Height);
-                Rect element = PlaceRect.ChooseFromMany(desiredSize, center, grid.GetEmptyRectangles(size, (hideSmall) ? size : size0));
+                Rect element = PlaceRect.ChooseFromMany(desiredSize, center, grid.GetEmptyRectangles(size, (hideSmall) ? size : noMinSize));
                 if (element.Width > 0 && element.Height > 0)
                 {
                     if (element.Width < desiredSize.Width || element.Height < desiredSize.Height)

@@ -7,8 +7,8 @@ namespace Iveonik.Visualization
     {
         static private double GetDistance(Rect pilgrim, Point center)
         {
-            double dx = pilgrim.X + (double)(0.5) * pilgrim.Width - center.X;
-            double dy = pilgrim.Y + (double)(0.5) * pilgrim.Height - center.Y;
+            double dx = pilgrim.X + 0.5 * pilgrim.Width - center.X;
+            double dy = pilgrim.Y + 0.5 * pilgrim.Height - center.Y;
             return dx * dx + dy * dy;
         }
 
@@ -27,13 +27,13 @@ namespace Iveonik.Visualization
             double distDownRight = Math.Abs(place.Right - center.X);
             if (distUpLeft < distDownRight)
             {
-                pilgrim.X = Math.Max(place.Left, center.X - (double)(0.5) * pilgrim.Width);
+                pilgrim.X = Math.Max(place.Left, center.X - 0.5 * pilgrim.Width);
                 if (pilgrim.Right > place.Right)
                     pilgrim.X -= pilgrim.Right - place.Right;
             }
             else
             {
-                pilgrim.X = Math.Min(place.Right - pilgrim.Width, center.X - (double)(0.5) * pilgrim.Width);
+                pilgrim.X = Math.Min(place.Right - pilgrim.Width, center.X - 0.5 * pilgrim.Width);
                 if (pilgrim.Left < place.Left)
                     pilgrim.X += place.Left - pilgrim.Left;
             }
@@ -41,12 +41,12 @@ namespace Iveonik.Visualization
             distDownRight = Math.Abs(place.Bottom - center.Y);
             if (distUpLeft < distDownRight)
             {
-                pilgrim.Y = Math.Max(place.Top, center.Y - (double)(0.5) * pilgrim.Height);
+                pilgrim.Y = Math.Max(place.Top, center.Y - 0.5 * pilgrim.Height);
                 if (pilgrim.Bottom > place.Bottom) pilgrim.Y -= pilgrim.Bottom - place.Bottom;
             }
             else
             {
-                pilgrim.Y = Math.Min(place.Bottom - pilgrim.Height, center.Y - (double)(0.5) * pilgrim.Height);
+                pilgrim.Y = Math.Min(place.Bottom - pilgrim.Height, center.Y - 0.5 * pilgrim.Height);
                 if (pilgrim.Top < place.Top)
                     pilgrim.Y += place.Top - pilgrim.Top;
             }

@@ -200,19 +200,19 @@ namespace Iveonik.WordCloud
         {
             if (horizontal == HorizontalAlignment.Right)
             {
-                position.X -= size.Width * (double)(0.5);
+                position.X -= size.Width * 0.5;
             }
             else if (horizontal == HorizontalAlignment.Left)
             {
-                position.X += size.Width * (double)(0.5);
+                position.X += size.Width * 0.5;
             }
             if (vertical == VerticalAlignment.Bottom)
             {
-                position.Y -= size.Height * (double)(0.5);
+                position.Y -= size.Height * 0.5;
             }
             else if (vertical == VerticalAlignment.Top)
             {
-                position.Y += size.Height * (double)(0.5);
+                position.Y += size.Height * 0.5;
             }
         }
         #endregion
