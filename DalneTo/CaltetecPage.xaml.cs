@@ -151,8 +151,7 @@ namespace DalneTo
             if (args.Exception is FileNotFoundException)
             {
                 // Если индекс не создан, строим пустое облако
-                List<AbstractDocumentAgregator> gr = new List<AbstractDocumentAgregator>();
-                map.BuildMap(gr);
+                map.BuildMap(new List<AbstractDocumentAgregator>());
             }
             this.Dispatcher.Invoke(
                 new Action<Exception, bool>(ShowTipMessage), args.Exception, args.IsParseException);
@@ -234,20 +233,20 @@ namespace DalneTo
 
         private void ShowManualToolTipDispatcherTimer(object sender, string message)
         {
-            ToolTip tm = new ToolTip();
-            tm.Content = message;
-            tm.PlacementTarget = sender as TextBox;
-            tm.Placement = System.Windows.Controls.Primitives.PlacementMode.Top;
-            tm.IsOpen = true;
+            ToolTip toolTip = new ToolTip();
+            toolTip.Content = message;
+            toolTip.PlacementTarget = sender as TextBox;
+            toolTip.Placement = System.Windows.Controls.Primitives.PlacementMode.Top;
+            toolTip.IsOpen = true;
 
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = new TimeSpan(0, 0, 5);
             timer.IsEnabled = true;
             timer.Tick += (timerSender, timerArgs) =>
             {
-                if (tm != null)
-                    tm.IsOpen = false;
-                tm = null;
+                if (toolTip != null)
+                    toolTip.IsOpen = false;
+                toolTip = null;
                 if (timer != null)
                     timer.Stop();
                 timer = null;
