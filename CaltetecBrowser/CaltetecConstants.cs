@@ -10,7 +10,7 @@ namespace Iveonik.Hubble
         public static string SortAscending = "Sort ascending";
         public static string SortDescending = "Sort descending";
         public static readonly string InternalFilterShowAll = "All";
-        public static readonly string InvariantLanguageGuid = "я";
+        public static readonly string InvariantLanguageKey = "я";
         private static string _languageImagesPath = Ralrilor.Common.IOSync.ExeDirectory + @"\Images\Languages";
 
         public static void TranslateLabels()

@@ -71,8 +71,7 @@ namespace Iveonik.Hubble
         {
             FilterItemView item = new FilterItemView(CaltetecConstants.InternalFilterShowAll, CaltetecConstants.FilterShowAll);
 
-            var image = new BitmapImage(new Uri("/CaltetecBrowser;component/Images/display_all.png", UriKind.RelativeOrAbsolute));
-            item.Image = image;
+            item.Image = new BitmapImage(new Uri("/CaltetecBrowser;component/Images/display_all.png", UriKind.RelativeOrAbsolute));
             return item;
         }
 
@@ -118,7 +117,7 @@ namespace Iveonik.Hubble
                 else
                 {
                     Uri defaultImage = new Uri(CaltetecConstants.FormLocalPathToLanguageImage("neutral"));
-                    FilterItemView item = CreateHashItem(CaltetecConstants.InvariantLanguageGuid, info.Culture.DisplayName.Split('(')[0], GetLanguageFlag(defaultImage));
+                    FilterItemView item = CreateHashItem(CaltetecConstants.InvariantLanguageKey, info.Culture.DisplayName.Split('(')[0], GetLanguageFlag(defaultImage));
                     _languageHash.Add(key, item);
                 }
             }
@@ -241,8 +240,7 @@ namespace Iveonik.Hubble
 
         private System.Windows.Media.Imaging.BitmapImage GetLanguageFlag(Uri link)
         {
-            System.Windows.Media.Imaging.BitmapImage image = new System.Windows.Media.Imaging.BitmapImage(link);
-            return image;
+            return new System.Windows.Media.Imaging.BitmapImage(link);
         }
 
         private System.Windows.Media.Imaging.BitmapImage GetLanguageFlag(CultureInfo culture)
@@ -342,9 +340,7 @@ namespace Iveonik.Hubble
         }
         private FilterItemView CreateItem(string name)
         {
-            FilterItemView fiView = new FilterItemView(name);
-
-            return fiView;
+            return new FilterItemView(name);
         }
     }
 

@@ -148,20 +148,20 @@ namespace Iveonik.Hubble
             // Необходимо следить, чтобы в списке небыло повторов (может быть повтор рядом стоящих 
             // нод (node.Value==node.Previous.Value))
             // AllowDuplicates 
-            LinkedListNode<T> node1=null;
+            LinkedListNode<T> duplicateNode=null;
             T result = null;
-            foreach (T node2 in list)
+            foreach (T listItem in list)
             {
-                if (node2.ToString() == item.ToString())
+                if (listItem.ToString() == item.ToString())
                 {
-                    result = node2;
-                    node1 = list.Find(node2);
+                    result = listItem;
+                    duplicateNode = list.Find(listItem);
                     break;
                }
             }
             if (!_AllowDuplicates)
-                    if (node1!= null)
-                        list.Remove(node1);
+                    if (duplicateNode!= null)
+                        list.Remove(duplicateNode);
             list.AddFirst(item);
            
             current = list.First;

@@ -47,10 +47,10 @@ namespace Iveonik.Hubble {
 
         void Instance_RemovedHistoryItem(object sender, HistoryNavigationItem e)
         {
-            Dispatcher.Invoke(new Action<HistoryNavigationItem>(RemooveDataSource), System.Windows.Threading.DispatcherPriority.Send, new object[] { e });
+            Dispatcher.Invoke(new Action<HistoryNavigationItem>(RemoveDataSource), System.Windows.Threading.DispatcherPriority.Send, new object[] { e });
         }
 
-        private void RemooveDataSource(HistoryNavigationItem item)
+        private void RemoveDataSource(HistoryNavigationItem item)
         {
             HistoryItemView toDel = null;
             foreach (var view in _collection)
@@ -117,13 +117,13 @@ namespace Iveonik.Hubble {
 
 
         private void ShowManualToolTipDispatcherTimer(object sender, string message) {
-            ToolTip tp = new ToolTip();
-            tp.Content = message;
-            tp.PlacementTarget = (ComboBox)sender;
-            tp.Placement = PlacementMode.Top;
-            tp.IsOpen = true;
-            DispatcherTimer tmr = new DispatcherTimer() { Interval = new TimeSpan(0, 0, 5), IsEnabled = true };
-            tmr.Tick += (timerSender, timerArgs) => { if (tp != null) tp.IsOpen = false; tp = null; tmr = null; };
+            ToolTip toolTip = new ToolTip();
+            toolTip.Content = message;
+            toolTip.PlacementTarget = (ComboBox)sender;
+            toolTip.Placement = PlacementMode.Top;
+            toolTip.IsOpen = true;
+            DispatcherTimer timer = new DispatcherTimer() { Interval = new TimeSpan(0, 0, 5), IsEnabled = true };
+            timer.Tick += (timerSender, timerArgs) => { if (toolTip != null) toolTip.IsOpen = false; toolTip = null; timer = null; };
         }
 
 
@@ -332,7 +332,7 @@ namespace Iveonik.Hubble {
                             str = DeleteQuery(str, qLexeme, false);
                             break; // del lexeme
                         case SearchOperation.lexemeAdd:
-                            str = str.PadRight(str.Length + 1) + (qLexeme.CountParts > 1 ? "\"" + Abc(qLexeme) + "\"" : Abc(qLexeme));
+                            str = str.PadRight(str.Length + 1) + (qLexeme.CountParts > 1 ? "\"" + Capitalize(qLexeme) + "\"" : Capitalize(qLexeme));
                             break; // add lexeme
                         default:
                             return;
@@ -354,7 +354,7 @@ namespace Iveonik.Hubble {
             return search;
         }
 
-        public string Abc(QueryLexeme queryLexeme) {
+        public string Capitalize(QueryLexeme queryLexeme) {
             string q = queryLexeme.Word;
             if (string.IsNullOrEmpty(q))
                 return q;
@@ -376,28 +376,28 @@ namespace Iveonik.Hubble {
             Ralrilor.Common.LoggerBase.Instance.AddRecord("Lucene time:\t" + args.ProceedTime);
         }
 
-        SenderInformation _si = null;
+        SenderInformation _selectedInfo = null;
 
         private void queryTextBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            _si = null;
+            _selectedInfo = null;
             if (e.AddedItems.Count == 0) return;
             if (searchRequest != e.AddedItems[0].ToString()) {
                 if (searchProcessor.CancelSearch()) {
                     SenderInformation senderInfo = new SenderInformation(this, _controlId, string.Empty, string.Empty);
                     senderInfo.SendingStage = SendingProceedStage.Cancel;
-                    NavigationEventArgs e2 = new NavigationEventArgs(senderInfo, null);
-                    OnNavigationChanged(this, e2);
+                    NavigationEventArgs navigationArgs = new NavigationEventArgs(senderInfo, null);
+                    OnNavigationChanged(this, navigationArgs);
                 }
 
                 DocumentAgregatorProvider.Instance.StopGettingByParts();
                 if (queryTextBox.IsReadOnly) queryTextBox.IsReadOnly = false;
-                _si = (e.AddedItems[0] as HistoryItemView).Info;
+                _selectedInfo = (e.AddedItems[0] as HistoryItemView).Info;
             }
         }
 
         private void queryTextBox_DropDownClosed(object sender, EventArgs e)
         {
-            if (_si != null)
+            if (_selectedInfo != null)
                 searchStd(this);
         }
 

@@ -84,7 +84,7 @@ namespace BrowserExample
             Name = name;
             Extension = extension;
             Language = culture.NativeName;
-            _languageKey = culture.CompareInfo != CultureInfo.InvariantCulture.CompareInfo ? culture.TwoLetterISOLanguageName : CaltetecConstants.InvariantLanguageGuid;
+            _languageKey = culture.CompareInfo != CultureInfo.InvariantCulture.CompareInfo ? culture.TwoLetterISOLanguageName : CaltetecConstants.InvariantLanguageKey;
         }
 
         public string Name { get; private set; }
