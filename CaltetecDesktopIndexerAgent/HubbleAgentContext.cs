@@ -17,7 +17,7 @@ namespace Ralrilor.Hubble.Agent
 
         #region Class Variables
         public static NotifyIcon _icon;
-        AgentStatusWindow _aSW;
+        AgentStatusWindow _statusWindow;
         HubbleAgentContextMenuStrip _hacms;
         private object locker = new object();
         private MouseButtons _lastButton;
@@ -27,7 +27,7 @@ namespace Ralrilor.Hubble.Agent
         
         private AgentStatusWindow Status
         {
-            get { lock (locker) { return _aSW; }}
+            get { lock (locker) { return _statusWindow; }}
         }
 
         #endregion
@@ -83,8 +83,8 @@ namespace Ralrilor.Hubble.Agent
         {
             TranslateAgentStatusWindow();
 
-            _aSW = new AgentStatusWindow();
-            IndexerStateSynchronizer.Instance.AddElement(_aSW);
+            _statusWindow = new AgentStatusWindow();
+            IndexerStateSynchronizer.Instance.AddElement(_statusWindow);
         }
 
         private void SetAgentIco(bool working)
@@ -195,8 +195,8 @@ namespace Ralrilor.Hubble.Agent
 
         void _hacms_AgentSettings(object sender, EventArgs e)
         {
-            AgentSettingsWindow asw = new AgentSettingsWindow();
-            asw.Show();
+            AgentSettingsWindow settingsWindow = new AgentSettingsWindow();
+            settingsWindow.Show();
         }
 
         private void ChangeLanguage()

@@ -181,8 +181,8 @@ namespace Ralrilor.Hubble.Agent
 
         #region Localization
 
-        private string _runBrowser = "Search with Caltetec Desktop";
-        public string RunBrowserCaption { get { return _runBrowser; } set { _runBrowser = value; } }
+        private string _runBrowserCaption = "Search with Caltetec Desktop";
+        public string RunBrowserCaption { get { return _runBrowserCaption; } set { _runBrowserCaption = value; } }
         private string _resumeAgentCaption = "Resume Agent";
         public string ResumeAgentCaption { get { return _resumeAgentCaption; } set { _resumeAgentCaption = value; } }
         private string _pauseAgentCaption = "Pause Agent";
@@ -269,8 +269,7 @@ namespace Ralrilor.Hubble.Agent
 
         private ToolStripMenuItem CreateItem(string MenuText, Image im, EventHandler eh)
         {
-            ToolStripMenuItem mi = new ToolStripMenuItem(MenuText, im, eh);            
-            return mi;
+            return new ToolStripMenuItem(MenuText, im, eh);
         }
         private ToolStripSeparator CreateSeparator()
         {

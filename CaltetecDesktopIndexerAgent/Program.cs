@@ -13,7 +13,7 @@ namespace Ralrilor.Hubble.Agent
     class Program
     {
         public static string _exeName = Assembly.GetExecutingAssembly().GetName().Name;
-        private const string _pipeExeNeme = "CaltetecPipeRunner.exe";
+        private const string _pipeExeName = "CaltetecPipeRunner.exe";
 
         private static Mutex _mutex;
 
@@ -83,7 +83,7 @@ namespace Ralrilor.Hubble.Agent
         {            
             try
             {
-                string fullName = System.IO.Path.Combine(IOSync.ExeDirectory, _pipeExeNeme);
+                string fullName = System.IO.Path.Combine(IOSync.ExeDirectory, _pipeExeName);
                 Process.Start(fullName);
             }
             catch (Exception e)
