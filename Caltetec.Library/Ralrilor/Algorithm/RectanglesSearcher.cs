@@ -68,31 +68,31 @@ namespace Ralrilor.Algorithm
 
         private void UseCorner(int x, int y, List<IIndexArea> result)
         {
-            var newYs = new List<int>();
+            var stopXs = new List<int>();
             int stopY = y;
             for (; stopY < _sizeY && IsRightColor(x, stopY); stopY++)
             {
                 _used[x, stopY] = true;
                 int stopX = x + 1;
                 for (; stopX < _sizeX && IsCorner(stopX, stopY); stopX++);
-                newYs.Add(stopX);
+                stopXs.Add(stopX);
             }
 
 
             for (int i = stopY - 1; i >= y; )
             {
                 int start = i;
-                int max = newYs[i - y];
-                for (; start - 1 >= y && newYs[start - 1 - y] == max; start--);
+                int max = stopXs[i - y];
+                for (; start - 1 >= y && stopXs[start - 1 - y] == max; start--);
 
                 int min = start;
-                for (int k = start - 1; k >= y && newYs[k - y] >= max; k--)
+                for (int k = start - 1; k >= y && stopXs[k - y] >= max; k--)
                 {
                     min = k;
                 }
 
                 int maxY = i;
-                for (int k = i; k < stopY && newYs[k - y] >= max; k++)
+                for (int k = i; k < stopY && stopXs[k - y] >= max; k++)
                 {
                     maxY = k;
                 }
