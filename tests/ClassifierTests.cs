@@ -136,6 +136,20 @@ namespace Caltetec.Tests
             // "striker" is in one text of Sport only, "stadium" in two
             Assert.Equal(ProblemType.EmptyText, classifier.Classificate("striker").ProblemType);
             Assert.Equal(NameGuid("/Sport"), Best(classifier.Classificate("stadium")));
+
+            // a small dictionary keeps the lowest threshold: in forty texts a word of two is no rarity
+            TextBaseCategoryRoot sky = new TextBaseCategoryRoot(En, "Sky", NameGuid("sky"));
+            TextBaseCategoryChild stars = new TextBaseCategoryChild(En, "Stars", NameGuid("/Stars"));
+            TextBaseCategoryChild sea = new TextBaseCategoryChild(En, "Sea", NameGuid("/Sea"));
+            ((ICollection<ICategory>)sky).Add(stars);
+            ((ICollection<ICategory>)sky).Add(sea);
+            for (int i = 0; i < 40; i++)
+            {
+                ((ICollection<ITextSource>)stars).Add(new TextSourceLoadOnCreate("s" + i, "The telescope shows a bright " + (i < 2 ? "quasar" : "planet") + " tonight.", En));
+            }
+            ((ICollection<ITextSource>)sea).Add(new TextSourceLoadOnCreate("w1", "The ship sails on the calm sea.", En));
+            ((ICollection<ITextSource>)sea).Add(new TextSourceLoadOnCreate("w2", "The sea is wide and the ship is slow.", En));
+            Assert.Equal(NameGuid("/Stars"), Best(Learn(PrTFIDFClassifierCreator.Instance.CreateTeacher(En), sky).Classificate("quasar")));
         }
 
         [Fact]
@@ -165,6 +179,25 @@ namespace Caltetec.Tests
             ((IList<ITextSource>)category)[0] = replacing;
             Assert.Contains(category, replacing.Categories);
             Assert.DoesNotContain(category, old.Categories);
+
+            // set in the root's list, a text leaves its old place in the tree and takes its own
+            TextBaseCategoryRoot otherRoot = new TextBaseCategoryRoot(En, "Other", NameGuid("other"));
+            TextBaseCategoryChild sport = new TextBaseCategoryChild(En, "Sport", NameGuid("/Sport"));
+            ((ICollection<ICategory>)otherRoot).Add(sport);
+            ((ICollection<ITextSource>)sport).Add(old);
+            ITextSource third = new TextSourceLoadOnCreate("n3", "sport news", En);
+            third.Categories.Add(sport);
+            ((IList<ITextSource>)otherRoot)[0] = third;
+            Assert.Equal(new[] { third }, ((IList<ITextSource>)sport).ToArray());
+            Assert.Equal(new[] { third }, ((IList<ITextSource>)otherRoot).ToArray());
+        }
+
+        [Fact]
+        public void CategoryIsNoChildOfItselfAndAPlainMessageKeepsItsBraces()
+        {
+            TextBaseCategoryChild news = new TextBaseCategoryChild(En, "News", NameGuid("/News"));
+            Assert.Throws<CouldNotBeChildException>(() => ((ICollection<ICategory>)news).Add(news));
+            Assert.Equal("Parser failed at {0}.", ProcessingMessage.FormMessage("Parser failed at {0}.").DefaultText);
         }
 
         [Fact]

@@ -99,6 +99,12 @@ namespace Caltetec.Tests
             List<NonuniformGridDouble.GridRectangle> fitting = grid.GetEmptyRectangles(new NonuniformGridDouble.GridSize(10, 4));
             Assert.All(fitting, r => Assert.True(r.Width >= 10 && r.Height >= 4));
             Assert.NotEmpty(fitting);
+
+            // with one line left, a rectangle that may need two is refused and the grid stays whole
+            NonuniformGridDouble small = new NonuniformGridDouble(1, 0, 10, 0, 10);
+            small.AddRectangle(0, 5, 0, 5);
+            Assert.Throws<NonuniformGridDouble.GridIsFullException>(() => small.AddRectangle(6, 8, 6, 8));
+            Assert.Equal(new double[] { 0, 5, 10 }, small.GridX);
         }
     }
 }

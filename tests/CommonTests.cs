@@ -55,6 +55,13 @@ namespace Caltetec.Tests
             Assert.Contains("record number 99", File.ReadAllText(cropped));
             Assert.True(new FileInfo(archived).Length <= 2000);
             Assert.NotEmpty(Directory.GetFiles(dir, "arch*.log.gz"));
+
+            // each part of a log many times too large gets an archive of its own
+            string large = Path.Combine(TempDir(), "large.log");
+            File.WriteAllBytes(large, new byte[10000]);
+            FileLogger.MethodsOverLog.ArchivingLog(large, 2000);
+            Assert.Equal(4, Directory.GetFiles(Path.GetDirectoryName(large), "large*.log.gz").Length);
+            Assert.Equal(2000, new FileInfo(large).Length);
         }
 
         [Fact]

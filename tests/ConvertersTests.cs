@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -89,8 +90,8 @@ namespace Caltetec.Tests
             }
         }
 
-        /// <summary>An Outlook (Unicode) .msg: HTML body in compressed RTF and one attached text file.</summary>
-        private static byte[] Msg(string rtf, string attachName, byte[] attachment)
+        /// <summary>An Outlook (Unicode) .msg: HTML body in compressed RTF and one attached text file, its name in the given stream (none: null).</summary>
+        private static byte[] Msg(string rtf, string attachName, byte[] attachment, string nameStream = "__substg1.0_3707001F")
         {
             MemoryStream ms = new MemoryStream();
             using (OpenMcdf.RootStorage root = OpenMcdf.RootStorage.Create(ms, OpenMcdf.Version.V3, OpenMcdf.StorageModeFlags.LeaveOpen))
@@ -99,7 +100,8 @@ namespace Caltetec.Tests
                 AddStream(root, "__substg1.0_10090102", LzfuLiterals(Encoding.ASCII.GetBytes(rtf)));
                 OpenMcdf.Storage attach = root.CreateStorage("__attach_version1.0_#00000000");
                 AddStream(attach, "__substg1.0_37010102", attachment);
-                AddStream(attach, "__substg1.0_3707001F", Encoding.Unicode.GetBytes(attachName));
+                if (nameStream != null)
+                    AddStream(attach, nameStream, Encoding.Unicode.GetBytes(attachName));
             }
             return ms.ToArray();
         }
@@ -148,6 +150,19 @@ namespace Caltetec.Tests
             TextEntity binary = Single(Convert("h.bin", new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13 }));
             Assert.True(binary.HaveErrors());
             Assert.Equal(string.Empty, Single(Convert("empty.txt", new byte[0])).Text.Trim());
+        }
+
+        [Fact]
+        public void MailAttachmentWithAShortNameIsReadAndNoMailLeavesATempFile()
+        {
+            List<TextEntity> mail = Convert("s.msg", Msg(HtmlRtf, "short.txt", Utf8("short named"), "__substg1.0_3704001F"));
+            Assert.EndsWith("short.txt", mail[1].Name);
+            Assert.Equal("short named", mail[1].Text.Trim());
+
+            string[] before = Directory.GetFiles(Path.GetTempPath(), "*.tmp");
+            Convert("bad.msg", new byte[] { 0xd0, 0xcf, 0x11, 0xe0, 0xa1, 0xb1, 0x1a, 0xe1, 1, 2, 3, 4 });
+            Record.Exception(() => Convert("nameless.msg", Msg(HtmlRtf, "n.txt", Utf8("no name"), null))); // an attachment with no name fails the mail
+            Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "*.tmp").Except(before));
         }
 
         [Fact]

@@ -103,6 +103,25 @@ namespace Caltetec.Tests
             // A digest as long as the text keeps every sentence in order
             Document whole = Digest("One two three four five six. Seven eight nine ten eleven twelve.", Requisitions.Digest, 10, 5);
             Assert.Equal(2, whole.Digest.Sentences.Count);
+
+            // A digest of no sentences is empty
+            Document none = Digest(English, Requisitions.Keywords | Requisitions.Digest, 10, 0);
+            Assert.Empty(none.Errors);
+            Assert.Empty(none.Digest.Sentences);
+            // A digest size in percent is kept through the query's XML
+            TextProcessParams percent = new TextProcessParams(Requisitions.Digest, 10, -53);
+            Assert.Equal(-53, percent.Clone().DigestSize);
+        }
+
+        [Fact]
+        public void DosFormattingJoinsEveryWrappedLineUnlessTheProcessorIsSetNotTo()
+        {
+            TextProcessParams parameters = new TextProcessParams(Requisitions.Source);
+            parameters.PreprocessDosFormatting = true;
+            Assert.Equal("One b three", new DigestProcessor().ProcessText("1", "One\r\nb\r\nthree", parameters).Text);
+            DigestProcessor processor = new DigestProcessor();
+            processor.PreprocessDOSFormatting = false;
+            Assert.Equal("One\r\nb\r\nthree", processor.ProcessText("1", "One\r\nb\r\nthree", parameters).Text);
         }
 
         [Fact]

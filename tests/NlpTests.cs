@@ -69,6 +69,20 @@ namespace Caltetec.Tests
                     urls.Add(td.Words[i].Text);
             Assert.Equal(new[] { "http://www.example.com/page.html", "john.smith@mail.com" }, urls);
             Assert.Equal(new[] { "Second", "paragraph", "mail", "to", "john.smith@mail.com", "now" }, Texts(((Paragraph)td.Paragraphs[1]).Words));
+
+            // a protocol is found whatever the culture's casing rules
+            System.Threading.Thread thread = System.Threading.Thread.CurrentThread;
+            CultureInfo culture = thread.CurrentCulture;
+            thread.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                td.Parse("Open file://server/share/report.txt now.");
+                Assert.Contains("file://server/share/report.txt", Texts(td.Words));
+            }
+            finally
+            {
+                thread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -106,6 +120,11 @@ namespace Caltetec.Tests
 
             Assert.Equal(new[] { "en", "de", "ru" }, detector.GetSentencesLanguage().Select(i => holders[i].LangCode));
             Assert.Equal(3, detector.GetTextLanguages().Length);
+            Assert.True(detector.ConfidentlyDetected);
+
+            new TextDivider().Parse("... !!! ???", detector);
+            Assert.Empty(detector.GetTextLanguages());
+            Assert.False(detector.ConfidentlyDetected);
         }
 
         #endregion

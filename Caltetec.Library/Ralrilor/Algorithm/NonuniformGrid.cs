@@ -195,7 +195,7 @@ namespace Ralrilor.Algorithm
                                  double minY,
                                  double maxY)
         {
-            if (_sizeX >= _maxGridLines - 1  || _sizeY >= _maxGridLines - 1)
+            if (_sizeX >= _maxGridLines - 2  || _sizeY >= _maxGridLines - 2)
                 throw new GridIsFullException();
 
             double rectMinX = Math.Min(minX, maxX);

@@ -194,7 +194,7 @@ namespace Ralrilor.Classifier
             if (_learnProgressEvent != null)
             {
                 float portion = 0;
-                if (_countLearnStep >= _currentLearnStep && _countLearnStep > 0)
+                if (_countLearnStep > _currentLearnStep && _countLearnStep > 0)
                 {
                     _currentLearnStep++;
                     portion = ((float)_currentLearnStep) / _countLearnStep;

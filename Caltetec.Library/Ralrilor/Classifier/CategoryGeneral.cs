@@ -339,7 +339,7 @@ namespace Ralrilor.Classifier
 		/// <returns>True if <paramref name="node"/> could be a parent of <paramref name="childCandidate"/>.</returns>
 		public static bool CouldBeParentFor(ICategory node, ICategory childCandidate)
 		{
-			if (childCandidate == null || node == null)
+			if (childCandidate == null || node == null || node.Name == childCandidate.Name)
 			{
 				return false;
 			}

@@ -89,7 +89,15 @@ namespace Ralrilor.Classifier
                 if (_instance == null)
                 {
                     _instance = new ClassifierLoader();
-                    Load();
+                    try
+                    {
+                        Load();
+                    }
+                    catch
+                    {
+                        _instance = null;
+                        throw;
+                    }
                 }
                 return _instance;
             }

@@ -270,7 +270,7 @@ namespace Ralrilor.Classifier
                 foreach (ICategory leveledCat in levelLists[i])
                 {
                     IHarvester leveledHarvester = _categories[leveledCat];
-                    int minCountRare = Math.Min((int)(leveledHarvester.CountDocuments * Math.Max(Math.Min(RareCoefficient, leveledHarvester.Count * RareCoefficient), 0.005) + .5), RareMaxCount);
+                    int minCountRare = Math.Min((int)(leveledHarvester.CountDocuments * Math.Max(Math.Min(RareCoefficient, leveledHarvester.Count * RareCoefficientDictionary), 0.005) + .5), RareMaxCount);
                     if (leveledHarvester.CountDocuments > 1 && minCountRare < 1)
                     {
                         minCountRare = 1;

@@ -190,8 +190,15 @@ namespace Ralrilor.Classifier
             }
 
             classifier.ClassificateProgressEvent += this._eventClassificateProgress;
-            ISingleProcessedData processedData = classifier.Classificate(text);
-            classifier.ClassificateProgressEvent -= this._eventClassificateProgress;
+            ISingleProcessedData processedData;
+            try
+            {
+                processedData = classifier.Classificate(text);
+            }
+            finally
+            {
+                classifier.ClassificateProgressEvent -= this._eventClassificateProgress;
+            }
 
             return processedData;
         }

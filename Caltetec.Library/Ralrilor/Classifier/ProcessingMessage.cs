@@ -58,7 +58,7 @@ namespace Ralrilor.Classifier
         /// </summary>
         public static LocalizableMessage FormMessage(string text)
         {
-            return new LocalizableMessage(text, text);
+            return new LocalizableMessage(text, text.Replace("{", "{{").Replace("}", "}}"));
         }
 
         public static string[] DefaultTextPattern = new[]

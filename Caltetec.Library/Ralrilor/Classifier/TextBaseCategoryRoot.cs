@@ -77,7 +77,8 @@ namespace Ralrilor.Classifier
             }
             set
             {
-                _documents[index] = value;
+                ((IList<ITextSource>)this).RemoveAt(index);
+                ((IList<ITextSource>)this).Insert(index, value);
             }
         }
         

@@ -181,7 +181,7 @@ namespace Ralrilor.Common
                 FileInfo fl = new FileInfo(path);
                 string date = System.DateTime.Now.Hour.ToString() + "-" + System.DateTime.Now.Minute.ToString() + "-" + 
                     System.DateTime.Now.Millisecond.ToString();
-                FileStream file = File.Create(Path.Combine(fl.DirectoryName, fileName + date + fl.Extension + ".gz"));
+                FileStream file = File.Create(Path.Combine(fl.DirectoryName, fileName + date + "-" + step.ToString() + fl.Extension + ".gz"));
                 GZipStream compressionStream = new GZipStream(file, CompressionMode.Compress);
 
                 using (compressionStream)

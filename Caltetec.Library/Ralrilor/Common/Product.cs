@@ -158,8 +158,8 @@ namespace Ralrilor.Common
                 if (pk != null)
                 {
                     _pluginsID.AddRange(GetPluginsID(pk));
+                    pk.Close();
                 }
-                pk.Close();
             }
             catch{}
         }

@@ -10,7 +10,7 @@ namespace Ralrilor.Converters
         {
             Regex hyphWithNewLine = new Regex(@"-\s*\r\n", RegexOptions.IgnoreCase);
             text = hyphWithNewLine.Replace(text, "");
-            Regex anotherNewLine = new Regex(@"[\w,]\s*(?<newline>\r\n)\s*\w", RegexOptions.IgnoreCase);
+            Regex anotherNewLine = new Regex(@"[\w,]\s*(?<newline>\r\n)(?=\s*\w)", RegexOptions.IgnoreCase);
             MatchCollection mcol = anotherNewLine.Matches(text);
             StringBuilder sb = new StringBuilder();
             int pos = 0;

@@ -11,7 +11,7 @@ namespace Ralrilor.Converters
         {
             Regex regex = new Regex(@"-\s*\r\n", RegexOptions.IgnoreCase);
             text = regex.Replace(text, String.Empty);
-            regex = new Regex(@"[\w,]\s*(?<newline>\r\n)\s*\w", RegexOptions.IgnoreCase);
+            regex = new Regex(@"[\w,]\s*(?<newline>\r\n)(?=\s*\w)", RegexOptions.IgnoreCase);
             MatchCollection matches =  regex.Matches(text);
             
             StringBuilder sb = new StringBuilder();

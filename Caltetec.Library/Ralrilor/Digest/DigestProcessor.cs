@@ -584,7 +584,7 @@ namespace Ralrilor.Digest{
 						textProcessParams.DigestSize;
 				if (textProcessParams.DigestSize < 0 && digestSentences == 0)
 					digestSentences = 1;
-				if (keywords.Count == 0 || digestSentences >= doc.Sentences.Count){
+				if (digestSentences == 0 || keywords.Count == 0 || digestSentences >= doc.Sentences.Count){
 					// Empty or too short keywords list or request for all sentences -
 					// form result without restrictions
 					for (int i = 0; i < digestSentences && i < doc.Sentences.Count; i++){
@@ -1340,10 +1340,10 @@ namespace Ralrilor.Digest{
 					}
 
 					// Do preprocessing here so it affects API callers as well
-					if (textProcessParams.PreprocessDosFormatting){
+					if (preprocessDOSFormatting && textProcessParams.PreprocessDosFormatting){
 						text = StringsGlue.RemoveNewLines(text);
 					}
-					if (textProcessParams.PreprocessUnicodeNormalize){
+					if (preprocessNonXml10Chars && textProcessParams.PreprocessUnicodeNormalize){
 						text = TextUtilites.ReplaceXML10InvalidChars(text, ' ');
 					}
 

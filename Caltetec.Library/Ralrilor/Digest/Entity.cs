@@ -95,7 +95,7 @@ namespace Ralrilor.Digest {
 
     double weight;
     public double Weight {
-      get { return Entries.Count; }
+      get { return weight; }
       set { weight=value; }
     }
     

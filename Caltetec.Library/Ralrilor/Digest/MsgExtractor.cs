@@ -63,7 +63,10 @@ namespace Ralrilor.Digest
             string s = Path.GetTempFileName();
             File.WriteAllBytes(s, data);
             if (!Storage.IsCompoundStorageFile(s))
+            {
+                File.Delete(s);
                 return false;
+            }
             Storage msgFile = new Storage(s);
             int encoding = GetEncoding(msgFile);
             if (encoding == 0)
@@ -94,9 +97,15 @@ namespace Ralrilor.Digest
                 unicode = true;
                 encodeStr = "001F";
             }
-            extractAttaches(msgFile, dataEntities,"");
-            msgFile.Close();
-            File.Delete(s);
+            try
+            {
+                extractAttaches(msgFile, dataEntities,"");
+            }
+            finally
+            {
+                msgFile.Close();
+                File.Delete(s);
+            }
             return dataEntities;
         }
 
@@ -164,7 +173,15 @@ namespace Ralrilor.Digest
                                     Content = new byte[content.Length];
                                     content.Read(Content, 0, (int)content.Length);
 
-                                    Edanmo.OleStorage.Stream attName = attachStor.OpenStream("__substg1.0_3707" + encodeStr);
+                                    Edanmo.OleStorage.Stream attName;
+                                    try
+                                    {
+                                        attName = attachStor.OpenStream("__substg1.0_3707" + encodeStr);
+                                    }
+                                    catch (System.Runtime.InteropServices.COMException)
+                                    {
+                                        attName = attachStor.OpenStream("__substg1.0_3704" + encodeStr);
+                                    }
                                     FileName = new byte[attName.Length];
                                     attName.Read(FileName, 0, (int)attName.Length);
 

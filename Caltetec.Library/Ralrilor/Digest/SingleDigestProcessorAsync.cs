@@ -15,6 +15,7 @@ namespace Ralrilor.Digest
 		#region Fields
 		private bool processStarted;
 		private bool terminationRequired;
+		private int endRaised;
 		private string swtFilePath;
 		private Control _controlHolder;
 		private TextProcessingResult textProcessingResult;
@@ -86,7 +87,8 @@ namespace Ralrilor.Digest
 				if (processThread.IsAlive)
 					processThread.Abort();
 				processStarted = false;
-				OnProcessingEndAsync(new DigestProgressArgs("", 1, "Text processing is finished"));
+				if (Interlocked.Exchange(ref endRaised, 1) == 0)
+					OnProcessingEndAsync(new DigestProgressArgs("", 1, "Text processing is finished"));
 			}
 		}
 
@@ -95,6 +97,7 @@ namespace Ralrilor.Digest
 			try
 			{
 				terminationRequired = false;
+				endRaised = 0;
 			    textProcessingResult = null;
 				digestProcessor = new SingleProcessor(requestID);
 				digestProcessor.ProcessingProgress += digestProcessor_ProcessingProgress;
@@ -154,7 +157,7 @@ namespace Ralrilor.Digest
 			{
 				var bParams = (BeginningTextProcessingParams)param;
 				textProcessingResult = digestProcessor.ProcessText(bParams.ID, bParams.TextSources, bParams.TextProcessParams);
-                if (!terminationRequired)
+                if (!terminationRequired && Interlocked.Exchange(ref endRaised, 1) == 0)
                     GenerateEventWithControlInvoke(
                         new ShowProgress(OnProcessingEndAsync),
                         new DigestProgressArgs("", 1, "Text processing is finished"));

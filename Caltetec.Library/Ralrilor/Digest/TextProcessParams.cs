@@ -249,7 +249,7 @@ namespace Ralrilor.Digest {
               if (!float.TryParse(numberStr,NumberStyles.Float,NumberFormatInfo.InvariantInfo,out fx)) {
                 throw new IOException("Attribute \""+NameAttributeNumber+"\" have wrong float format: \""+numberStr+"\"");
               }
-              DigestSize=(int)(-fx*100);
+              DigestSize=(int)Math.Round(-fx*100);
             }
             else if (!int.TryParse(numberAttrib.Value,NumberStyles.Integer,NumberFormatInfo.InvariantInfo,out DigestSize)) {
               throw new IOException("Attribute \""+NameAttributeNumber+"\" have wrong integer format: \""+numberAttrib.Value+"\"");

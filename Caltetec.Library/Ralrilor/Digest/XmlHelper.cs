@@ -35,8 +35,8 @@ namespace Ralrilor.Digest {
     public static int GetIntAttribute(XmlElement element,string attributeName,int defValue) {
       int res=defValue;
       XmlAttribute attr=element.Attributes[attributeName];
-      if (attr!=null) {
-        int.TryParse(attr.Value,out res);
+      if (attr!=null && !int.TryParse(attr.Value,out res)) {
+        res=defValue;
       }
       return res;
     }

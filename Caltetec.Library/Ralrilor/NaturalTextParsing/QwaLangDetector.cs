@@ -224,7 +224,7 @@ namespace Ralrilor.NaturalTextParsing
 				}
 			}
 
-			fConfidentlyDetected = detectedSentences * 2 >= sentencesWithWords;
+			fConfidentlyDetected = sentencesWithWords > 0 && detectedSentences * 2 >= sentencesWithWords;
 
 			for (int i = 0; i < sentencesCount; i++)
 			{

@@ -17,7 +17,7 @@ namespace Ralrilor.NaturalTextParsing
             if(str.Length+posToCompare>fText.Length)
                 return false;
             
-            return String.Compare(new string(fText, posToCompare, str.Length), str, true)==0;
+            return String.Compare(new string(fText, posToCompare, str.Length), str, StringComparison.OrdinalIgnoreCase)==0;
         }
         
         private bool StartsFrom(int posToCompare, string prefix)

@@ -107,7 +107,7 @@ namespace Ralrilor.Network
 		private LocalizableMessage CreateLocMessage(string messID, string defMessage)
 		{
 
-			return new LocalizableMessage(messID, defMessage);
+			return new LocalizableMessage(messID, defMessage.Replace("{", "{{").Replace("}", "}}"));
 		}
 
 

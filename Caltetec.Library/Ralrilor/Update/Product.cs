@@ -53,7 +53,9 @@ namespace Ralrilor.Update
                 superKey = superKey.OpenSubKey(UpdaterEnvironment.Instance.ProductsNode);
                 if (superKey == null)
                     return UpdaterEnvironment.Instance.NullVersion;
+                RegistryKey productsKey = superKey;
                 superKey = superKey.OpenSubKey(ID);
+                productsKey.Close();
 
                 if (superKey == null)
                     return UpdaterEnvironment.Instance.NullVersion;
