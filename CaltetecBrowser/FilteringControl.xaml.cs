@@ -280,7 +280,7 @@ namespace Iveonik.Hubble
                 if (_filter != value)
                 {
                     _filter = value;
-                    OnPropertyChanged("DisplayName");
+                    OnPropertyChanged("Extension");
                 }
             }
         }

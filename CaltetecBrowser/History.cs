@@ -254,7 +254,10 @@ namespace Iveonik.Hubble
 
         public void Dispose()
         {
-
+            if (tssbBack != null)
+                tssbBack.MouseLeftButtonUp -= new MouseButtonEventHandler(tssb_MouseLeftButtonUp);
+            if (tssbForward != null)
+                tssbForward.MouseLeftButtonUp -= new MouseButtonEventHandler(tssb_MouseLeftButtonUp);
         }
     }
 }

@@ -123,7 +123,7 @@ namespace Iveonik.Hubble {
             toolTip.Placement = PlacementMode.Top;
             toolTip.IsOpen = true;
             DispatcherTimer timer = new DispatcherTimer() { Interval = new TimeSpan(0, 0, 5), IsEnabled = true };
-            timer.Tick += (timerSender, timerArgs) => { if (toolTip != null) toolTip.IsOpen = false; toolTip = null; timer = null; };
+            timer.Tick += (timerSender, timerArgs) => { if (toolTip != null) toolTip.IsOpen = false; toolTip = null; timer.Stop(); timer = null; };
         }
 
 

@@ -208,7 +208,7 @@ namespace Ralrilor.Hubble.Agent
 
         private void ResumeAgent(object parent, EventArgs args)
         {
-            if (_state != IndexerState.ResumeRequested || _state != IndexerState.Paused)
+            if (_state != IndexerState.ResumeRequested)
             {
                 _state = IndexerState.ResumeRequested;
                 OnStateChanged(this, new IndexerStateArgs(IndexerState.ResumeRequested));

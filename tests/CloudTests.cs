@@ -83,6 +83,8 @@ namespace Caltetec.Tests
             small.Quantize(weights, 2);
             Assert.Equal(new ushort[] { 0, 0, 0, 1, 1 }, small.Body);
             Assert.Equal(1.0, small.MX[0]);
+            small.Quantize(new double[0], 2);
+            Assert.Empty(small.Body);
             FlexQuantizer flex = new FlexQuantizer(10);
             flex.Quantize(new double[] { 1, 2, 10, 11, 20, 21 }, 3);
             Assert.Equal(new ushort[] { 0, 0, 1, 1, 2, 2 }, flex.Body);

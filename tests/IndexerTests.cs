@@ -194,6 +194,21 @@ namespace Caltetec.Tests
         }
 
         [Fact]
+        public void ChangeWaitingForItsQuietSecondIsDroppedWhenTheExtractorsAreDisabled()
+        {
+            Directory.CreateDirectory(_run.Path_("W"));
+            FileSystemHubbleConnector connector = new FileSystemHubbleConnector("W", _run.Path_("W"));
+            connector.InitializeExtractors();
+            int changes = 0;
+            connector.ActiveExtractor.RawDocumentChanged += (s, e) => Interlocked.Increment(ref changes);
+            _run.Write("W/w.txt", "watched");
+            Thread.Sleep(300);
+            connector.DisableExtractors(false);
+            Thread.Sleep(1500);
+            Assert.Equal(0, changes);
+        }
+
+        [Fact]
         public void AnnouncedOutlookMailsAreStoredSearchableAndRemovedOnTheNextPass()
         {
             OutlookStandIn.Application outlook = new OutlookStandIn.Application();

@@ -86,6 +86,15 @@ namespace Caltetec.Tests
         }
 
         [Fact]
+        public void StringsSetALineWithoutItsTerminator()
+        {
+            Torvovio.Text.Strings lines = new Torvovio.Text.Strings();
+            lines.Append("first\r\nsecond");
+            lines[0] = "changed\r\n";
+            Assert.Equal("changed\r\nsecond", lines.Text);
+        }
+
+        [Fact]
         public void DosFormattingRemoverJoinsWrappedLinesAndKeepsEmptyLines()
         {
             TextDivider td = new TextDivider();
@@ -251,6 +260,21 @@ namespace Caltetec.Tests
             FinderResults divided = trimmer.Divide(results, collection, new[] { collection.GetWord(collection.GetStemIndex("of")) });
             Assert.Equal(3, divided.Lexemes.Values.Single(r => r.Word.Word == "river").Count);
             Assert.Empty(Phrases(divided));
+        }
+
+        [Fact]
+        public void ChainOfChainsEqualEntriesAndATrailingCommaKeepTheirWords()
+        {
+            LexemeChain chain = new LexemeChain(new ILexeme[] { new Lexeme("new"), new LexemeChain(new[] { "york", "city" }) });
+            Assert.Equal("new york city", chain.Word);
+
+            HashSet<LexemeEntries.Entry> entries = new HashSet<LexemeEntries.Entry> { new LexemeEntries.Entry(3, 4) };
+            Assert.Contains(new LexemeEntries.Entry(3, 4), entries);
+            HashSet<LexemeEntries.DocEntry> docEntries = new HashSet<LexemeEntries.DocEntry> { new LexemeEntries.DocEntry(3, 4, 1) };
+            Assert.Contains(new LexemeEntries.DocEntry(3, 4, 1), docEntries);
+
+            string text = "apples,pears, plums";
+            Assert.Equal(new[] { "apples", "pears", "plums" }, CrutchParser.ParseByPunctuation(text).Select(e => text.Substring(e.Start, e.Length)));
         }
 
         [Fact]

@@ -113,6 +113,16 @@ namespace Caltetec.Tests
         }
 
         [Fact]
+        public void MissingKeywordsAreTakenFromTheFoldersWithRisingWeights()
+        {
+            MetaInformation meta = Meta("note.txt");
+            meta.DisplayUri = "/a/b/c/d/e/f/g/h/i/j/k/l/note.txt";
+            List<Ralrilor.Digest.Entity> keywords = new DocumentAgregator("Short note.", meta).Document.Documents[0].GetEntities(Ralrilor.Digest.EntityType.Keyword, false);
+            Assert.Equal(new[] { "a", "b", "c", "d", "e", "f", "g", "h", "i", "j" }, keywords.Select(k => k.Text).OrderBy(t => t));
+            Assert.Equal(Enumerable.Range(1, 10).Select(i => Math.Round(i / 12.0, 6)), keywords.Select(k => Math.Round(k.Weight, 6)).OrderBy(w => w));
+        }
+
+        [Fact]
         public void PartsAreSentInStageOrderAndCategoriesAreStored()
         {
             string tag = "zp" + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -15,7 +15,7 @@ namespace Iveonik.Algorithm
 
         public override void Quantize(IList<double> data, int countIntervals)
         {
-            _intervals = CreateIntervals(countIntervals, data);
+            _intervals = data.Count > 0 ? CreateIntervals(countIntervals, data) : new List<QuantInterval<double>>();
             Quantize(data);
         }
 

@@ -35,8 +35,9 @@ namespace Iveonik.Hubble
             {
                 agentSettings = SynchronizeSettings(new AgentSettings(FileUtilities.ReadStringData(fileName)));
             }
-            catch
+            catch (Exception ex)
             {
+                LoggerBase.Instance.AddRecord("GetAgentSettings", ex);
                 agentSettings = GetDefaultSettings();
 
                 if (needSave) agentSettings.SaveAgentSettings();

@@ -148,8 +148,8 @@ namespace Iveonik.Hubble
 				counter++;
 				string key = Guid.NewGuid().ToString();
 				this._document.Documents[0].Entities.Add(key,
-					 this.CreateEntity(this._document.Documents[0], key, entity, count * forOneEnt));
-				if (counter > count)
+					 this.CreateEntity(this._document.Documents[0], key, entity, counter * forOneEnt));
+				if (counter >= count)
 					 break;
 			}
 		}

@@ -97,6 +97,7 @@ namespace Iveonik.Hubble
         {
             _watcher.EnableRaisingEvents = false;
             _watcher.Dispose();
+            _timer.Dispose();
         }
 
         void watcher_Changed(object sender, FileSystemEventArgs e)

@@ -112,7 +112,7 @@ namespace Iveonik.Hubble
             {
                 if (_partsThread != null)
                 {
-                    _partsThread.Join(new TimeSpan(5));
+                    _partsThread.Join(new TimeSpan(0, 0, 5));
                     _partsThread.Abort();
                     Thread.Sleep(100);
                 }

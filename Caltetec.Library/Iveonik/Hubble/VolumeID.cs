@@ -143,7 +143,7 @@ namespace Iveonik.Hubble
 					return URI;
 				string letter = Instance.GetVolumeLetter(iserial);
 				if (letter != null)
-					return URI.Replace(serial, letter);
+					return letter + URI.Substring(tmpIndex);
 				return null;
 			}
 		}

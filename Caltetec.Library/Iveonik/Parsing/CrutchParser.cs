@@ -94,7 +94,8 @@ namespace Iveonik.Parsing
 							int m = k;
 							while (m < j && text[m] != ',')
 								m++;
-							entries.Add(new LexemeEntries.Entry(k, m - k));
+							if (m > k)
+								entries.Add(new LexemeEntries.Entry(k, m - k));
 							k = m;
 						}
 					}

@@ -129,7 +129,7 @@ namespace Iveonik.Parsing
             get
             {
                 StringBuilder result = new StringBuilder();
-                foreach (Lexeme lx in this._parts)
+                foreach (ILexeme lx in this._parts)
                 {
                     if (result.Length > 0) { result.Append(' '); }
                     result.Append(lx.Word);

@@ -59,7 +59,7 @@ namespace Iveonik.Parsing
             }
             public override int GetHashCode()
             {
-                return base.GetHashCode();
+                return Start ^ (Length << 16);
             }
         }
 

@@ -76,6 +76,7 @@ namespace Iveonik.Search
 
         public void Search(object sender, string searchRequest, CultureInfo searchCulture, int hits)
         {
+            KillThreadIfAlive();
             this.sender = sender;
             this.hits = hits;
             this.searchCulture = searchCulture;
@@ -85,6 +86,7 @@ namespace Iveonik.Search
 
         public void Search(object sender, string searchRequest, int hits)
         {
+            KillThreadIfAlive();
             this.sender = sender;
             this.hits = hits;
             this.searchCulture = null;
@@ -94,6 +96,7 @@ namespace Iveonik.Search
 
         public void Search(object sender, string searchRequest, CultureInfo searchCulture)
         {
+            KillThreadIfAlive();
             this.sender = sender;
             this.hits = 0;
             this.searchCulture = searchCulture;
@@ -103,6 +106,7 @@ namespace Iveonik.Search
 
         public void Search(object sender, string searchRequest)
         {
+            KillThreadIfAlive();
             this.sender = sender;
             this.hits = 0;
             this.searchCulture = null;
@@ -159,10 +163,11 @@ namespace Iveonik.Search
                         }
                     }
 
-                if (SearchFinishedEvent != null)
+                SearchFinishedEventHandler finished = SearchFinishedEvent;
+                if (finished != null)
                 {
                     TimeSpan proceedTime = DateTime.Now - stampBefore;
-                    SearchFinishedEvent(sender, new SearchFinishedEventArgs(searchRequest, searchCulture, proceedTime, URIs));
+                    finished(sender, new SearchFinishedEventArgs(searchRequest, searchCulture, proceedTime, URIs));
                 }
             }
             catch (ThreadAbortException)
@@ -171,8 +176,9 @@ namespace Iveonik.Search
             }
             catch (Exception ex)
             {
-                if (SearchErrorEvent != null)
-                    SearchErrorEvent(sender, new SearchErrorEventArgs(searchRequest, searchCulture, ex, ex is Lucene.Net.QueryParsers.Classic.ParseException));
+                SearchErrorEventHandler error = SearchErrorEvent;
+                if (error != null)
+                    error(sender, new SearchErrorEventArgs(searchRequest, searchCulture, ex, ex is Lucene.Net.QueryParsers.Classic.ParseException));
             }
         }
 

@@ -63,7 +63,7 @@ namespace Torvovio.Text {
 				StringCollection nl=this.StringToCollection(value);
 				switch(nl.Count) {
 					case 0 : strings[ind]=""; break;
-					case 1 : strings[ind]=value; break;
+					case 1 : strings[ind]=nl[0]; break;
 					default:
 						strings.RemoveAt(ind);
 						for(int i=nl.Count-1; i>=0; i--)

@@ -43,6 +43,10 @@ namespace Iveonik.AnimatedText
         {
             _wordQueue.Clear();
             _wordQueue.TrimExcess();
+            foreach (AnimatedTextBlock textBlock in _textBlockQueue)
+            {
+                AnimationContainer.UnregisterName(textBlock.Name);
+            }
             _textBlockQueue.Clear();
             _textBlockQueue.TrimExcess();
             AnimationContainer.Children.Clear();
