@@ -39,6 +39,7 @@ namespace Caltetec.Tests
             Assert.Contains("solar power", keywords);
             Assert.Contains("electricity", keywords);
             Assert.DoesNotContain("the", keywords);
+            Assert.All(document.GetEntities(EntityType.Keyword), delegate(Entity e) { Assert.Equal(e.Entries.Count, e.Weight); });
             Assert.Equal(3, document.Digest.Sentences.Count);
             Assert.Contains("Electricity prices may fall when solar panels and battery storage become cheaper.", document.Digest.Sentences.ConvertAll(delegate(ITextSource t) { return t.Text; }));
             List<string> uris = Texts(document, EntityType.Uri);

@@ -93,9 +93,9 @@ namespace Ralrilor.Digest {
         set { text = value; }
       }
 
-    double weight;
+    double? weight;
     public double Weight {
-      get { return weight; }
+      get { return weight ?? Entries.Count; }
       set { weight=value; }
     }
     
