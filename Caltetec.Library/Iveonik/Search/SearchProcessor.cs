@@ -116,7 +116,6 @@ namespace Iveonik.Search
 
         private void StartSearchThread()
         {
-            KillThreadIfAlive();
             searchThread = new Thread(ThreadSearch);
             searchThread.Start();
         }
